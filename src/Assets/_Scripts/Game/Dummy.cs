@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class Dummy : MonoBehaviour {
+	void Start () {
+	
+	}
+	
+	void Update () {
+	}
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+
+public class Sun : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+        bool reduceDetail = PlayerPrefs.GetInt("ReduceDetail", 0) == 1;
+            if (reduceDetail)
+        {
+            GetComponent<ParticleSystem>().Stop();
+        }
+	}
+
+    Vector2 o;
+	// Update is called once per frame
+	void Update ()
+    {
+        o = GetComponent<Renderer>().material.GetTextureOffset("_MainTex");
+        float x = o.x;
+        float y = o.y;
+
+        x += 0.0033f * Time.smoothDeltaTime;
+        while (x >= 1.0f) x--;
+
+        y += 0.0021f * Time.smoothDeltaTime;
+        while (y >= 1.0f) y--;
+
+        o.Set(x, y);
+        GetComponent<Renderer>().material.SetTextureOffset("_MainTex", o);
+
+        o.Set(-x, -y);
+        GetComponent<Renderer>().material.SetTextureOffset("_InterpolatorTex", o);
+
+        o.Set(y, x);
+        GetComponent<Renderer>().material.SetTextureOffset("_SecondaryTex", o);
+    }
+}
