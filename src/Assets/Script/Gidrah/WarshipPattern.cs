@@ -307,7 +307,7 @@ public class WarshipPattern : Pattern
 		}
 		
 		float x,y;
-		float c = bulletLogic.bulletSpeed * Phases.difficulty;
+		float c = this.bulletLogic.bulletSpeed * Phases.difficulty;
 		
 		vec3 = (player.position - Vector3.Lerp (mountPoint1.position, mountPoint2.position, missilePortStep)).normalized;
 		

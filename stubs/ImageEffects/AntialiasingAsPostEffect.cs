@@ -1,0 +1,6 @@
+// Stand-in for AntialiasingAsPostEffect (Unity Pro standard assets image effect): switched on and off through enabled, renders nothing.
+using UnityEngine;
+
+public class AntialiasingAsPostEffect : MonoBehaviour
+{
+}
