@@ -32,7 +32,7 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null) return null;
-			if (destroyed || go == null || !go.activeInHierarchy)
+			if (destroyed || go == null || !go.activeInHierarchy || go.IsAsset)
 			{
 				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;

@@ -8,8 +8,7 @@ namespace UnityEngine
 	public class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
-		internal bool activeSelfFlag = true, asset, dontDestroy, destroyQueued;
-		internal readonly long serial;
+		internal bool activeSelfFlag = true, asset, dontDestroy;
 		Transform tr;
 		string tagName = "Untagged";
 		int layerIndex;
@@ -22,7 +21,7 @@ namespace UnityEngine
 			tr = new Transform();
 			tr.go = this;
 			components.Add(tr);
-			serial = UnityHost.Register(this);
+			UnityHost.Register(this);
 		}
 
 		public Transform transform { get { return tr; } }

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Input and KeyCode (Unity engine): keys, mouse and axes driven by the host (UnityHost.PressKey ...);
-// Down/Up edges last exactly one frame.
+// Stand-in for UnityEngine.Input and KeyCode (Unity engine): keys, mouse and axes driven by the host; Down edges last one frame.
 using System;
 using System.Collections.Generic;
 

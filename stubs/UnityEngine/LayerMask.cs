@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.LayerMask (Unity engine): a layer bit mask, and layer names and numbers from the project's
-// ProjectSettings/TagManager.asset (copied beside the program).
+// Stand-in for UnityEngine.LayerMask (Unity engine): a layer bit mask; layer names and numbers from ProjectSettings/TagManager.asset.
 using System;
 using System.IO;
 

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -69,7 +70,7 @@ namespace UnityEngine
 				copy.OnCloned();
 				return copy;
 			}
-			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
+			Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
 			List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
 			GameObject root = CloneTree(srcRoot, null, map, pairs);
 			root.name = srcRoot.name + "(Clone)";
@@ -150,7 +151,7 @@ namespace UnityEngine
 			if (t.IsArray) return t.GetArrayRank() == 1 && !t.GetElementType().IsArray && IsSerializable(t.GetElementType());
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializable(t.GetGenericArguments()[0]);
 			if (t.IsValueType && t.Namespace == "UnityEngine") return true;
-			if (t.IsGenericType || t.IsAbstract || t.IsInterface) return false;
+			if (t.IsGenericType || t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t)) return false;
 			return t.IsDefined(typeof(SerializableAttribute), false) && (t.Namespace == null || !t.Namespace.StartsWith("System"));
 		}
 
@@ -181,7 +182,8 @@ namespace UnityEngine
 			}
 			if (t.Namespace == "UnityEngine" || depth > 7) return v;
 			// a [Serializable] plain class or struct: copied field by field, as Unity's serializer does
-			object copy = t.IsValueType ? v : Activator.CreateInstance(t, true);
+			object copy = t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null
+				? (t.IsValueType ? v : RuntimeHelpers.GetUninitializedObject(t)) : Activator.CreateInstance(t, true);
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 			{
 				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;

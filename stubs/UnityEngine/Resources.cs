@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Resources and TextAsset (Unity engine): host-registered prefabs, then the files under every
-// Resources folder below Application.dataPath, typed by extension (text, material, texture, audio, model, font).
+// Stand-in for UnityEngine.Resources and TextAsset (Unity engine): registered prefabs, then files under dataPath's Resources folders, typed by extension.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,4 @@
-// Stand-in for Unity's player loop and scene manager (Unity engine): the host steps frames, registers scenes and prefabs,
-// drives input and resets everything between tests. The scripts never call UnityHost; the other stand-in files use its internals.
+// Stand-in for Unity's player loop and scene manager (Unity engine): the host steps frames, loads scenes, registers prefabs, drives input, resets.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,7 +32,6 @@ namespace UnityEngine
 		static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
 		static readonly Dictionary<Type, Dictionary<string, Message>> messages = new Dictionary<Type, Dictionary<string, Message>>();
 		static List<Component> deferred;
-		static long serials;
 		static int eofPass;
 		static double fixedAccum;
 		static string persistentPath, dataDir, tempDir;
@@ -47,7 +45,6 @@ namespace UnityEngine
 		public static readonly List<Exception> exceptions = new List<Exception>();
 		public static bool rethrowExceptions;
 		// other stand-in files clear their own static state here (subscribe from a static constructor)
-		internal static event Action Resetting;
 
 		public static string persistentDataPath
 		{
@@ -144,11 +141,7 @@ namespace UnityEngine
 
 		// ---- objects and lifecycle ----
 
-		internal static long Register(GameObject g)
-		{
-			objects.Add(g);
-			return ++serials;
-		}
+		internal static void Register(GameObject g) { objects.Add(g); }
 
 		internal static IEnumerable<GameObject> SceneObjects()
 		{
@@ -507,6 +500,13 @@ namespace UnityEngine
 
 		// ---- reset ----
 
+		static void DeleteTemp()
+		{
+			if (tempDir == null) return;
+			try { Directory.Delete(tempDir, true); }
+			catch (Exception) { }
+		}
+
 		public static void Reset()
 		{
 			foreach (GameObject g in objects)
@@ -537,13 +537,17 @@ namespace UnityEngine
 			Input.ResetAll();
 			Physics.ResetAll();
 			PlayerPrefs.ResetAll();
+			AudioListener.ResetAll();
+			RenderTexture.ResetAll();
+			InControl.InputManager.Reset();
+			Random.InitState(0);
 			dataDir = null;
 			Resources.ResetAll();
-			if (tempDir != null) { try { Directory.Delete(tempDir, true); } catch (Exception) { } }
+			if (tempDir == null) AppDomain.CurrentDomain.ProcessExit += (s, e) => DeleteTemp();
+			DeleteTemp();
 			tempDir = Path.Combine(Path.GetTempPath(), "heckabomb-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(tempDir);
 			persistentPath = tempDir;
-			if (Resetting != null) Resetting();
 		}
 	}
 }

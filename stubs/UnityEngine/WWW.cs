@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.WWW (Unity engine): a real HTTP GET in the background (HttpClient through the http_proxy of the
-// environment, 10 s timeout); a coroutine yielding it resumes once isDone.
+// Stand-in for UnityEngine.WWW (Unity engine): a real HTTP GET in the background (HttpClient via the environment's http_proxy, 10 s timeout).
 using System;
 using System.Collections.Generic;
 using System.IO;

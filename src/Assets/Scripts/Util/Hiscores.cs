@@ -6,34 +6,30 @@ public static class Hiscores
     // table 1: campaign, casual and duel; table 2: survival; table 3: hardcore
     const int TABLES = 3;
 
-    static string id;
-
     static List<Hiscore>[] tables;
     static List<Hiscore>[] imported;
 
     static string SERVER = "http://game.example/hs.php";
 
+    // the account this install plays under: the "accountid" pref, made on the first run
     public static string accountid
     {
         get
         {
-            if (string.IsNullOrEmpty(id))
+            string a = PlayerPrefs.GetString("accountid", string.Empty);
+            if (a == string.Empty)
             {
-                Setup();
+                a = System.Guid.NewGuid().ToString();
+                PlayerPrefs.SetString("accountid", a);
+                PlayerPrefs.Save();
             }
-            return id;
+            return a;
         }
     }
 
     public static void Setup()
     {
-        id = PlayerPrefs.GetString("accountid", string.Empty);
-        if (id == string.Empty)
-        {
-            id = System.Guid.NewGuid().ToString();
-            PlayerPrefs.SetString("accountid", id);
-            PlayerPrefs.Save();
-        }
+        Debug.Log("Hiscores for account " + accountid);
 
         tables = new List<Hiscore>[TABLES + 1];
         for (int t = 1; t <= TABLES; ++t)
@@ -113,13 +109,13 @@ public static class Hiscores
 
         if (score > 0)
         {
-            Insert(tables[table], new Hiscore(id, score, name, timecode));
+            Insert(tables[table], new Hiscore(accountid, score, name, timecode));
             Save(table);
             PlayerPrefs.Save();
         }
 
         return SERVER + "?op=s&tk=" + table +
-            "&a=" + System.Uri.EscapeDataString(id) +
+            "&a=" + System.Uri.EscapeDataString(accountid) +
             "&name=" + System.Uri.EscapeDataString(name) +
             "&primary=" + score +
             "&timecode=" + timecode +
@@ -147,10 +143,11 @@ public static class Hiscores
         {
             return -1;
         }
+        string a = accountid;
         List<Hiscore> rows = tables[table];
         for (int i = 0; i < rows.Count; ++i)
         {
-            if (rows[i].accountid == id)
+            if (rows[i].accountid == a)
             {
                 return i + 1;
             }
@@ -205,8 +202,9 @@ public static class Hiscores
             return false;
         }
         string[] rows = stats.Split('\n');
+        string a = accountid;
         string[] last = rows[rows.Length - 1].Split(',');
-        if (last.Length != 28 || last[0] != accountid || last[27] != "1")
+        if (last.Length != 28 || last[0] != a || last[27] != "1")
         {
             return false;
         }
@@ -215,7 +213,7 @@ public static class Hiscores
         for (int i = 0; i < rows.Length - 1; ++i)
         {
             string[] row = rows[i].Split(',');
-            if (row.Length == 28 && row[0] == id && row[27] == "1" && ParseInt(row[2]) == level && ParseInt(row[3]) >= score)
+            if (row.Length == 28 && row[0] == a && row[27] == "1" && ParseInt(row[2]) == level && ParseInt(row[3]) >= score)
             {
                 return false;
             }
@@ -225,7 +223,7 @@ public static class Hiscores
 
     static void Ready()
     {
-        if (tables == null || string.IsNullOrEmpty(id))
+        if (tables == null)
         {
             Setup();
         }
