@@ -301,7 +301,7 @@ public class Player : MonoBehaviour, Hittable {
         }
 
         shieldRegenDelay = 4f;
-        if (PlayerPrefs.GetInt ("buff_shieldregen", 0) == 1) {
+        if (PlayerPrefs.GetInt ("buff_shieldrecharge", 0) == 1) {
             shieldRegenDelay = 2;
         }
 

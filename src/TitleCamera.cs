@@ -307,13 +307,14 @@ public class TitleCamera : MonoBehaviour, IconListener
                 }else
                 {
                     GameObject.Find("NewsFeed").GetComponent<TextMesh>().text = txt;
+                    newsFeed = null;
                 }
             }
             else
             {
                 GameObject.Find("NewsFeed").GetComponent<TextMesh>().text = "Follow @StudioNewsUK for news and offers";
+                newsFeed = null;
             }
-            newsFeed = null;
         }
 
         if (damageLevel < targetDamage)
@@ -683,6 +684,7 @@ public class TitleCamera : MonoBehaviour, IconListener
                 {
                     currentHiscoreTable = 3;
                 }
+                hiscoreCursorLimit = 9999999;
                 UpdateHiscores();
             }else if (token.Equals("tablenext"))
             {
@@ -690,9 +692,11 @@ public class TitleCamera : MonoBehaviour, IconListener
                 {
                     currentHiscoreTable = 1;
                 }
+                hiscoreCursorLimit = 9999999;
                 UpdateHiscores();
             }else if (token.Equals("refreshscores"))
             {
+                hiscoreCursorLimit = 9999999;
                 UpdateHiscores();
             }
             else if (token.Equals("showcheevos"))

@@ -52,7 +52,7 @@ namespace UnityEngine
 			{
 				if (persistentPath == null)
 				{
-					string home = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+					string home = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
 					persistentPath = Path.Combine(string.IsNullOrEmpty(home) ? Path.GetTempPath() : home, "Heckabomb");
 				}
 				Directory.CreateDirectory(persistentPath);

@@ -225,7 +225,7 @@ public class Cheevo : System.IEquatable<Cheevo>,  System.IComparable<Cheevo> {
         }
 
         int prog = PlayerPrefs.GetInt(k + "_" + id, 0);
-        int req = PlayerPrefs.GetInt(k + "_requires", 1);
+        int req = GetRequirement(k);
 
         bool oldComplete = prog >= req;
 
@@ -249,7 +249,7 @@ public class Cheevo : System.IEquatable<Cheevo>,  System.IComparable<Cheevo> {
         return Success (k, Hiscores.accountid);
     }
     public static bool Success (string k, string id) {
-        return PlayerPrefs.GetInt (k + "_" + id, 0) >= PlayerPrefs.GetInt (k + "_requires", 1);
+        return PlayerPrefs.GetInt (k + "_" + id, 0) >= GetRequirement (k);
     }
 
     public static void Create (string k, int req) {

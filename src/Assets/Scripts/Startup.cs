@@ -336,16 +336,16 @@ public class Startup : MonoBehaviour
             PlayerPrefs.SetInt("OppositeLock", 0);
         }
 
-        nl = doc.GetElementsByTagName("JnertiaMode");
+        nl = doc.GetElementsByTagName("InertiaMode");
         if (nl.Count > 0 &&
             (nl.Item(0).Attributes.GetNamedItem("value") != null) &&
             nl.Item(0).Attributes.GetNamedItem("value").InnerXml.ToLower() == "true")
         {
-            PlayerPrefs.SetInt("JnertiaMode", 1);
+            PlayerPrefs.SetInt("InertiaMode", 1);
         }
         else
         {
-            PlayerPrefs.SetInt("JnertiaMode", 0);
+            PlayerPrefs.SetInt("InertiaMode", 0);
         }
 
         nl = doc.GetElementsByTagName("InertiaAccelleration");

@@ -251,7 +251,7 @@ public class PilotCamera : MonoBehaviour {
         PlayerPrefs.SetInt("checkpoint1_miningbeam", 1);        
         PlayerPrefs.SetInt("checkpoint1_miningbeam_upgrade", 0);        
         PlayerPrefs.SetInt("checkpoint1_missile", 1);        
-        PlayerPrefs.SetInt("checkpoint1_missile_upgdade", 0);        
+        PlayerPrefs.SetInt("checkpoint1_missile_upgrade", 0);        
         PlayerPrefs.SetInt("checkpoint1_multifire", 2);        
         PlayerPrefs.SetInt("checkpoint1_power", 2);        
         PlayerPrefs.SetInt("checkpoint1_rate", 2);        
@@ -285,7 +285,7 @@ public class PilotCamera : MonoBehaviour {
         PlayerPrefs.SetInt("checkpoint2_miningbeam", 1);
         PlayerPrefs.SetInt("checkpoint2_miningbeam_upgrade", 1);
         PlayerPrefs.SetInt("checkpoint2_missile", 1);
-        PlayerPrefs.SetInt("checkpoint2_missile_upgdade", 1);
+        PlayerPrefs.SetInt("checkpoint2_missile_upgrade", 1);
         PlayerPrefs.SetInt("checkpoint2_multifire", 3);
         PlayerPrefs.SetInt("checkpoint2_power", 2);
         PlayerPrefs.SetInt("checkpoint2_rate", 3);
@@ -320,7 +320,7 @@ public class PilotCamera : MonoBehaviour {
         PlayerPrefs.SetInt("checkpoint3_miningbeam", 1);
         PlayerPrefs.SetInt("checkpoint3_miningbeam_upgrade", 1);
         PlayerPrefs.SetInt("checkpoint3_missile", 1);
-        PlayerPrefs.SetInt("checkpoint3_missile_upgdade", 1);
+        PlayerPrefs.SetInt("checkpoint3_missile_upgrade", 1);
         PlayerPrefs.SetInt("checkpoint3_multifire", 3);
         PlayerPrefs.SetInt("checkpoint3_power", 3);
         PlayerPrefs.SetInt("checkpoint3_rate", 3);

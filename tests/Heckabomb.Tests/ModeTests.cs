@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using InControl;
+using UnityEngine;
+using Xunit;
+
+// J19 survival (SurvivalMode on "Survival") and J20 duel (DuelMode on "Duel", StagedBullet): each launched from the title's
+// tokens, survival through the shop, on the play scene of Scenes/PlayScene.cs, which holds both mode objects.
+public class ModeTests
+{
+	const float Dt = 0.05f;
+	static readonly string[] survivalWaves = { "Pursuit5", "PursuitElite5", "PursuitSuperElite5" };	// easiest first
+
+	public ModeTests()
+	{
+		UnityHost.Reset();
+		Crosshair.usingMouse = false;
+		PauseMode.paused = false;
+		TitleScene.Register();
+		UnityHost.RegisterScene("shop", ShopScene.Build);
+		PlayScene.Register();
+		GameObject ace = Ace(), doll = Doll(), shot = StagedShot();
+		PlayScene.Extras.Add(() =>
+		{
+			GameObject.Find("Player").GetComponent<Player>().collectEffect = PlayScene.Prefabs["Hit"];
+			new GameObject("Survival").AddComponent<SurvivalMode>().waves = survivalWaves;
+			DuelMode duel = new GameObject("Duel").AddComponent<DuelMode>();
+			duel.acePrefab = ace;
+			duel.dollPrefab = doll;
+			duel.stagedBulletPrefab = shot;
+			duel.hitPrefab = PlayScene.Prefabs["Hit"].transform;
+		});
+		PlayerPrefs.SetString("pilotname", "ACE");
+		PlayerPrefs.SetInt("pilotname_done", 1);
+		foreach (string key in new[] { "unlocksurvival", "unlockduel" }) PlayerPrefs.SetInt(key + "_" + Hiscores.accountid, 1);
+	}
+
+	// ---- the mode's prefabs ----
+
+	// the enemy ace: a Gidrah (with its EngineDrone) whose pattern is a BaronPattern (with its Invulnerability shield)
+	static GameObject Ace()
+	{
+		GameObject shot = PlayScene.Prefabs["GidrahBullet"];
+		GameObject pattern = UnityHost.CreatePrefab("BaronPattern");
+		pattern.tag = "baronpattern";
+		PlayScene.Child(pattern, "Invulnerability").AddComponent<MeshRenderer>();
+		pattern.AddComponent<AudioSource>();
+		BaronPattern b = pattern.AddComponent<BaronPattern>();
+		b.maxSpeed = 8f; b.turnFactor = 90f; b.fireInterval = 2f; b.salvoSize = 1; b.salvoInterval = 0.2f;
+		b.standoffRange = 15f; b.standoffOffsetRadius = 20f; b.bossWeaponInterval = 1f;
+		b.bulletPrefab = shot; b.bossWeaponPrefab = shot;
+		b.chaffPrefab = PlayScene.Prefabs["Chaff"];
+		b.smartPrefab = PlayScene.Prefabs["SmartBomb"];
+		b.dronePrefab = PlayScene.MakeGidrah("GDrone", 5, PlayScene.MakePattern<DefenceDronePattern>("DronePattern", "defencedronepattern", shot));
+		GameObject ace = PlayScene.MakeGidrah("GBaron", 100, pattern);
+		PlayScene.Child(ace, "EngineDrone").AddComponent<AudioSource>();
+		ace.GetComponent<Gidrah>().initialDuelHP = 300;
+		return ace;
+	}
+
+	// the beaten ace's hull, a free body
+	static GameObject Doll()
+	{
+		GameObject d = UnityHost.CreatePrefab("BaronDoll");
+		d.AddComponent<MeshRenderer>();
+		d.AddComponent<SphereCollider>().radius = 2f;
+		d.AddComponent<Rigidbody>().useGravity = false;
+		return d;
+	}
+
+	// a victory shot, on the player's bullet layer (which the player's own body ignores)
+	static GameObject StagedShot()
+	{
+		GameObject s = UnityHost.CreatePrefab("StagedBullet");
+		s.layer = LayerMask.NameToLayer("playerbullet");
+		s.AddComponent<MeshRenderer>();
+		s.AddComponent<SphereCollider>().radius = 0.25f;
+		s.AddComponent<Rigidbody>().useGravity = false;
+		s.AddComponent<StagedBullet>();
+		return s;
+	}
+
+	// ---- driving ----
+
+	static void Run(float seconds) { for (float t = 0; t < seconds; t += Dt) UnityHost.Step(Dt); }
+
+	static void Until(Func<bool> done, float maxSeconds)
+	{
+		for (float t = 0; t < maxSeconds && !done(); t += Dt) UnityHost.Step(Dt);
+		Assert.True(done(), "not reached (phase " + Phases.phase + ", scene " + UnityHost.lastRequestedScene + ") " + string.Join("\n", UnityHost.exceptions.Take(2)));
+	}
+
+	static TitleCamera Title { get { Camera c = Camera.main; return c == null ? null : c.GetComponent<TitleCamera>(); } }
+
+	// the title opened and each token sent as its menus send them, until the title hands over to the next scene
+	static void Launch(params string[] tokens)
+	{
+		UnityHost.LoadScene("title");
+		foreach (string token in tokens)
+		{
+			Until(() => !Title.IsTransitioning(), 10f);
+			(Camera.main.GetComponent(typeof(IconListener)) as IconListener).ClickIcon(token);
+		}
+		Until(() => Title == null, 10f);
+	}
+
+	static void Pad(InputControlType b, int frames = 1)
+	{
+		InputManager.ActiveDevice.Press(b);
+		for (int i = 0; i < frames; i++) UnityHost.Step(Dt);
+		InputManager.ActiveDevice.Release(b);
+		Run(0.3f);
+	}
+
+	static string Text(string name) { return GameObject.Find(name).GetComponent<TextMesh>().text; }
+	static Player ThePlayer { get { return GameObject.Find("Player").GetComponent<Player>(); } }
+
+	// a survival stage played out: each gidrah shot down as it arrives, until the stage is clear; returns the gidrahs met
+	static List<string> ClearStage(int stage)
+	{
+		Until(() => SurvivalMode.survivalStage == stage, 10f);
+		Assert.Equal("STAGE " + stage, Text("AlertText"));
+		List<string> met = new List<string>();
+		for (float t = 0; t < 40f && Text("AlertText") != "STAGE " + stage + " CLEAR"; t += Dt)
+		{
+			foreach (Gidrah g in GameObject.Find("Gidrahs").GetComponentsInChildren<Gidrah>())
+			{
+				if (g.GetPattern() == null || g.GetHealthFraction() <= 0f) continue;
+				met.Add(g.name);
+				g.DealDamage(1000, 100);
+			}
+			UnityHost.Step(Dt);
+		}
+		Assert.Equal("STAGE " + stage + " CLEAR", Text("AlertText"));
+		return met;
+	}
+
+	// the player's hull broken, then the death's pause sat out until the game moves on
+	static void Die()
+	{
+		ThePlayer.DealDamage(1000, 100);
+		Assert.Equal(Phases.PHASE_DEAD, Phases.phase);
+		Until(() => UnityHost.lastRequestedScene == "loadtitle" || GameObject.Find("Continue") != null, 10f);
+	}
+
+	// ---- J19 survival ----
+
+	[Fact]
+	public void J19_SurvivalFromTheTitleThroughTheShopToStagesAndBackToTheGameOver()
+	{
+		Launch("survival");
+		Run(0.1f);
+		Assert.Equal("PREPARE YOUR SHIP", Text("LevelCaption"));
+		Assert.Equal(30000, PlayerPrefs.GetInt("current_salvage"));
+		Pad(InputControlType.Action3);		// buys what the cursor starts on: multifire 1
+		Pad(InputControlType.Action1);		// spent, so straight out
+		Until(() => GameObject.Find("Survival") != null, 10f);
+		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f);
+		Assert.Equal(Phases.GAMEMODE_SURVIVAL, Phases.gameMode);
+		Assert.Equal(Phases.LEVEL_TYPE_SURVIVAL, Phases.levelType);
+		Assert.False(GameObject.Find("Planet").GetComponent<Renderer>().enabled);
+		Assert.Null(GameObject.Find("CashMeter"));
+		Player p = ThePlayer;
+		int salvage = p.GetSalvage();
+		Assert.Equal(30000 - 100, salvage);
+
+		List<string> first = ClearStage(1);
+		Assert.Equal(1f, Phases.difficulty);
+		Assert.Equal(10, first.Count);							// two waves of five
+		Assert.DoesNotContain(first, n => n.StartsWith("GChaserSuperElite"));	// the hardest wave is not yet in the pool
+		List<string> second = ClearStage(2);
+		Assert.Equal(1.1f, Phases.difficulty, 3);
+		Assert.Equal(15, second.Count);							// three waves
+
+		UnityEngine.Object.Instantiate(PlayScene.Prefabs["Cash"], p.transform.position, Quaternion.identity);
+		Run(0.2f);
+		Assert.Equal(1000, p.GetScore());						// score, not salvage
+		Assert.Equal(salvage, p.GetSalvage());
+
+		Die();
+		Until(() => Title != null, 5f);
+		Assert.Equal("SURVIVAL STAGE", Text("LevelCaption"));
+		Assert.Equal("3", Text("LevelValue"));					// the stage it died in
+		Assert.Equal("1000", Text("ScoreValue"));
+		Assert.NotNull(GameObject.Find("BestCaption"));
+		Assert.Equal(1000, PlayerPrefs.GetInt("survival_pbest"));
+		Assert.Equal(3, PlayerPrefs.GetInt("current_level"));
+		Assert.Equal(1, PlayerPrefs.GetInt("gameover"));
+		Assert.Equal(1000f, Hiscores.GetScore(1, 2).score);		// filed in the survival table
+		Assert.Empty(UnityHost.exceptions);
+	}
+
+	// ---- J20 duel ----
+
+	[Fact]
+	public void J20_DuelFromTheTitleBeatsTheAceShootsTheHullAndReturns()
+	{
+		Launch("readyduel", "duelmissile");
+		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f);
+		Assert.Equal(Phases.LEVEL_TYPE_DUEL, Phases.levelType);
+		Assert.Null(GameObject.Find("ScoreMeter"));
+		Run(0.5f);
+		Gidrah ace = GameObject.Find("Gidrahs").GetComponentInChildren<Gidrah>();
+		Assert.NotNull(ace.GetPattern() as BaronPattern);
+		Assert.Equal("DANGER - ENEMY ACE", Text("AlertText"));
+		Assert.Equal(300f, ace.GetHealthFraction() * 300f, 1);
+		Console.WriteLine("dmg " + ace.DealDamage(300, 100) + " hf " + ace.GetHealthFraction());
+		Run(0.1f);
+		Console.WriteLine("ace " + (ace == null) + " phase " + Phases.phase + " " + string.Join("\n", UnityHost.exceptions));
+		Until(() => Phases.phase == Phases.PHASE_END_DUELVICTORY, 1f);
+		Assert.Equal("ENEMY ACE DEFEATED", Text("AlertText"));
+		GameObject doll = GameObject.Find("BaronDoll(Clone)");
+		Assert.NotNull(doll);
+		Vector3 anchor = doll.transform.position;
+		Assert.Equal(10f, Vector3.Distance(anchor, ThePlayer.transform.position), 2);
+
+		UnityHost.PressMouse(0);
+		Run(0.6f);
+		UnityHost.ReleaseMouse(0);
+		Assert.True(doll.GetComponent<Rigidbody>().velocity.magnitude > 0.5f, "the hull was not knocked");
+		Until(() => UnityHost.lastRequestedScene == "loadtitle", 7f);
+		Assert.Equal(0, PlayerPrefs.GetInt("gameover"));
+		Run(0.2f);
+		Assert.NotNull(Title);
+		Assert.Equal(0, Title.CurrentPage());
+		Assert.Empty(UnityHost.exceptions);
+	}
+}
