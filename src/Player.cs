@@ -409,7 +409,7 @@ public class Player : MonoBehaviour, Hittable {
             initSecondary = 6;
             secondaryWeaponPrefab = null;
             beamWeaponPrefab = null;
-            if (PlayerPrefs.GetInt ("current_satellite_upgrade", 0) == 1) {
+            if (PlayerPrefs.GetInt ("current_satellites_upgrade", 0) == 1) {
                 initSecondary += 10;
             }
         }

@@ -1788,6 +1788,10 @@ public class TitleCamera : MonoBehaviour, IconListener
 
     void SurvivalModeLaunch()
     {
+        //start a new hiscore game
+        int hiscoreidx = Hiscores.GetNewGameIDX(1);
+        PlayerPrefs.SetInt("current_gameidx", hiscoreidx);
+
         //base values
         PlayerPrefs.SetString("current_secondary", "none");
         PlayerPrefs.SetString("game_mode", "survival");

@@ -571,7 +571,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 
 		// Maybe shatter!
 		if(fracturedPrefab != null &&
-		   PlayerPrefs.GetInt("ReducedDetail") == 0) {
+		   PlayerPrefs.GetInt("ReduceDetail") == 0) {
 			if(initialHP >= 100 || DestructionModerator.Instance.Attempt(1)) {
 				if(!Phases.gameMode.Equals(Phases.GAMEMODE_DUEL)) {
 					Instantiate(fracturedPrefab, transform.position, transform.localRotation);

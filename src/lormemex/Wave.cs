@@ -59,7 +59,7 @@ public class Wave : MonoBehaviour {
 				}else{
 					if(spiroPair<2){
 						((GameObject)spawns[spawns.Count-1]).GetComponent<Gidrah>().SetLeader(spiroLeader.GetComponent<Gidrah>(), spiroPair);
-						if(++spiroPair>2){
+						if(++spiroPair>=2){
 							spiroPair = 0;
 							spiroLeader=null;
 						}

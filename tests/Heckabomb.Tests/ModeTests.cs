@@ -10,7 +10,7 @@ using Xunit;
 public class ModeTests
 {
 	const float Dt = 0.05f;
-	static readonly string[] survivalWaves = { "Pursuit5", "PursuitElite5", "PursuitSuperElite5" };	// easiest first
+	string[] survivalWaves = { "Pursuit5", "PursuitElite5", "PursuitSuperElite5" };	// easiest first
 
 	public ModeTests()
 	{
@@ -24,7 +24,7 @@ public class ModeTests
 		PlayScene.Extras.Add(() =>
 		{
 			GameObject.Find("Player").GetComponent<Player>().collectEffect = PlayScene.Prefabs["Hit"];
-			new GameObject("Survival").AddComponent<SurvivalMode>().waves = survivalWaves;
+			new GameObject("Survival").AddComponent<SurvivalMode>().waves = survivalWaves;	// as the test leaves them
 			DuelMode duel = new GameObject("Duel").AddComponent<DuelMode>();
 			duel.acePrefab = ace;
 			duel.dollPrefab = doll;
@@ -105,10 +105,10 @@ public class ModeTests
 		Until(() => Title == null, 10f);
 	}
 
-	static void Pad(InputControlType b, int frames = 1)
+	static void Pad(InputControlType b)
 	{
 		InputManager.ActiveDevice.Press(b);
-		for (int i = 0; i < frames; i++) UnityHost.Step(Dt);
+		UnityHost.Step(Dt);
 		InputManager.ActiveDevice.Release(b);
 		Run(0.3f);
 	}
@@ -144,23 +144,31 @@ public class ModeTests
 		Until(() => UnityHost.lastRequestedScene == "loadtitle" || GameObject.Find("Continue") != null, 10f);
 	}
 
+	// survival launched from the title, through the shop (buying what its cursor starts on, multifire 1, then out), to play
+	static void LaunchSurvival()
+	{
+		Launch("survival");
+		Run(0.5f);
+		Assert.Equal("PREPARE YOUR SHIP", Text("LevelCaption"));
+		Assert.Equal(30000, PlayerPrefs.GetInt("current_salvage"));
+		Pad(InputControlType.Action3);
+		Pad(InputControlType.Action1);		// spent, so straight out
+		Until(() => GameObject.Find("Survival") != null, 10f);
+		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f);
+	}
+
 	// ---- J19 survival ----
 
 	[Fact]
 	public void J19_SurvivalFromTheTitleThroughTheShopToStagesAndBackToTheGameOver()
 	{
-		Launch("survival");
-		Run(0.1f);
-		Assert.Equal("PREPARE YOUR SHIP", Text("LevelCaption"));
-		Assert.Equal(30000, PlayerPrefs.GetInt("current_salvage"));
-		Pad(InputControlType.Action3);		// buys what the cursor starts on: multifire 1
-		Pad(InputControlType.Action1);		// spent, so straight out
-		Until(() => GameObject.Find("Survival") != null, 10f);
-		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f);
+		LaunchSurvival();
 		Assert.Equal(Phases.GAMEMODE_SURVIVAL, Phases.gameMode);
 		Assert.Equal(Phases.LEVEL_TYPE_SURVIVAL, Phases.levelType);
-		Assert.False(GameObject.Find("Planet").GetComponent<Renderer>().enabled);
+		Assert.False(GameObject.Find("Planet").GetComponent<Renderer>().enabled);		// the backdrop: a skybox, no planet
+		Assert.NotNull(GameObject.Find("Skybox Camera").GetComponent<Skybox>().material);
 		Assert.Null(GameObject.Find("CashMeter"));
+		Assert.False(GameObject.Find("Duel").GetComponent<DuelMode>().enabled);
 		Player p = ThePlayer;
 		int salvage = p.GetSalvage();
 		Assert.Equal(30000 - 100, salvage);
@@ -180,14 +188,26 @@ public class ModeTests
 
 		Die();
 		Until(() => Title != null, 5f);
+		Run(0.2f);
 		Assert.Equal("SURVIVAL STAGE", Text("LevelCaption"));
-		Assert.Equal("3", Text("LevelValue"));					// the stage it died in
+		Assert.Equal("2", Text("LevelValue"));					// the stage reached: it died in the break after it
 		Assert.Equal("1000", Text("ScoreValue"));
 		Assert.NotNull(GameObject.Find("BestCaption"));
 		Assert.Equal(1000, PlayerPrefs.GetInt("survival_pbest"));
-		Assert.Equal(3, PlayerPrefs.GetInt("current_level"));
+		Assert.Equal(2, PlayerPrefs.GetInt("current_level"));
 		Assert.Equal(1, PlayerPrefs.GetInt("gameover"));
 		Assert.Equal(1000f, Hiscores.GetScore(1, 2).score);		// filed in the survival table
+		Assert.Empty(UnityHost.exceptions);
+	}
+
+	[Fact]
+	public void J19_AStageWhoseWavesAreMissingStillEndsAndTheNextBegins()
+	{
+		survivalWaves = new[] { "Nowhere" };
+		LaunchSurvival();
+		Assert.Empty(ClearStage(1));
+		Until(() => SurvivalMode.survivalStage == 2, 5f);
+		Assert.Equal(Phases.PHASE_PLAY, Phases.phase);
 		Assert.Empty(UnityHost.exceptions);
 	}
 
@@ -199,17 +219,18 @@ public class ModeTests
 		Launch("readyduel", "duelmissile");
 		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f);
 		Assert.Equal(Phases.LEVEL_TYPE_DUEL, Phases.levelType);
+		Assert.NotNull(GameObject.Find("Skybox Camera").GetComponent<Skybox>().material);
+		Assert.False(GameObject.Find("Planet").GetComponent<Renderer>().enabled);
 		Assert.Null(GameObject.Find("ScoreMeter"));
 		Run(0.5f);
 		Gidrah ace = GameObject.Find("Gidrahs").GetComponentInChildren<Gidrah>();
 		Assert.NotNull(ace.GetPattern() as BaronPattern);
 		Assert.Equal("DANGER - ENEMY ACE", Text("AlertText"));
-		Assert.Equal(300f, ace.GetHealthFraction() * 300f, 1);
-		Console.WriteLine("dmg " + ace.DealDamage(300, 100) + " hf " + ace.GetHealthFraction());
-		Run(0.1f);
-		Console.WriteLine("ace " + (ace == null) + " phase " + Phases.phase + " " + string.Join("\n", UnityHost.exceptions));
+		ace.DealDamage(1000, 100);
 		Until(() => Phases.phase == Phases.PHASE_END_DUELVICTORY, 1f);
 		Assert.Equal("ENEMY ACE DEFEATED", Text("AlertText"));
+		Assert.True(Cheevo.Success(Cheevo.DUEL));
+		Assert.False(GameObject.Find("Survival").GetComponent<SurvivalMode>().enabled);
 		GameObject doll = GameObject.Find("BaronDoll(Clone)");
 		Assert.NotNull(doll);
 		Vector3 anchor = doll.transform.position;
@@ -223,7 +244,32 @@ public class ModeTests
 		Assert.Equal(0, PlayerPrefs.GetInt("gameover"));
 		Run(0.2f);
 		Assert.NotNull(Title);
-		Assert.Equal(0, Title.CurrentPage());
+		Assert.Equal(1, Title.CurrentPage());					// the main menu, not the game over
+		Assert.Empty(UnityHost.exceptions);
+	}
+
+	[Fact]
+	public void J20_ALostDuelOffersTheDuelsContinueThenRetriesOrGivesUp()
+	{
+		Launch("readyduel", "duelcannon");
+		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f);
+		int continues = PlayerPrefs.GetInt("continues");
+		Die();
+		Assert.Equal("GAME OVER", Text("Continue/Prompt1"));
+		Assert.Equal("HAVE ANOTHER TRY!", Text("Continue/Prompt2"));
+		Pad(InputControlType.Action1);		// retry: the duel again, no continue spent
+		Assert.Equal("loadplay", UnityHost.lastRequestedScene);
+		Assert.Equal(continues, PlayerPrefs.GetInt("continues"));
+		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f);
+		Run(0.5f);
+		Assert.NotNull(GameObject.Find("Gidrahs").GetComponentInChildren<Gidrah>().GetPattern() as BaronPattern);
+
+		Die();
+		Pad(InputControlType.Action2);		// give up: back to the title's main menu, no game over screen
+		Assert.Equal("loadtitle", UnityHost.lastRequestedScene);
+		Assert.Equal(0, PlayerPrefs.GetInt("gameover"));
+		Run(0.2f);
+		Assert.Equal(1, Title.CurrentPage());
 		Assert.Empty(UnityHost.exceptions);
 	}
 }

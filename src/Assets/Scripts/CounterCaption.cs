@@ -10,7 +10,7 @@ public class CounterCaption : MonoBehaviour {
 	void Start () {
 		if (Phases.levelType == Phases.LEVEL_TYPE_ASTEROIDS) {
 			GetComponent<Renderer>().material.SetTexture("_MainTex", asteroidLevelCaption);
-		} else if (Phases.levelType == Phases.PHASE_END_SCORE_PLANET) {
+		} else if (Phases.levelType == Phases.LEVEL_TYPE_PLANET) {
 			GetComponent<Renderer>().material.SetTexture("_MainTex", planetLevelCaption);
 		} else if (Phases.levelType == Phases.LEVEL_TYPE_SAUCER) {
 			GetComponent<Renderer>().material.SetTexture("_MainTex", saucerLevelCaption);

@@ -346,7 +346,7 @@ public class UFOPattern : Pattern
 		LineRenderer lineRend = (LineRenderer) gidrah.gameObject.GetComponent (typeof (LineRenderer));
 
 		//	Regeneration
-		healing += (int) (100 * Time.smoothDeltaTime);
+		healing += 100 * Time.smoothDeltaTime;
 		if (healing >= 1)
 		{
 			gidrahLogic.AddHealth (Mathf.FloorToInt (healing));

@@ -91,7 +91,6 @@ public class WarshipPattern : Pattern
 
             if (movementStep >= 1)
             {
-                smoothStep = false;
                 SetDestination(gidrah);
 				movementStep = 0;
             }

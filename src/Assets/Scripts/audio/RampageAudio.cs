@@ -21,7 +21,7 @@ public class RampageAudio : MonoBehaviour {
 		bool firing = player.GetFiring();
 
 		if(Phases.phase != Phases.PHASE_PLAY) {
-			r = Mathf.Min(0, r - Time.smoothDeltaTime);
+			r = Mathf.Max(0, r - Time.smoothDeltaTime);
 			if(r > 0.75f) fading = false;
 		} else if(firing == true) {
 			r = player.GetRampageDuration();

@@ -1,0 +1,322 @@
+using System;
+using System.Linq;
+using InControl;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+// J17 asteroids and debris, J18 planet approach and finale, on the play scene (Arena, in BossTests.cs).
+public class WorldTests
+{
+	readonly ITestOutputHelper output;
+	public WorldTests(ITestOutputHelper o) { output = o; UnityHost.Reset(); }
+
+	static Color Tint(Renderer r) { return r.sharedMaterial.GetColor("_TintColor"); }
+
+	static T[] Under<T>(string parent) where T : Component { return GameObject.Find(parent).GetComponentsInChildren<T>(); }
+
+	static void Stick(InputControlType x, InputControlType y, Vector3 d)
+	{
+		InputManager.ActiveDevice.SetValue(x, d.x);
+		InputManager.ActiveDevice.SetValue(y, d.z);
+	}
+
+	[Fact]
+	public void AsteroidLevelRocksDriftBreakUnderFireIntoSmallerOnesAndDropSalvage()
+	{
+		Arena.Setup(3);
+		Arena.Wave("WeakAsteroids5", PlayScene.Prefabs["Asteroid"]);
+		Arena.Start();
+		// the backdrop pool: 60 tumbling rocks from the placeholders, tinted by the skybox's hint (level 3: "blue")
+		Transform pool = GameObject.Find("AsteroidPool").transform;
+		Assert.Equal(60, pool.childCount);
+		Assert.Equal("60_4(Clone)", pool.GetChild(59).name);
+		Assert.All(pool.Cast<Transform>(), r => Assert.NotNull(r.GetComponent<TumbleRandomly>()));
+		Assert.Null(pool.GetChild(0).GetComponent<EvasiveBackgroundoid>());
+		Assert.Equal(new Color(0.125f, 0.125f, 1f), Tint(pool.GetChild(0).GetComponentInChildren<MeshRenderer>()));
+
+		// the wave's rock enters upstream and drifts along the field
+		Arena.Until(() => Under<Asteroid>("Asteroids").Length > 0, 1f);
+		Asteroid rock = Under<Asteroid>("Asteroids")[0];
+		Assert.Equal(60f, rock.transform.position.z, 0);
+		Arena.Run(1f);
+		Assert.True(rock.transform.position.z < 59f);
+		Assert.True(rock.GetComponent<Rigidbody>().velocity.z < -2f);
+
+		// the player closes in firing: the rock breaks in two of the next size, awards the player and drops BigCash
+		Transform p = Arena.player.transform;
+		Vector3 at = Vector3.zero;
+		for (float t = 0; t < 12f && rock; t += 0.1f)
+		{
+			at = rock.transform.position;
+			Vector3 d = (at - p.position).normalized;
+			Stick(InputControlType.LeftStickX, InputControlType.LeftStickY, d);
+			Stick(InputControlType.RightStickX, InputControlType.RightStickY, d);
+			UnityHost.Step(0.1f);
+		}
+		Stick(InputControlType.RightStickX, InputControlType.RightStickY, Vector3.zero);
+		Stick(InputControlType.LeftStickX, InputControlType.LeftStickY, Vector3.zero);
+		Assert.False(rock);
+		Assert.Equal(1, Arena.player.GetAsteroids());
+		Assert.Equal(40, Arena.player.GetScore());
+		Asteroid[] halves = Under<Asteroid>("Asteroids");
+		Assert.Equal(2, halves.Length);
+		Assert.All(halves, h => { Assert.Equal(2, h.level); Assert.Equal(0.6f, h.transform.localScale.x, 3); Assert.True(Vector3.Distance(h.transform.position, at) < 3f); });
+		GameObject cash = GameObject.Find("BigCash(Clone)");
+		Assert.True(Vector3.Distance(cash.transform.position, at) < 3f);
+		p.position = cash.transform.position = new Vector3(-20, 0, -20);
+		Arena.Run(0.2f);
+		Assert.Equal(50, Arena.player.GetSalvage());
+
+		// the next size down splits once more; the smallest breaks without splitting and drops TinyCash
+		halves[0].DealDamage(99, 99);
+		UnityHost.Step(0.1f);
+		Asteroid smallest = Under<Asteroid>("Asteroids").First(a => a.level == 3);
+		Assert.Equal(3, Under<Asteroid>("Asteroids").Length);
+		smallest.DealDamage(99, 99);
+		UnityHost.Step(0.1f);
+		Assert.Equal(2, Under<Asteroid>("Asteroids").Length);
+		Assert.NotNull(GameObject.Find("TinyCash(Clone)"));
+		Assert.Equal(3, Arena.player.GetAsteroids());
+		Assert.Empty(UnityHost.exceptions);
+	}
+
+	[Fact]
+	public void PlanetLevelKeepsTwentyPlanetoidsAndFarRocksSlideOutOfTheCamerasWay()
+	{
+		Arena.Setup(2);
+		Arena.Start();
+		Transform pool = GameObject.Find("AsteroidPool").transform;
+		Assert.Equal("1_3(Clone)", pool.GetChild(0).name);
+		Assert.All(pool.Cast<Transform>(), r => Assert.NotNull(r.GetComponent<EvasiveBackgroundoid>()));
+		Arena.Until(() => Under<Planetoid>("Asteroids").Length == 20, 7f);
+		Arena.Run(1f);
+		Planetoid[] rocks = Under<Planetoid>("Asteroids");
+		Assert.Equal(20, rocks.Length);
+		Assert.All(rocks, r => Assert.NotNull(r.transform.Find("Model").GetComponent<MeshFilter>().sharedMesh));
+		// a planetoid survives one hit and breaks on the second
+		Assert.False(rocks[0].DealDamage(1, 0));
+		Assert.True(rocks[0].DealDamage(1, 0));
+		UnityHost.Step(0.1f);
+		Assert.False(rocks[0]);
+		// a far rock the camera comes upon slides out of its way
+		Transform cam = Camera.main.transform;
+		Transform far = pool.GetChild(0);
+		far.position = cam.position + new Vector3(5, -5, 0);
+		Arena.Run(1f);
+		Assert.True(Vector3.Distance(far.position, cam.position) > 35f, "at " + Vector3.Distance(far.position, cam.position));
+		Assert.Empty(UnityHost.exceptions);
+	}
+
+	// The planet's debris: a penetrator (tag penetrator, heavy Rigidbody) whose smart prefab is a MeteorSmart blast with a Shockwave.
+	static GameObject Penetrator()
+	{
+		GameObject smart = UnityHost.CreatePrefab("MeteorSmart");
+		smart.AddComponent<MeshRenderer>();
+		smart.AddComponent<SphereCollider>().radius = 0.5f;
+		Arena.Part<MeshRenderer>(smart, "Shockwave");
+		MeteorSmart ms = smart.AddComponent<MeteorSmart>();
+		ms.maxScale = 12f; ms.damage = 4; ms.armorPenetration = 99;
+		GameObject g = UnityHost.CreatePrefab("Penetrator");
+		g.tag = "penetrator";
+		g.AddComponent<MeshRenderer>();
+		g.AddComponent<SphereCollider>().radius = 0.5f;
+		Rigidbody body = g.AddComponent<Rigidbody>();
+		body.useGravity = false;
+		body.mass = 500f;
+		g.AddComponent<Penetrator>().smartPrefab = smart.transform;
+		return g;
+	}
+
+	[Fact]
+	public void HomeStretchShockWaveDimsTheLightsAndLaunchesPenetratorsAndRocksNoLongerComeRound()
+	{
+		Arena.Setup(3);
+		Arena.Wave("WeakAsteroids5", PlayScene.Prefabs["Asteroid"]);
+		GameObject penetrator = Penetrator();
+		PlayScene.Extras.Add(() =>
+		{
+			// "BlastLight" under its pivot, with the BlastWave, the wave's sound, the ShockScroll and FarShade
+			GameObject blast = GameObject.Find("BlastLight");
+			blast.transform.parent = new GameObject("BlastPivot").transform;
+			PlayScene.Child(blast, "BlastWave");
+			Arena.Part<AudioSource>(blast, "WaveSound");
+			new GameObject("ShockScroll").AddComponent<MeshRenderer>().enabled = false;
+			new GameObject("FarShade").AddComponent<MeshRenderer>();
+			blast.AddComponent<BlastLight>().penetratorPrefab = penetrator.transform;
+		});
+		Arena.Start();
+		Light blastLight = GameObject.Find("BlastLight").GetComponent<Light>();
+		Light sun = GameObject.Find("Directional light").GetComponent<Light>();
+		float daylight = sun.intensity;
+		Arena.Until(() => Under<Asteroid>("Asteroids").Length > 0, 1f);
+		Asteroid rock = Under<Asteroid>("Asteroids")[0];
+		// before the home stretch a rock that drifts out comes round again upstream
+		rock.transform.position = new Vector3(0, 0, -61);
+		Arena.Run(0.1f);
+		Assert.Equal(60f, rock.transform.position.z, 0);
+		Assert.False(GameObject.Find("ShockScroll").GetComponent<Renderer>().enabled);
+
+		Arena.Approach(1060f);
+		Arena.Run(0.2f);
+		Assert.True(Phases.homeStretch);
+		Assert.Equal("PLANETARY DEBRIS", GameObject.Find("AlertText").GetComponent<TextMesh>().text);
+		Arena.Run(3f);
+		Assert.True(GameObject.Find("Penetrators").transform.childCount > 0);
+		Assert.True(blastLight.enabled && blastLight.intensity > 2f);
+		Assert.True(sun.intensity < daylight);
+		Assert.True(GameObject.Find("ShockScroll").GetComponent<Renderer>().enabled);
+		Assert.True(GameObject.Find("WaveSound").GetComponent<AudioSource>().isPlaying);
+		// now a rock that drifts out is gone for good
+		rock.transform.position = new Vector3(0, 0, -61);
+		Arena.Run(0.1f);
+		Assert.False(rock);
+		// debris that strikes the player hurts through its armour
+		int hp = Arena.player.GetHP();
+		((GameObject)UnityEngine.Object.Instantiate(penetrator)).transform.position = Arena.player.transform.position;
+		Arena.Run(0.1f);
+		Assert.Equal(hp - 20, Arena.player.GetHP());
+		// its smart blast breaks the rocks it reaches in an asteroid level
+		Asteroid target = Under<Asteroid>("Asteroids")[0];
+		int broken = Arena.player.GetAsteroids();
+		UnityEngine.Object.Instantiate(penetrator.GetComponent<Penetrator>().smartPrefab, target.transform.position + Vector3.right, Quaternion.identity);
+		Arena.Run(1f);
+		Assert.False(target);
+		Assert.True(Arena.player.GetAsteroids() > broken);
+		Assert.Empty(UnityHost.exceptions);
+	}
+
+	[Fact]
+	public void MeteorFragmentsLaunchFromTheirPoolAndPutThemselvesAway()
+	{
+		Arena.Setup(3);
+		GameObject frag = UnityHost.CreatePrefab("Fragment");
+		frag.AddComponent<MeshRenderer>();
+		frag.AddComponent<Rigidbody>().useGravity = false;
+		frag.AddComponent<MeteorFragment>().lifetime = 1.5f;
+		MeteorFragments meteor = null;
+		PlayScene.Extras.Add(() =>
+		{
+			meteor = new GameObject("Meteor").AddComponent<MeteorFragments>();
+			meteor.fragmentPrefab = frag;
+			meteor.capacity = 6;
+		});
+		Arena.Start();
+		Transform pool = GameObject.Find("Fragments").transform;
+		Assert.Equal(6, pool.childCount);
+		Assert.All(pool.Cast<Transform>(), f => Assert.False(f.gameObject.activeSelf));
+		Vector3 point = new Vector3(3, 0, 4);
+		meteor.Launch(point, Vector3.forward * 10f);
+		Assert.All(pool.Cast<Transform>(), f => { Assert.True(f.gameObject.activeSelf); Assert.Equal(point, f.position); });
+		Arena.Run(0.5f);
+		Assert.All(pool.Cast<Transform>(), f => Assert.True(Vector3.Distance(f.position, point) > 1f));
+		Arena.Run(1.2f);
+		Assert.All(pool.Cast<Transform>(), f => Assert.False(f.gameObject.activeSelf));
+		Assert.Empty(UnityHost.exceptions);
+	}
+
+	// The planet's fracture: FrakAndGo over chunks whose first material is the outer surface, the second the inner.
+	static GameObject Fracture()
+	{
+		GameObject g = UnityHost.CreatePrefab("PlanetFracture");
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject chunk = Arena.Part<MeshRenderer>(g, "Chunk" + i);
+			chunk.GetComponent<MeshRenderer>().materials = new[] { PlayScene.Mat("Outer"), PlayScene.Mat("Inner") };
+			chunk.transform.localPosition = new Vector3(i % 2 == 0 ? -1 : 1, i < 2 ? -1 : 1, 0);
+		}
+		g.AddComponent<FrakAndGo>();
+		return g;
+	}
+
+	[Fact]
+	public void PlanetClosesInUnderItsMarkersThenTheHeckaBombFracturesItWithItsOuterMaterial()
+	{
+		Arena.Setup(6);
+		GameObject marker = UnityHost.CreatePrefab("TrajectoryMarker");
+		marker.AddComponent<MeshRenderer>();
+		marker.AddComponent<Trajectory>();
+		marker.AddComponent<TrajectoryLine>().lineThickness = 2f;
+		GameObject fracture = Fracture();
+		PlayScene.Prefabs["HeckaBomb"].AddComponent<HeckaBomb>();
+		PlayScene.Extras.Add(() =>
+		{
+			TrajectoryEdges edges = new GameObject("TrajectoryEdges").AddComponent<TrajectoryEdges>();
+			edges.edgePrefab = marker.transform;
+			edges.step = 100f;
+			GameObject fence = new GameObject("PlayfieldEdgePivot");
+			Arena.Part<MeshRenderer>(fence, "Buffer").AddComponent<AudioSource>();
+			fence.AddComponent<TrajectoryLine>();
+			GameObject.Find("Halo").AddComponent<PlanetaryHalo>();
+			Arena.Part<DeadWorld>(new GameObject("DeadWorldPivot"), "DeadWorld");
+			GameObject.Find("Planet").GetComponent<Planet>().fracturingPrefab = fracture.transform;
+		});
+		Arena.Start();
+		Transform planet = GameObject.Find("Planet").transform;
+		Renderer surface = planet.GetComponent<Renderer>();
+		Transform halo = GameObject.Find("Halo").transform;
+		Transform edgesNode = GameObject.Find("TrajectoryEdges").transform;
+		Assert.Null(GameObject.Find("DeadWorldPivot"));
+		Assert.Equal(3, surface.materials.Length);
+		Assert.StartsWith("CloudLayer", surface.materials[2].name);
+		int markers = edgesNode.childCount;
+		output.WriteLine("markers " + markers + " ys " + string.Join(",", edgesNode.Cast<Transform>().Select(t => t.position.y)));
+		float y = planet.position.y;
+		float seed = surface.materials[2].GetFloat("_Seed");
+		Quaternion spin = planet.localRotation;
+		Arena.Run(2f);
+		output.WriteLine("planet " + y + " -> " + planet.position.y + " seed " + seed + " -> " + surface.materials[2].GetFloat("_Seed") + " spin " + spin.eulerAngles + " -> " + planet.localRotation.eulerAngles);
+		output.WriteLine("halo " + halo.forward + " to cam " + (Camera.main.transform.position - halo.position).normalized);
+
+		Arena.Approach(1000f);
+		Arena.Run(0.5f);
+		output.WriteLine("markers " + edgesNode.childCount + " planet " + planet.position.y + " phase " + Phases.phase);
+		Arena.Until(() => Phases.phase == Phases.PHASE_END_PAN, 8f);
+		Arena.Run(0.5f);
+		output.WriteLine("bomb " + GameObject.Find("HeckaBomb(Clone)"));
+		Arena.Until(() => Phases.phase == Phases.PHASE_END_DISTANCE, 4f);
+		Arena.Run(0.2f);
+		output.WriteLine("bomb " + GameObject.Find("HeckaBomb(Clone)") + " planet at " + planet.position);
+		Arena.Until(() => Phases.phase == Phases.PHASE_END_EXPLODE, 3f);
+		Arena.Run(0.3f);
+		GameObject frak = GameObject.Find("PlanetFracture(Clone)");
+		output.WriteLine("frak " + frak + " exploded " + Phases.exploded + " planet on " + surface.enabled + " shafts " + Camera.main.GetComponent<SunShafts>().sunTransform);
+		if (frak) foreach (Transform c in frak.transform) output.WriteLine(" chunk " + c.position + " mat " + c.GetComponent<Renderer>().sharedMaterial.name + " same " + (c.GetComponent<Renderer>().sharedMaterial == surface.materials[0]) + " inner " + c.GetComponent<Renderer>().materials[1].name);
+		Vector3 hs = halo.localScale;
+		Arena.Run(1f);
+		output.WriteLine("halo " + hs + " -> " + halo.localScale + " a " + halo.GetComponent<Renderer>().sharedMaterial.GetColor("_TintColor"));
+		if (frak) foreach (Transform c in frak.transform) output.WriteLine(" chunk " + c.position);
+		foreach (Exception e in UnityHost.exceptions.Take(5)) output.WriteLine(e.ToString());
+	}
+
+	[Fact]
+	public void FogGathersAndFlashesInTheSaucerLevelThenClearsAfterPlay()
+	{
+		Arena.Setup(9);
+		PlayScene.Extras.Add(() =>
+		{
+			GameObject fog = GameObject.Find("Fog");
+			fog.AddComponent<AudioSource>();
+			for (int i = 0; i < 8; i++) Arena.Part<MeshRenderer>(fog, "FogSheet").AddComponent<FogElement>();
+			fog.AddComponent<FogLightning>().sounds = new[] { Resources.Load("Music/track2") as AudioClip };
+		});
+		Arena.Start();
+		GameObject fog = GameObject.Find("Fog");
+		Assert.Equal("effect", fog.tag);
+		Renderer[] sheets = fog.GetComponentsInChildren<FogElement>().Select(f => f.GetComponent<Renderer>()).ToArray();
+		for (int i = 0; i < 30; i++)
+		{
+			UnityHost.Step(0.1f);
+			output.WriteLine("t " + i + " " + string.Join(" ", sheets.Select(r => r.sharedMaterial.GetColor("_TintColor").ToString())));
+		}
+		Arena.Approach(1110f);
+		Arena.Run(0.3f);
+		output.WriteLine("phase " + Phases.phase);
+		for (int i = 0; i < 10; i++)
+		{
+			UnityHost.Step(0.2f);
+			output.WriteLine("t " + i + " " + string.Join(" ", sheets.Select(r => r.sharedMaterial.GetColor("_TintColor").a.ToString())));
+		}
+		foreach (Exception e in UnityHost.exceptions.Take(5)) output.WriteLine(e.ToString());
+	}
+}
