@@ -125,7 +125,7 @@ namespace UnityEngine
 				foreach (MonoBehaviour mb in batch)
 				{
 					mb.startQueued = false;
-					if (!mb.Live || mb.started) continue;
+					if (!mb.Live || mb.started || DestroyDue(mb)) continue;
 					mb.started = true;
 					Send(mb, "Start", null);
 				}
@@ -348,6 +348,15 @@ namespace UnityEngine
 		internal static void QueueDestroy(Object obj, float t)
 		{
 			destroys.Add(new PendingDestroy { obj = obj, due = Time.exactTime + Math.Max(0f, t) });
+		}
+
+		// an object destroyed this frame before its Start never gets it
+		static bool DestroyDue(MonoBehaviour mb)
+		{
+			double now = Time.exactTime + 1e-5;
+			for (Transform t = mb.transform; t != null; t = t.parent)
+				if (destroys.Exists(d => d.due <= now && (d.obj == (Object)t.gameObject || d.obj == (Object)mb))) return true;
+			return false;
 		}
 
 		static void ProcessDestroys()

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using InControl;
 using UnityEngine;
 using Xunit;
 
@@ -7,7 +8,6 @@ using Xunit;
 public static class Arena
 {
 	public static Player player;
-	public static PlayerCamera cam;
 
 	// Registers the play scene with every wave emptied and a sturdy pilot (9 shields, armour 3) on the given level.
 	public static void Setup(int level)
@@ -40,7 +40,6 @@ public static class Arena
 		UnityHost.Step(0.1f);
 		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f);
 		player = GameObject.Find("Player").GetComponent<Player>();
-		cam = PlayerCamera.Instance;
 	}
 
 	public static void Run(float seconds, float dt = 0.1f)
@@ -59,19 +58,30 @@ public static class Arena
 
 	public static GameObject Shot { get { return PlayScene.Prefabs["GidrahBullet"]; } }
 
-	// A child carrying one component.
-	public static GameObject Part<T>(GameObject parent, string name) where T : Component
+	// A projectile prefab with its hit effect.
+	public static GameObject Bullet(string name, string layer, string tag)
 	{
-		GameObject g = PlayScene.Child(parent, name);
-		g.AddComponent<T>();
+		GameObject g = PlayScene.MakeBullet(name, layer, tag);
+		g.GetComponent<Bullet>().hitPrefab = PlayScene.Prefabs["Hit"];
 		return g;
 	}
 
-	// Direct children of the scene object `parent` whose names start with `name`.
-	public static int Clones(string parent, string name)
+	// The pilot's stick (left: fly, right: fire) pushed toward d on the ground plane.
+	public static void Steer(Vector3 d, bool fire = false)
 	{
-		return GameObject.Find(parent).GetComponentsInChildren<Transform>().Count(t => t.parent != null && t.parent.name == parent && t.name.StartsWith(name));
+		d = d.normalized;
+		InputManager.ActiveDevice.SetValue(fire ? InputControlType.RightStickX : InputControlType.LeftStickX, d.x);
+		InputManager.ActiveDevice.SetValue(fire ? InputControlType.RightStickY : InputControlType.LeftStickY, d.z);
 	}
+
+	// A child carrying one component.
+	public static GameObject Part<T>(GameObject parent, string name) where T : Component
+	{
+		return PlayScene.Child(parent, name).AddComponent<T>().gameObject;
+	}
+
+	// Direct children of the scene object `parent` whose names start with `name`.
+	public static int Clones(string parent, string name) { return GameObject.Find(parent).transform.Cast<Transform>().Count(t => t.name.StartsWith(name)); }
 
 	public static Gidrah Foe(string name) { return GameObject.Find("Gidrahs").GetComponentsInChildren<Gidrah>().Single(g => g.name.StartsWith(name)); }
 
@@ -129,7 +139,7 @@ public class BossTests
 		float hurt = ufo.GetHealthFraction();
 		int hp = Arena.player.GetHP();
 		Arena.Run(1f, dt);
-		Assert.True(ufo.GetHealthFraction() > hurt + 0.3f, "healed to " + ufo.GetHealthFraction() + " from " + hurt);
+		Assert.True(ufo.GetHealthFraction() > hurt + 0.3f, "healed to " + ufo.GetHealthFraction());
 		Assert.True(Arena.player.GetHP() < hp);
 		Arena.Run(2f);
 		Assert.Equal(wingmen, Arena.Clones("Gidrahs", "GUFOFighter"));
@@ -141,12 +151,11 @@ public class BossTests
 	static GameObject Warship(bool shield)
 	{
 		GameObject escort = PlayScene.MakeGidrah("GEscort", 10, PlayScene.MakePattern<Pattern>("EscortPattern", null, Arena.Shot));
-		GameObject pat = PlayScene.MakePattern<WarshipPattern>("WarshipPattern", null, PlayScene.MakeBullet("WarshipShot", "gidrahbullet", "bullet"));
+		GameObject pat = PlayScene.MakePattern<WarshipPattern>("WarshipPattern", null, Arena.Bullet("WarshipShot", "gidrahbullet", "bullet"));
 		WarshipPattern wp = pat.GetComponent<WarshipPattern>();
 		wp.isWarship = true; wp.maxSpeed = 6f; wp.turnFactor = 30f; wp.fireInterval = 2f;
 		wp.spawninterval = 3f; wp.commonSpawnPrefab = wp.uncommonSpawnPrefab = wp.rareSpawnPrefab = escort;
-		wp.missilePrefab = PlayScene.MakeBullet("WarshipMissile", "gidrahmissile", "missile");
-		wp.missilePrefab.GetComponent<Bullet>().hitPrefab = wp.bulletPrefab.GetComponent<Bullet>().hitPrefab = PlayScene.Prefabs["Hit"];
+		wp.missilePrefab = Arena.Bullet("WarshipMissile", "gidrahmissile", "missile");
 		wp.hasShield = shield; wp.shieldUpDuration = 3f; wp.shieldDownDuration = 3f;
 		GameObject g = PlayScene.MakeGidrah("GWarship30", 300, pat);
 		g.AddComponent<BossShip>();
@@ -163,9 +172,7 @@ public class BossTests
 		{
 			GameObject gen = Arena.Part<MeshRenderer>(g, "ShieldGenerator" + i);
 			gen.GetComponent<MeshRenderer>().materials = new[] { PlayScene.Mat("Generator"), PlayScene.Mat("GeneratorDamage") };
-			SphereCollider box = gen.AddComponent<SphereCollider>();
-			box.radius = 0.5f;
-			box.isTrigger = true;
+			gen.AddComponent<SphereCollider>().isTrigger = true;
 			WarshipShieldGenerator sg = gen.AddComponent<WarshipShieldGenerator>();
 			sg.left = i == 0; sg.hitPrefab = PlayScene.Prefabs["Hit"]; sg.explodePrefab = PlayScene.Prefabs["Explosion"];
 		}
@@ -184,7 +191,7 @@ public class BossTests
 		Assert.True(ship.transform.position.y < -600f);
 		Arena.Until(() => GameObject.Find("AlertText").GetComponent<TextMesh>().text == "INCOMING WARSHIP", 8f);
 		Assert.InRange(ship.transform.position.y, -250f, -10f);
-		Assert.Same(ship, Arena.cam.GetWarship());
+		Assert.Same(ship, PlayerCamera.Instance.GetWarship());
 		Arena.Until(() => ship.transform.position.y == 0f, 12f);
 		return ship;
 	}
@@ -215,9 +222,8 @@ public class BossTests
 		Arena.Until(() => bubble.enabled, 4f);
 		Assert.False(ship.DealDamage(10, 99));
 		Assert.Equal(1f, ship.GetHealthFraction());
-		GameObject shell = PlayScene.MakeBullet("Shell", "playerbullet", "bullet");
+		GameObject shell = Arena.Bullet("Shell", "playerbullet", "bullet");
 		shell.GetComponent<Bullet>().damage = 400;
-		shell.GetComponent<Bullet>().hitPrefab = PlayScene.Prefabs["Hit"];
 		foreach (string n in new[] { "ShieldGenerator0", "ShieldGenerator1" })
 		{
 			Transform gen = GameObject.Find(n).transform;
@@ -240,13 +246,13 @@ public class BossTests
 	// (DefenceDronePattern) and its smart bomb (BaronSmart with a Shockwave); an EngineDrone child on the ship.
 	static GameObject Baron()
 	{
-		GameObject pat = PlayScene.MakePattern<BaronPattern>("BaronPattern", "baronpattern", PlayScene.MakeBullet("BaronShot", "gidrahbullet", "bullet"));
+		GameObject pat = PlayScene.MakePattern<BaronPattern>("BaronPattern", "baronpattern", Arena.Bullet("BaronShot", "gidrahbullet", "bullet"));
 		Arena.Part<MeshRenderer>(pat, "Invulnerability");
 		BaronPattern bp = pat.GetComponent<BaronPattern>();
 		bp.maxSpeed = 8f; bp.turnFactor = 180f; bp.fireInterval = 1f; bp.standoffRange = 10f; bp.standoffOffsetRadius = 20f;
-		bp.bossWeaponPrefab = PlayScene.MakeBullet("BaronDart", "gidrahbullet", "bullet");
+		bp.bossWeaponPrefab = Arena.Bullet("BaronDart", "gidrahbullet", "bullet");
 		bp.bossWeaponInterval = 0.5f;
-		bp.bulletPrefab.GetComponent<Bullet>().hitPrefab = bp.bossWeaponPrefab.GetComponent<Bullet>().hitPrefab = PlayScene.Prefabs["Hit"];
+		bp.bulletPrefab.GetComponent<Bullet>().bulletDuration = 0.1f;	// short shots: the pilot's shield stays down for the bomb
 		GameObject chaff = PlayScene.MakeEffect("BaronChaff");
 		chaff.tag = "gidrahchaff";
 		chaff.transform.localScale = Vector3.one * 4f;
@@ -270,10 +276,12 @@ public class BossTests
 	[Fact]
 	public void AceChaffsMissilesEvadesBombsStandsOffWithDronesAndEscapes()
 	{
-		Arena.Setup(18);
-		PlayScene.Prefabs["Planetoid"].GetComponent<Planetoid>().speed = 0f;	// the rocks keep to the rim, out of the duel
+		// level 19 (escape below half health, as on 18, where its wave comes): a saucer level, so no filler ship or planetoid
+		// crosses the duel; spawned as a wave enacts it, since a wave's precache leaves an orphan BaronPattern behind
+		Arena.Setup(19);
+		GameObject ace = Baron();
 		Arena.Start();
-		UnityEngine.Object.Instantiate(Baron());	// as level 18's Baron wave enacts it (kept out of the wave: see the report on Planet.Precache)
+		UnityEngine.Object.Instantiate(ace);
 		Arena.Run(0.2f);
 		Gidrah baron = Arena.Foe("Baron");
 		BaronPattern bp = (BaronPattern)baron.GetPattern();
@@ -287,18 +295,22 @@ public class BossTests
 		Arena.Until(() => missile.GetComponent<Bullet>().IsDefused(), 1f);
 		Assert.NotNull(GameObject.Find("BaronChaff(Clone)"));
 
-		// hit: evades behind its shield, then engages again and drops its smart bomb once it closes in
+		// hit: evades behind its shield, then engages again; the pilot closes in, it drops its smart bomb, the blast hurts
 		baron.DealDamage(20, 99);
 		Arena.Until(() => bp.GetMode() == BaronPattern.EVADE, 2f);
 		float hp = baron.GetHealthFraction();
 		Assert.False(baron.DealDamage(20, 99));
 		Assert.Equal(hp, baron.GetHealthFraction());
 		Arena.Until(() => bp.GetMode() == BaronPattern.ENGAGE, 8f);
-		Arena.Until(() => GameObject.Find("BaronSmart(Clone)") != null, 10f);
-		Assert.True(Arena.Distance(baron, Arena.player) < 10f);
 		int php = Arena.player.GetHP();
-		Arena.Run(1.5f);
-		Assert.True(Arena.player.GetHP() <= php - 10);
+		Func<GameObject> bomb = () => GameObject.Find("BaronSmart(Clone)");
+		Arena.Until(() =>
+		{
+			Arena.Steer((bomb() ?? baron.gameObject).transform.position - Arena.player.transform.position);
+			return bomb() && Arena.player.GetHP() <= php - 10;
+		}, 12f);
+		Arena.Steer(Vector3.zero);
+		Assert.Equal(php - 10, Arena.player.GetHP());
 
 		// hit again: evades, then stands off, spins up 20 drones around it and fires darts
 		baron.DealDamage(20, 99);
@@ -307,7 +319,7 @@ public class BossTests
 		Arena.Until(() => Arena.Clones("Bullets", "BaronDart") > 0, 2f);
 		Assert.All(GameObject.Find("Gidrahs").GetComponentsInChildren<Gidrah>().Where(g => g.name.StartsWith("GDrone")), d => Assert.InRange(Arena.Distance(d, baron), 3f, 7f));
 
-		// below its escape fraction (0.5 on level 18): it runs, the drones die one by one, and it leaves the field
+		// below its escape fraction (0.5 past level 10): it runs, the drones die one by one, and it leaves the field
 		baron.DealDamage(60, 99);
 		Arena.Until(() => bp.GetMode() == BaronPattern.ESCAPE, 2f);
 		Arena.Until(() => Arena.Clones("Gidrahs", "GDrone") == 0, 4f);
@@ -324,8 +336,7 @@ public class BossTests
 		Arena.Part<MeshRenderer>(pat, "Invulnerability");
 		SquadPattern sp = pat.GetComponent<SquadPattern>();
 		sp.maxSpeed = 8f; sp.turnFactor = 180f; sp.standoffRange = 10f; sp.standoffOffsetRadius = 20f; sp.fluctuationFrequency = 0.5f; sp.standoffVelocityFactor = 0.5f;
-		sp.bossWeaponPrefab = sp.panicWeaponPrefab = PlayScene.MakeBullet("Dart", "gidrahbullet", "bullet");
-		sp.panicWeaponPrefab.GetComponent<Bullet>().hitPrefab = PlayScene.Prefabs["Hit"];
+		sp.bossWeaponPrefab = sp.panicWeaponPrefab = Arena.Bullet("Dart", "gidrahbullet", "bullet");
 		Gidrah ace = ((GameObject)UnityEngine.Object.Instantiate(PlayScene.MakeGidrah("GSquad", 100, pat))).GetComponent<Gidrah>();
 		Arena.Run(1f);
 		Assert.Equal("BaronSquad", ace.name);

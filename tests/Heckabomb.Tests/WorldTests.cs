@@ -1,25 +1,13 @@
-using System;
 using System.Linq;
-using InControl;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 // J17 asteroids and debris, J18 planet approach and finale, on the play scene (Arena, in BossTests.cs).
 public class WorldTests
 {
-	readonly ITestOutputHelper output;
-	public WorldTests(ITestOutputHelper o) { output = o; UnityHost.Reset(); }
-
-	static Color Tint(Renderer r) { return r.sharedMaterial.GetColor("_TintColor"); }
+	public WorldTests() { UnityHost.Reset(); }
 
 	static T[] Under<T>(string parent) where T : Component { return GameObject.Find(parent).GetComponentsInChildren<T>(); }
-
-	static void Stick(InputControlType x, InputControlType y, Vector3 d)
-	{
-		InputManager.ActiveDevice.SetValue(x, d.x);
-		InputManager.ActiveDevice.SetValue(y, d.z);
-	}
 
 	[Fact]
 	public void AsteroidLevelRocksDriftBreakUnderFireIntoSmallerOnesAndDropSalvage()
@@ -33,7 +21,7 @@ public class WorldTests
 		Assert.Equal("60_4(Clone)", pool.GetChild(59).name);
 		Assert.All(pool.Cast<Transform>(), r => Assert.NotNull(r.GetComponent<TumbleRandomly>()));
 		Assert.Null(pool.GetChild(0).GetComponent<EvasiveBackgroundoid>());
-		Assert.Equal(new Color(0.125f, 0.125f, 1f), Tint(pool.GetChild(0).GetComponentInChildren<MeshRenderer>()));
+		Assert.Equal(new Color(0.125f, 0.125f, 1f), pool.GetChild(0).GetComponentInChildren<MeshRenderer>().sharedMaterial.GetColor("_TintColor"));
 
 		// the wave's rock enters upstream and drifts along the field
 		Arena.Until(() => Under<Asteroid>("Asteroids").Length > 0, 1f);
@@ -49,13 +37,12 @@ public class WorldTests
 		for (float t = 0; t < 12f && rock; t += 0.1f)
 		{
 			at = rock.transform.position;
-			Vector3 d = (at - p.position).normalized;
-			Stick(InputControlType.LeftStickX, InputControlType.LeftStickY, d);
-			Stick(InputControlType.RightStickX, InputControlType.RightStickY, d);
+			Arena.Steer(at - p.position);
+			Arena.Steer(at - p.position, true);
 			UnityHost.Step(0.1f);
 		}
-		Stick(InputControlType.RightStickX, InputControlType.RightStickY, Vector3.zero);
-		Stick(InputControlType.LeftStickX, InputControlType.LeftStickY, Vector3.zero);
+		Arena.Steer(Vector3.zero);
+		Arena.Steer(Vector3.zero, true);
 		Assert.False(rock);
 		Assert.Equal(1, Arena.player.GetAsteroids());
 		Assert.Equal(40, Arena.player.GetScore());
@@ -85,10 +72,15 @@ public class WorldTests
 	public void PlanetLevelKeepsTwentyPlanetoidsAndFarRocksSlideOutOfTheCamerasWay()
 	{
 		Arena.Setup(2);
+		PlayScene.Extras.Add(() => new GameObject("AsteroidField").AddComponent<AsteroidField>().prefabs = new[] { Resources.Load("Asteroid Assets/Asteroids Set 1/7/7_4") as GameObject });
 		Arena.Start();
 		Transform pool = GameObject.Find("AsteroidPool").transform;
 		Assert.Equal("1_3(Clone)", pool.GetChild(0).name);
 		Assert.All(pool.Cast<Transform>(), r => Assert.NotNull(r.GetComponent<EvasiveBackgroundoid>()));
+		// the distant field: a tumbling ring of 90 rocks 800 to 1800 out
+		Transform field = GameObject.Find("AsteroidField").transform;
+		Assert.Equal(90, field.childCount);
+		Assert.All(field.Cast<Transform>(), r => { Assert.InRange(new Vector3(r.localPosition.x, 0, r.localPosition.z).magnitude, 800f, 1800f); Assert.NotNull(r.GetComponent<TumbleRandomly>()); });
 		Arena.Until(() => Under<Planetoid>("Asteroids").Length == 20, 7f);
 		Arena.Run(1f);
 		Planetoid[] rocks = Under<Planetoid>("Asteroids");
@@ -104,7 +96,7 @@ public class WorldTests
 		Transform far = pool.GetChild(0);
 		far.position = cam.position + new Vector3(5, -5, 0);
 		Arena.Run(1f);
-		Assert.True(Vector3.Distance(far.position, cam.position) > 35f, "at " + Vector3.Distance(far.position, cam.position));
+		Assert.True(Vector3.Distance(far.position, cam.position) > 35f);
 		Assert.Empty(UnityHost.exceptions);
 	}
 
@@ -121,9 +113,8 @@ public class WorldTests
 		g.tag = "penetrator";
 		g.AddComponent<MeshRenderer>();
 		g.AddComponent<SphereCollider>().radius = 0.5f;
-		Rigidbody body = g.AddComponent<Rigidbody>();
-		body.useGravity = false;
-		body.mass = 500f;
+		g.AddComponent<Rigidbody>().useGravity = false;
+		g.GetComponent<Rigidbody>().mass = 500f;
 		g.AddComponent<Penetrator>().smartPrefab = smart.transform;
 		return g;
 	}
@@ -232,7 +223,7 @@ public class WorldTests
 	[Fact]
 	public void PlanetClosesInUnderItsMarkersThenTheHeckaBombFracturesItWithItsOuterMaterial()
 	{
-		Arena.Setup(6);
+		Arena.Setup(6);	// planets.xml's third planet: a cloudy one
 		GameObject marker = UnityHost.CreatePrefab("TrajectoryMarker");
 		marker.AddComponent<MeshRenderer>();
 		marker.AddComponent<Trajectory>();
@@ -249,48 +240,68 @@ public class WorldTests
 			fence.AddComponent<TrajectoryLine>();
 			GameObject.Find("Halo").AddComponent<PlanetaryHalo>();
 			Arena.Part<DeadWorld>(new GameObject("DeadWorldPivot"), "DeadWorld");
+			GameObject.Find("Sun_Yellow").AddComponent<ParticleSystem>().gameObject.AddComponent<Sun>();
 			GameObject.Find("Planet").GetComponent<Planet>().fracturingPrefab = fracture.transform;
 		});
 		Arena.Start();
 		Transform planet = GameObject.Find("Planet").transform;
 		Renderer surface = planet.GetComponent<Renderer>();
 		Transform halo = GameObject.Find("Halo").transform;
-		Transform edgesNode = GameObject.Find("TrajectoryEdges").transform;
-		Assert.Null(GameObject.Find("DeadWorldPivot"));
-		Assert.Equal(3, surface.materials.Length);
+		Transform edges = GameObject.Find("TrajectoryEdges").transform;
+		Assert.Null(GameObject.Find("DeadWorldPivot"));	// only level 1 keeps the dead world
 		Assert.StartsWith("CloudLayer", surface.materials[2].name);
-		int markers = edgesNode.childCount;
-		output.WriteLine("markers " + markers + " ys " + string.Join(",", edgesNode.Cast<Transform>().Select(t => t.position.y)));
+		Assert.Equal(19, edges.childCount);	// altitude markers every 25, 50 then 100 down to 500 above the planet
+		Assert.True(GameObject.Find("PlayfieldEdgePivot"));
+
+		// the approach: the planet rises at its closing speed, spins, its clouds drift; the halo faces the camera
 		float y = planet.position.y;
 		float seed = surface.materials[2].GetFloat("_Seed");
 		Quaternion spin = planet.localRotation;
+		Vector2 sun = GameObject.Find("Sun_Yellow").GetComponent<Renderer>().material.mainTextureOffset;
 		Arena.Run(2f);
-		output.WriteLine("planet " + y + " -> " + planet.position.y + " seed " + seed + " -> " + surface.materials[2].GetFloat("_Seed") + " spin " + spin.eulerAngles + " -> " + planet.localRotation.eulerAngles);
-		output.WriteLine("halo " + halo.forward + " to cam " + (Camera.main.transform.position - halo.position).normalized);
+		Assert.InRange(planet.position.y - y, 20f, 24f);
+		Assert.True(surface.materials[2].GetFloat("_Seed") > seed + 0.008f);
+		Assert.NotEqual(spin, planet.localRotation);
+		Assert.NotEqual(sun, GameObject.Find("Sun_Yellow").GetComponent<Renderer>().material.mainTextureOffset);
+		Assert.True(Vector3.Dot(halo.forward, (Camera.main.transform.position - halo.position).normalized) > 0.999f);
 
-		Arena.Approach(1000f);
+		// in range: the markers it has passed are gone; the HeckaBomb faces the pan, then the planet shatters
+		Arena.Approach(1090f);
 		Arena.Run(0.5f);
-		output.WriteLine("markers " + edgesNode.childCount + " planet " + planet.position.y + " phase " + Phases.phase);
-		Arena.Until(() => Phases.phase == Phases.PHASE_END_PAN, 8f);
+		Assert.Equal(Phases.PHASE_END_PREP, Phases.phase);
+		Assert.InRange(edges.childCount, 1, 18);
+		Assert.All(edges.Cast<Transform>(), m => Assert.True(m.position.y > planet.position.y));
+		Arena.Until(() => Phases.phase == Phases.PHASE_END_PAN, 6f);
 		Arena.Run(0.5f);
-		output.WriteLine("bomb " + GameObject.Find("HeckaBomb(Clone)"));
-		Arena.Until(() => Phases.phase == Phases.PHASE_END_DISTANCE, 4f);
+		Assert.NotNull(GameObject.Find("HeckaBomb(Clone)"));
+		Arena.Until(() => Phases.phase == Phases.PHASE_END_DISTANCE, 3f);
 		Arena.Run(0.2f);
-		output.WriteLine("bomb " + GameObject.Find("HeckaBomb(Clone)") + " planet at " + planet.position);
+		Assert.Null(GameObject.Find("HeckaBomb(Clone)"));
+		Assert.Equal(Phases.PHASE_END_DISTANCE_Planet_position, planet.position);
 		Arena.Until(() => Phases.phase == Phases.PHASE_END_EXPLODE, 3f);
 		Arena.Run(0.3f);
 		GameObject frak = GameObject.Find("PlanetFracture(Clone)");
-		output.WriteLine("frak " + frak + " exploded " + Phases.exploded + " planet on " + surface.enabled + " shafts " + Camera.main.GetComponent<SunShafts>().sunTransform);
-		if (frak) foreach (Transform c in frak.transform) output.WriteLine(" chunk " + c.position + " mat " + c.GetComponent<Renderer>().sharedMaterial.name + " same " + (c.GetComponent<Renderer>().sharedMaterial == surface.materials[0]) + " inner " + c.GetComponent<Renderer>().materials[1].name);
-		Vector3 hs = halo.localScale;
+		Assert.True(Phases.exploded);
+		Assert.False(surface.enabled);
+		Assert.NotNull(GameObject.Find("PlanetExplosion(Clone)"));
+		Assert.Same(frak.transform, Camera.main.GetComponent<SunShafts>().sunTransform);
+		float[] spread = frak.transform.Cast<Transform>().Select(c => Vector3.Distance(c.position, frak.transform.position)).ToArray();
+		Assert.All(frak.transform.Cast<Transform>(), c =>
+		{
+			Assert.Same(surface.materials[0], c.GetComponent<Renderer>().sharedMaterial);
+			Assert.StartsWith("Inner", c.GetComponent<Renderer>().materials[1].name);
+		});
+		// the chunks fly apart; the halo swells and fades
+		float haloScale = halo.localScale.x;
 		Arena.Run(1f);
-		output.WriteLine("halo " + hs + " -> " + halo.localScale + " a " + halo.GetComponent<Renderer>().sharedMaterial.GetColor("_TintColor"));
-		if (frak) foreach (Transform c in frak.transform) output.WriteLine(" chunk " + c.position);
-		foreach (Exception e in UnityHost.exceptions.Take(5)) output.WriteLine(e.ToString());
+		Assert.All(frak.transform.Cast<Transform>().Select((c, i) => Vector3.Distance(c.position, frak.transform.position) - spread[i]), d => Assert.True(d > 1f));
+		Assert.True(halo.localScale.x > haloScale + 5f);
+		Assert.True(halo.GetComponent<Renderer>().sharedMaterial.GetColor("_TintColor").a < 0.9f);
+		Assert.Empty(UnityHost.exceptions);
 	}
 
 	[Fact]
-	public void FogGathersAndFlashesInTheSaucerLevelThenClearsAfterPlay()
+	public void SaucerLevelFogGathersAndFlashesWithLightningThenClearsAfterPlay()
 	{
 		Arena.Setup(9);
 		PlayScene.Extras.Add(() =>
@@ -303,20 +314,16 @@ public class WorldTests
 		Arena.Start();
 		GameObject fog = GameObject.Find("Fog");
 		Assert.Equal("effect", fog.tag);
-		Renderer[] sheets = fog.GetComponentsInChildren<FogElement>().Select(f => f.GetComponent<Renderer>()).ToArray();
-		for (int i = 0; i < 30; i++)
-		{
-			UnityHost.Step(0.1f);
-			output.WriteLine("t " + i + " " + string.Join(" ", sheets.Select(r => r.sharedMaterial.GetColor("_TintColor").ToString())));
-		}
+		Material[] sheets = fog.GetComponentsInChildren<FogElement>().Select(f => f.GetComponent<Renderer>().sharedMaterial).ToArray();
+		// thick while the planet is far (the saucer level's 0.13, thinning as it nears); lightning while it is below 750
+		Assert.All(sheets, m => Assert.Equal(0.13f * 1600f / 1700f, m.GetColor("_TintColor").a, 2));
+		Arena.Until(() => sheets.Any(m => m.GetColor("_TintColor").r > 0.9f), 3f);
+		Assert.Null(GameObject.Find("LightningFlasher"));
 		Arena.Approach(1110f);
 		Arena.Run(0.3f);
-		output.WriteLine("phase " + Phases.phase);
-		for (int i = 0; i < 10; i++)
-		{
-			UnityHost.Step(0.2f);
-			output.WriteLine("t " + i + " " + string.Join(" ", sheets.Select(r => r.sharedMaterial.GetColor("_TintColor").a.ToString())));
-		}
-		foreach (Exception e in UnityHost.exceptions.Take(5)) output.WriteLine(e.ToString());
+		Assert.Equal(Phases.PHASE_END_SWEEP, Phases.phase);
+		Arena.Run(2f);
+		Assert.All(sheets, m => Assert.Equal(0f, m.GetColor("_TintColor").a));
+		Assert.Empty(UnityHost.exceptions);
 	}
 }

@@ -128,7 +128,7 @@ public class Planet : MonoBehaviour {
 		} else if (cloudLayer) {
 			transform.localRotation *= Quaternion.Euler(0, 4.0f * Time.fixedDeltaTime, 0);
 			float seed = myRenderer.materials[2].GetFloat("_Seed");
-			seed = vec2.x + 0.005f * Time.deltaTime;
+			seed += 0.005f * Time.deltaTime;
 			myRenderer.materials[2].SetFloat("_Seed", seed);
 		
 		} else {
