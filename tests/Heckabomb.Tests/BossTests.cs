@@ -17,14 +17,6 @@ public static class Arena
 		PlayScene.Register();
 		foreach (string k in PlayScene.Prefabs.Keys.Where(k => k.StartsWith("Waves/")).ToArray())
 			UnityHost.RegisterPrefab(k, PlayScene.MakeWave(k.Substring(6)));
-		Planetoid rock = PlayScene.Prefabs["Planetoid"].GetComponent<Planetoid>();
-		if (!rock.explodePrefab)
-		{
-			rock.splashPrefab = rock.explodePrefab = PlayScene.Prefabs["Explosion"].transform;
-			rock.salvagePrefab = PlayScene.Prefabs["Cash"].transform;
-		}
-		foreach (GameObject b in PlayScene.Prefabs.Values)
-			if (b.GetComponent<Bullet>() && !b.GetComponent<Bullet>().hitPrefab) b.GetComponent<Bullet>().hitPrefab = PlayScene.Prefabs["Hit"];
 		PlayScene.SetCampaignPrefs(level);
 		PlayerPrefs.SetInt("current_shields", 9);
 		PlayerPrefs.SetInt("current_armor", 3);
@@ -57,14 +49,6 @@ public static class Arena
 	public static void Approach(float dy) { GameObject.Find("Planet").transform.position += Vector3.up * dy; }
 
 	public static GameObject Shot { get { return PlayScene.Prefabs["GidrahBullet"]; } }
-
-	// A projectile prefab with its hit effect.
-	public static GameObject Bullet(string name, string layer, string tag)
-	{
-		GameObject g = PlayScene.MakeBullet(name, layer, tag);
-		g.GetComponent<Bullet>().hitPrefab = PlayScene.Prefabs["Hit"];
-		return g;
-	}
 
 	// The pilot's stick (left: fly, right: fire) pushed toward d on the ground plane.
 	public static void Steer(Vector3 d, bool fire = false)
@@ -151,11 +135,11 @@ public class BossTests
 	static GameObject Warship(bool shield)
 	{
 		GameObject escort = PlayScene.MakeGidrah("GEscort", 10, PlayScene.MakePattern<Pattern>("EscortPattern", null, Arena.Shot));
-		GameObject pat = PlayScene.MakePattern<WarshipPattern>("WarshipPattern", null, Arena.Bullet("WarshipShot", "gidrahbullet", "bullet"));
+		GameObject pat = PlayScene.MakePattern<WarshipPattern>("WarshipPattern", null, PlayScene.MakeBullet("WarshipShot", "gidrahbullet", "bullet"));
 		WarshipPattern wp = pat.GetComponent<WarshipPattern>();
 		wp.isWarship = true; wp.maxSpeed = 6f; wp.turnFactor = 30f; wp.fireInterval = 2f;
 		wp.spawninterval = 3f; wp.commonSpawnPrefab = wp.uncommonSpawnPrefab = wp.rareSpawnPrefab = escort;
-		wp.missilePrefab = Arena.Bullet("WarshipMissile", "gidrahmissile", "missile");
+		wp.missilePrefab = PlayScene.MakeBullet("WarshipMissile", "gidrahmissile", "missile");
 		wp.hasShield = shield; wp.shieldUpDuration = 3f; wp.shieldDownDuration = 3f;
 		GameObject g = PlayScene.MakeGidrah("GWarship30", 300, pat);
 		g.AddComponent<BossShip>();
@@ -222,7 +206,7 @@ public class BossTests
 		Arena.Until(() => bubble.enabled, 4f);
 		Assert.False(ship.DealDamage(10, 99));
 		Assert.Equal(1f, ship.GetHealthFraction());
-		GameObject shell = Arena.Bullet("Shell", "playerbullet", "bullet");
+		GameObject shell = PlayScene.MakeBullet("Shell", "playerbullet", "bullet");
 		shell.GetComponent<Bullet>().damage = 400;
 		foreach (string n in new[] { "ShieldGenerator0", "ShieldGenerator1" })
 		{
@@ -246,11 +230,11 @@ public class BossTests
 	// (DefenceDronePattern) and its smart bomb (BaronSmart with a Shockwave); an EngineDrone child on the ship.
 	static GameObject Baron()
 	{
-		GameObject pat = PlayScene.MakePattern<BaronPattern>("BaronPattern", "baronpattern", Arena.Bullet("BaronShot", "gidrahbullet", "bullet"));
+		GameObject pat = PlayScene.MakePattern<BaronPattern>("BaronPattern", "baronpattern", PlayScene.MakeBullet("BaronShot", "gidrahbullet", "bullet"));
 		Arena.Part<MeshRenderer>(pat, "Invulnerability");
 		BaronPattern bp = pat.GetComponent<BaronPattern>();
 		bp.maxSpeed = 8f; bp.turnFactor = 180f; bp.fireInterval = 1f; bp.standoffRange = 10f; bp.standoffOffsetRadius = 20f;
-		bp.bossWeaponPrefab = Arena.Bullet("BaronDart", "gidrahbullet", "bullet");
+		bp.bossWeaponPrefab = PlayScene.MakeBullet("BaronDart", "gidrahbullet", "bullet");
 		bp.bossWeaponInterval = 0.5f;
 		bp.bulletPrefab.GetComponent<Bullet>().bulletDuration = 0.1f;	// short shots: the pilot's shield stays down for the bomb
 		GameObject chaff = PlayScene.MakeEffect("BaronChaff");
@@ -276,12 +260,11 @@ public class BossTests
 	[Fact]
 	public void AceChaffsMissilesEvadesBombsStandsOffWithDronesAndEscapes()
 	{
-		// level 19 (escape below half health, as on 18, where its wave comes): a saucer level, so no filler ship or planetoid
-		// crosses the duel; spawned as a wave enacts it, since a wave's precache leaves an orphan BaronPattern behind
-		Arena.Setup(19);
-		GameObject ace = Baron();
+		// level 18's Baron wave (range 550, 451 past the first) brings the ace; it escapes below half health past level 10
+		Arena.Setup(18);
+		Arena.Wave("Baron", Baron());
 		Arena.Start();
-		UnityEngine.Object.Instantiate(ace);
+		Arena.Approach(460f);
 		Arena.Run(0.2f);
 		Gidrah baron = Arena.Foe("Baron");
 		BaronPattern bp = (BaronPattern)baron.GetPattern();
@@ -307,6 +290,7 @@ public class BossTests
 		Arena.Until(() =>
 		{
 			Arena.Steer((bomb() ?? baron.gameObject).transform.position - Arena.player.transform.position);
+			if (!bomb()) php = Arena.player.GetHP();	// a shot taken on the way in is not the bomb's
 			return bomb() && Arena.player.GetHP() <= php - 10;
 		}, 12f);
 		Arena.Steer(Vector3.zero);
@@ -336,7 +320,7 @@ public class BossTests
 		Arena.Part<MeshRenderer>(pat, "Invulnerability");
 		SquadPattern sp = pat.GetComponent<SquadPattern>();
 		sp.maxSpeed = 8f; sp.turnFactor = 180f; sp.standoffRange = 10f; sp.standoffOffsetRadius = 20f; sp.fluctuationFrequency = 0.5f; sp.standoffVelocityFactor = 0.5f;
-		sp.bossWeaponPrefab = sp.panicWeaponPrefab = Arena.Bullet("Dart", "gidrahbullet", "bullet");
+		sp.bossWeaponPrefab = sp.panicWeaponPrefab = PlayScene.MakeBullet("Dart", "gidrahbullet", "bullet");
 		Gidrah ace = ((GameObject)UnityEngine.Object.Instantiate(PlayScene.MakeGidrah("GSquad", 100, pat))).GetComponent<Gidrah>();
 		Arena.Run(1f);
 		Assert.Equal("BaronSquad", ace.name);

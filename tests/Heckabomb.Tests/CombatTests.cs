@@ -4,12 +4,10 @@ using InControl;
 using UnityEngine;
 using Xunit;
 
-// The fight on the play scene: a campaign level launched as the title does, its waves emptied so only a test's foes fly,
-// plus the HUD and weapon objects of the scene that PlayScene leaves out.
+// The fight on the play scene: a campaign level launched as the title does, its waves emptied so only a test's foes fly.
 public static class Fight
 {
 	public static Player player;
-	static GameObject satelliteShot;
 
 	public static InputDevice Pad { get { return InputManager.ActiveDevice; } }
 
@@ -19,67 +17,14 @@ public static class Fight
 		PauseMode.paused = false;
 		Phases.phase = 0;
 		Time.timeScale = 1f;
-		SalvageTargetUI.mode = SalvageTargetUI.MODE_IDLE;
 		PlayScene.Register();
 		foreach (string k in PlayScene.Prefabs.Keys.Where(k => k.StartsWith("Waves/")).ToArray())
 			UnityHost.RegisterPrefab(k, PlayScene.MakeWave(k.Substring(6)));
-		foreach (GameObject g in PlayScene.Prefabs.Values)
-		{
-			Bullet b = g.GetComponent<Bullet>();
-			if (b && !b.hitPrefab) b.hitPrefab = PlayScene.Prefabs["Hit"];
-		}
-		satelliteShot = PlayScene.MakeBullet("SatelliteShot", "playerbullet", "bullet");
-		satelliteShot.GetComponent<Bullet>().reversed = true;
-		satelliteShot.GetComponent<Bullet>().playerSecondary = true;
-		satelliteShot.GetComponent<Bullet>().baseFireTime = 0.1f;
-		PlayScene.Extras.Add(Hud);
 		PlayScene.SetCampaignPrefs(level);
 		if (prefs != null) prefs();
 		UnityHost.LoadScene("loadplay");
 		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f, 0.1f);
 		player = GameObject.Find("Player").GetComponent<Player>();
-	}
-
-	// the scene's HUD widgets and weapon sounds that PlayScene does not build
-	static void Hud()
-	{
-		GameObject bonus = new GameObject("BonusUI");
-		bonus.AddComponent<AudioSource>();
-		GameObject scaler = PlayScene.Child(bonus, "SMUIScaler");
-		PlayScene.Text(scaler, "SMLarge");
-		PlayScene.Text(scaler, "SMSmall");
-		PlayScene.Child(bonus, "SMUIShade").AddComponent<MeshRenderer>();
-		PlayScene.Child(bonus, "SMParticles").AddComponent<ParticleSystem>();
-		bonus.AddComponent<BonusUI>();
-		GameObject salvage = new GameObject("SalvageTarget");
-		PlayScene.Text(salvage, "SalvageTargetText");
-		salvage.AddComponent<SalvageTargetUI>();
-		GameObject meter = new GameObject("TurboMeter");
-		meter.AddComponent<LineRenderer>();
-		meter.AddComponent<TurboMeter>();
-		new GameObject("TurboTrail").AddComponent<MeshRenderer>().gameObject.AddComponent<TurboTrail>();
-		GameObject radar = new GameObject("PlayerRadar");
-		PlayScene.Child(radar, "RadarPointer").AddComponent<MeshRenderer>();
-		radar.AddComponent<PlayerRadar>();
-		new GameObject("Ring").AddComponent<Ring>();
-		new GameObject("SerpentineAudio").AddComponent<AudioSource>().gameObject.AddComponent<SerpentineAudio>();
-		new GameObject("RampageAudio").AddComponent<AudioSource>().gameObject.AddComponent<RampageAudio>();
-		GameObject hub = new GameObject("OrbiterHub");
-		for (int i = 0; i < 2; i++)
-		{
-			GameObject arm = PlayScene.Child(hub, "Orbiter" + i);
-			GameObject sat = PlayScene.Child(arm, "Satellite");
-			sat.tag = "satellite";
-			sat.AddComponent<SphereCollider>().enabled = false;
-			sat.AddComponent<TrailRenderer>();
-			Orbiter o = arm.AddComponent<Orbiter>();
-			o.startAngle = new[] { 180f * i, 180f * i };
-			o.minimumUpgrade = 0;
-			o.speed = 0.5f;
-			o.bulletPrefab = satelliteShot;
-		}
-		hub.transform.localScale = Vector3.one * 3f;
-		hub.AddComponent<OrbiterHub>().hitPrefab = PlayScene.Prefabs["Hit"];
 	}
 
 	public static void Run(float seconds, float dt = 0.05f)
@@ -108,20 +53,9 @@ public static class Fight
 		return g;
 	}
 
-	// an enemy shot that strikes the ship: solid (not a trigger), so Player.OnCollisionEnter takes it
-	public static GameObject EnemyShot()
-	{
-		GameObject g = PlayScene.MakeBullet("GidrahShot", "gidrahbullet", "bullet");
-		g.GetComponent<Collider>().isTrigger = false;
-		Bullet b = g.GetComponent<Bullet>();
-		b.hitPrefab = PlayScene.Prefabs["Hit"];
-		b.bulletDuration = 4f;
-		return g;
-	}
-
 	public static Bullet Shot(Vector3 from, Vector3 to, int damage, int pen)
 	{
-		Bullet b = ((GameObject)UnityEngine.Object.Instantiate(EnemyShot(), from, Quaternion.identity)).GetComponent<Bullet>();
+		Bullet b = ((GameObject)UnityEngine.Object.Instantiate(PlayScene.Prefabs["GidrahBullet"], from, Quaternion.identity)).GetComponent<Bullet>();
 		b.damage = damage;
 		b.armorPenetration = pen;
 		b.Fire(to.x - from.x, to.z - from.z);
@@ -350,6 +284,7 @@ public class CombatTests
 			PlayerPrefs.SetString("current_secondary", weapon);
 			PlayerPrefs.SetInt("current_satellites_upgrade", 1);
 			Arm();
+			PlayScene.Extras.Add(() => new GameObject("SerpentineAudio").AddComponent<AudioSource>().gameObject.AddComponent<SerpentineAudio>());
 		});
 		Player p = Fight.player;
 		Assert.Equal(weapon == "satellites", GameObject.Find("OrbiterHub") != null);

@@ -20,7 +20,7 @@ public class EnemyTests
 
 	static GameObject Pattern<T>(string tag, float speed = 8f) where T : Pattern
 	{
-		GameObject g = PlayScene.MakePattern<T>(typeof(T).Name, tag, Fight.EnemyShot());
+		GameObject g = PlayScene.MakePattern<T>(typeof(T).Name, tag, PlayScene.Prefabs["GidrahBullet"]);
 		Pattern p = g.GetComponent<Pattern>();
 		p.maxSpeed = speed; p.turnFactor = 180f; p.fireInterval = 1f;
 		return g;
@@ -157,7 +157,7 @@ public class EnemyTests
 		Gidrah foe = g.GetComponent<Gidrah>();
 		UnityHost.Step(0.05f);
 		Assert.InRange(g.transform.position.magnitude, 49f, 51f); // runs in from radius 50
-		Fight.Until(() => p.GetHP() < 30, 6f); // its shots reach the ship
+		Fight.Until(() => p.GetHP() < 30, 10f); // its shots (2 s of flight) reach the ship as it closes in
 		for (int i = 0; i < 200 && foe; i++)
 		{
 			Vector3 d = (g.transform.position - p.transform.position).normalized;
@@ -274,7 +274,7 @@ public class EnemyTests
 	// a gidrah whose death is staged: a damage node (flare) with a mesh, a blast, and a drop
 	static Gidrah Doomed(Vector3 at, bool spin)
 	{
-		GameObject pat = PlayScene.MakePattern<Pattern>("HoldPattern", null, Fight.EnemyShot());
+		GameObject pat = PlayScene.MakePattern<Pattern>("HoldPattern", null, PlayScene.Prefabs["GidrahBullet"]);
 		pat.GetComponent<Pattern>().maxSpeed = 0f;
 		GameObject ship = PlayScene.MakeGidrah("GDoomed", 50, pat);
 		GameObject hull = PlayScene.Child(ship, "Hull");

@@ -23,7 +23,6 @@ public class ModeTests
 		GameObject ace = Ace(), doll = Doll(), shot = StagedShot();
 		PlayScene.Extras.Add(() =>
 		{
-			GameObject.Find("Player").GetComponent<Player>().collectEffect = PlayScene.Prefabs["Hit"];
 			new GameObject("Survival").AddComponent<SurvivalMode>().waves = survivalWaves;	// as the test leaves them
 			DuelMode duel = new GameObject("Duel").AddComponent<DuelMode>();
 			duel.acePrefab = ace;

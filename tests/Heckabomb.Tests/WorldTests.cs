@@ -241,6 +241,7 @@ public class WorldTests
 			GameObject.Find("Halo").AddComponent<PlanetaryHalo>();
 			Arena.Part<DeadWorld>(new GameObject("DeadWorldPivot"), "DeadWorld");
 			GameObject.Find("Sun_Yellow").AddComponent<ParticleSystem>().gameObject.AddComponent<Sun>();
+			Arena.Part<Nebula>(GameObject.Find("Skybox Camera"), "Nebula").GetComponent<Nebula>().turn = 5f;
 			GameObject.Find("Planet").GetComponent<Planet>().fracturingPrefab = fracture.transform;
 		});
 		Arena.Start();
@@ -258,12 +259,15 @@ public class WorldTests
 		float seed = surface.materials[2].GetFloat("_Seed");
 		Quaternion spin = planet.localRotation;
 		Vector2 sun = GameObject.Find("Sun_Yellow").GetComponent<Renderer>().material.mainTextureOffset;
+		Transform nebula = GameObject.Find("Skybox Camera/Nebula").transform;
+		float turn = nebula.localEulerAngles.z;
 		Arena.Run(2f);
 		Assert.InRange(planet.position.y - y, 20f, 24f);
 		Assert.True(surface.materials[2].GetFloat("_Seed") > seed + 0.008f);
 		Assert.NotEqual(spin, planet.localRotation);
 		Assert.NotEqual(sun, GameObject.Find("Sun_Yellow").GetComponent<Renderer>().material.mainTextureOffset);
 		Assert.True(Vector3.Dot(halo.forward, (Camera.main.transform.position - halo.position).normalized) > 0.999f);
+		Assert.InRange(nebula.localEulerAngles.z - turn, 9.5f, 10.5f);	// the nebula turns slowly
 
 		// in range: the markers it has passed are gone; the HeckaBomb faces the pan, then the planet shatters
 		Arena.Approach(1090f);

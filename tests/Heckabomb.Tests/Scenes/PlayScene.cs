@@ -44,6 +44,7 @@ public static class PlayScene
 	{
 		Extras.Clear();
 		Prefabs.Clear();
+		SalvageTargetUI.mode = SalvageTargetUI.MODE_IDLE;	// a static the last game may have left mid-banner
 		MakePrefabs();
 		UnityHost.RegisterScene(Name, Build);
 		UnityHost.RegisterScene("loadplay", () => UnityHost.LoadScene(Name));
@@ -90,6 +91,7 @@ public static class PlayScene
 		BuildBackdrop();
 		BuildHud();
 		BuildPanes();
+		BuildWidgets();
 		foreach (Action a in Extras) a();
 	}
 
@@ -231,6 +233,47 @@ public static class PlayScene
 		new GameObject("Shade").AddComponent<MeshRenderer>();
 	}
 
+	// The HUD widgets and weapon objects: bonus and salvage-target banners, turbo meter and trail, radar, ring, rampage sound,
+	// and the satellites' OrbiterHub (Player destroys it unless "satellites" is the secondary). No SerpentineAudio: its Start
+	// destroys it outside serpentine runs, and its Update throws that frame (as in Unity); tests that need it add it.
+	static void BuildWidgets()
+	{
+		GameObject bonus = new GameObject("BonusUI");
+		bonus.AddComponent<AudioSource>();
+		GameObject scaler = Child(bonus, "SMUIScaler");
+		Text(scaler, "SMLarge");
+		Text(scaler, "SMSmall");
+		Child(bonus, "SMUIShade").AddComponent<MeshRenderer>();
+		Child(bonus, "SMParticles").AddComponent<ParticleSystem>();
+		bonus.AddComponent<BonusUI>();
+		GameObject salvage = new GameObject("SalvageTarget");
+		Text(salvage, "SalvageTargetText");
+		salvage.AddComponent<SalvageTargetUI>();
+		new GameObject("TurboMeter").AddComponent<LineRenderer>().gameObject.AddComponent<TurboMeter>();
+		new GameObject("TurboTrail").AddComponent<MeshRenderer>().gameObject.AddComponent<TurboTrail>();
+		GameObject radar = new GameObject("PlayerRadar");
+		Child(radar, "RadarPointer").AddComponent<MeshRenderer>();
+		radar.AddComponent<PlayerRadar>();
+		new GameObject("Ring").AddComponent<Ring>();
+		new GameObject("RampageAudio").AddComponent<AudioSource>().gameObject.AddComponent<RampageAudio>();
+		GameObject hub = new GameObject("OrbiterHub");
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject arm = Child(hub, "Orbiter" + i);
+			GameObject sat = Child(arm, "Satellite");
+			sat.tag = "satellite";
+			sat.AddComponent<SphereCollider>().enabled = false;
+			sat.AddComponent<TrailRenderer>();
+			Orbiter o = arm.AddComponent<Orbiter>();
+			o.startAngle = new[] { 180f * i, 180f * i };
+			o.minimumUpgrade = 0;
+			o.speed = 0.5f;
+			o.bulletPrefab = Prefabs["SatelliteShot"];
+		}
+		hub.transform.localScale = Vector3.one * 3f;
+		hub.AddComponent<OrbiterHub>().hitPrefab = Prefabs["Hit"];
+	}
+
 	// The panes: pause (with its resume/quit icons), continue (prompts and continue/game-over icons), the Flyer card, FinalScores.
 	static void BuildPanes()
 	{
@@ -264,13 +307,15 @@ public static class PlayScene
 	{
 		foreach (string n in new[] { "SpawnIn", "CollisionEffect", "PlayerDeath", "HeckaBomb", "SmartBomb", "PlanetExplosion", "Explosion", "Hit", "Collect" })
 			Prefabs[n] = MakeEffect(n);
-		GameObject enemyShot = MakeBullet("GidrahBullet", "gidrahbullet", "bullet");
+		GameObject enemyShot = MakeBullet("GidrahBullet", "gidrahbullet", "bullet");	// solid: Player takes shots in OnCollisionEnter only
 		Prefabs["GidrahBullet"] = enemyShot;
 		GameObject shot = MakeBullet("PlayerBullet", "playerbullet", "bullet");
 		Bullet b = shot.GetComponent<Bullet>();
 		b.baseFireTime = 0.2f; b.damage = 2; b.upgradedDamage = 3; b.playerPrimary = true;
 		Prefabs["PlayerBullet"] = shot;
 		Prefabs["RampageBullet"] = MakeBullet("RampageBullet", "playerbullet", "bullet");
+		Bullet sat = (Prefabs["SatelliteShot"] = MakeBullet("SatelliteShot", "playerbullet", "bullet")).GetComponent<Bullet>();
+		sat.reversed = true; sat.playerSecondary = true; sat.baseFireTime = 0.1f;
 		foreach (string n in new[] { "Missile", "MiningBeamShot", "ArcChainShot", "Cannon", "Serpentine", "Chaff", "Tailgun" })
 			Prefabs[n] = MakeBullet(n, "playerbullet", n == "Missile" ? "missile" : "bullet");
 		Prefabs["MiningBeam"] = MakeBeam<MiningBeam>("MiningBeam");
