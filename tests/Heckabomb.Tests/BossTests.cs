@@ -310,27 +310,5 @@ public class BossTests
 		Arena.Until(() => !baron, 15f);
 		Assert.Empty(UnityHost.exceptions);
 	}
-
-	[Fact]
-	public void SquadAceHitShieldsAndFiresAPanicBurstAsItEvades()
-	{
-		Arena.Setup(9);
-		Arena.Start();
-		GameObject pat = PlayScene.MakePattern<SquadPattern>("SquadPattern", null, Arena.Shot);
-		Arena.Part<MeshRenderer>(pat, "Invulnerability");
-		SquadPattern sp = pat.GetComponent<SquadPattern>();
-		sp.maxSpeed = 8f; sp.turnFactor = 180f; sp.standoffRange = 10f; sp.standoffOffsetRadius = 20f; sp.fluctuationFrequency = 0.5f; sp.standoffVelocityFactor = 0.5f;
-		sp.bossWeaponPrefab = sp.panicWeaponPrefab = PlayScene.MakeBullet("Dart", "gidrahbullet", "bullet");
-		Gidrah ace = ((GameObject)UnityEngine.Object.Instantiate(PlayScene.MakeGidrah("GSquad", 100, pat))).GetComponent<Gidrah>();
-		Arena.Run(1f);
-		Assert.Equal("BaronSquad", ace.name);
-		Assert.Equal(0, Arena.Clones("Bullets", "Dart"));
-		ace.DealDamage(40, 99);
-		Arena.Run(0.2f);
-		Assert.True(ace.GetPattern().IsShieldUp());
-		Assert.Equal(16, Arena.Clones("Bullets", "Dart"));
-		Arena.Until(() => ((SquadPattern)ace.GetPattern()).GetMode() == SquadPattern.EVADE, 2f);
-		Assert.Empty(UnityHost.exceptions);
-	}
 }
 

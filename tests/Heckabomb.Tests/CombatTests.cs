@@ -232,7 +232,7 @@ public class CombatTests
 	}
 
 	[Fact]
-	public void DeathOffersTheContinueOrEndsTheGame()
+	public void DeathStopsTheShipItsJetsAndTheStarfield() // the continue that follows is CampaignTests'
 	{
 		Fight.Launch(3, () => PlayerPrefs.SetInt("continues", 2));
 		Fight.Shot(Fight.At(0, 6), Fight.At(0, 0), 99, 99);
@@ -242,19 +242,7 @@ public class CombatTests
 		Assert.NotNull(GameObject.Find("PlayerDeath(Clone)"));
 		Fight.PassDeath();
 		Assert.False(GameObject.Find("Starfield").GetComponent<ParticleSystem>().isPlaying); // the Ring leaves with the play
-		Assert.Equal("2 CONTINUES REMAINING", GameObject.Find("Continue/Prompt1").GetComponent<TextMesh>().text);
-		Assert.Equal("0", Fight.LastStats()[27]);
-		Fight.Pad.Press(InputControlType.Action1);
-		UnityHost.Step(0.05f);
-		Assert.Equal("loadplay", UnityHost.lastRequestedScene);
-		Assert.Equal(1, PlayerPrefs.GetInt("continues"));
-		Fight.Pad.Release(InputControlType.Action1);
-
-		Fight.Launch(3); // no continues left: the game is over
-		Fight.player.DealDamage(99, 99);
-		Fight.Until(() => UnityHost.lastRequestedScene == "loadtitle", 6f);
-		Assert.Equal(2, PlayerPrefs.GetInt("gameover"));
-		Assert.Null(GameObject.Find("Continue"));
+		Assert.NotNull(GameObject.Find("Continue"));
 	}
 
 	[Fact]
