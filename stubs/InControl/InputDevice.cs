@@ -1,4 +1,4 @@
-// Stand-in for InControl.InputDevice (InControl input library): the one game pad. SetValue/Press/Release and Vibration are the host side.
+// Stand-in for InControl.InputDevice (InControl input library): the one game pad. SetValue/Press/Release are the host side.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -80,12 +80,9 @@ namespace InControl
 
 		public void Vibrate(float intensity)
 		{
-			Vibration = intensity;
 		}
 
-		// Host side: the last intensity passed to Vibrate; set a control's value (buttons 0 or 1, axes -1..1).
-		public float Vibration { get; private set; }
-
+		// Host side: set a control's value (buttons 0 or 1, axes -1..1).
 		public void SetValue(InputControlType type, float value)
 		{
 			controls[type].Set(value);

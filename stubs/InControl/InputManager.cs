@@ -1,4 +1,4 @@
-// Stand-in for InControl.InputManager (InControl input library): one device, always there. Reset() is the host side.
+// Stand-in for InControl.InputManager (InControl input library): one device, always there; UnityHost.Reset resets it.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
@@ -17,8 +17,8 @@ namespace InControl
 		public static InputDevice ActiveDevice { get { return device; } }
 		public static ReadOnlyCollection<InputDevice> Devices { get { return devices; } }
 
-		// Host side: a fresh device with nothing pressed.
-		public static void Reset()
+		// A fresh device with nothing pressed.
+		internal static void Reset()
 		{
 			device = new InputDevice();
 			devices = new List<InputDevice> { device }.AsReadOnly();

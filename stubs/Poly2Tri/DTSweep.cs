@@ -12,7 +12,7 @@ namespace Poly2Tri
 	public abstract class TriangulationContext
 	{
 		public abstract TriangulationAlgorithm Algorithm { get; }
-		public ITriangulatable Triangulatable { get; private set; }
+		internal ITriangulatable Triangulatable { get; private set; }
 
 		public virtual void PrepareTriangulation(ITriangulatable t)
 		{

@@ -7,7 +7,7 @@ namespace Poly2Tri
 	{
 		public double X, Y;
 
-		public TriangulationPoint(double x, double y)
+		internal TriangulationPoint(double x, double y)
 		{
 			X = x;
 			Y = y;
@@ -85,7 +85,7 @@ namespace Poly2Tri
 			EdgeIndex = index;
 		}
 
-		public int[] EdgeIndex { get; private set; }
+		int[] EdgeIndex { get; }
 
 		internal List<TriangulationPoint> Outline()
 		{

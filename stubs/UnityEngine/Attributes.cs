@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's inspector attributes (Unity engine): Range, HideInInspector, SerializeField (read by Instantiate's copy).
+// Stand-in for UnityEngine's inspector attributes (Unity engine): Range, HideInInspector.
 using System;
 
 namespace UnityEngine
@@ -6,13 +6,9 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class RangeAttribute : Attribute
 	{
-		public readonly float min, max;
-		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+		public RangeAttribute(float min, float max) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class HideInInspector : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class SerializeField : Attribute { }
 }

@@ -5,11 +5,8 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		float aspectSet = -1f;
-
 		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
+		float nearClipPlane { get; } = 0.3f;
 		public RenderTexture targetTexture { get; set; }
 
 		// The enabled camera on the first active GameObject tagged "MainCamera".
@@ -25,11 +22,7 @@ namespace UnityEngine
 		float PixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
 		float PixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
 
-		public float aspect
-		{
-			get { return aspectSet > 0f ? aspectSet : PixelWidth / PixelHeight; }
-			set { aspectSet = value; }
-		}
+		public float aspect { get { return PixelWidth / PixelHeight; } }
 
 		float TanHalfFov { get { return (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180.0); } }
 

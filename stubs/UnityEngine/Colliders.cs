@@ -63,20 +63,18 @@ namespace UnityEngine
 
 	public class SphereCollider : Collider
 	{
-		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 
 		internal override Shape GetShape()
 		{
 			Vector3 s = transform.lossyScale;
 			float k = MathF.Max(MathF.Abs(s.x), MathF.Max(MathF.Abs(s.y), MathF.Abs(s.z)));
-			return new Shape { sphere = true, c = transform.TransformPoint(center), r = radius * k };
+			return new Shape { sphere = true, c = transform.position, r = radius * k };
 		}
 	}
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
 
 		internal override Shape GetShape()
@@ -85,7 +83,7 @@ namespace UnityEngine
 			Quaternion q = transform.rotation;
 			return new Shape
 			{
-				c = transform.TransformPoint(center),
+				c = transform.position,
 				ax = new[] { q * Vector3.right, q * Vector3.up, q * Vector3.forward },
 				he = new[] { 0.5f * MathF.Abs(size.x * s.x), 0.5f * MathF.Abs(size.y * s.y), 0.5f * MathF.Abs(size.z * s.z) },
 			};

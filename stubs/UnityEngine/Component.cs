@@ -10,7 +10,7 @@ namespace UnityEngine
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go == null ? null : go.transform; } }
 		public override string name { get { return go == null ? base.name : go.name; } set { if (go != null) go.name = value; else base.name = value; } }
-		public string tag { get { return go.tag; } set { go.tag = value; } }
+		public string tag { get { return go.tag; } }
 
 		public bool CompareTag(string t) { return go.tag == t; }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }

@@ -9,7 +9,7 @@ namespace UnityEngine
 		public static bool isDebugBuild { get { return false; } }
 
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
+		internal static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
 	}

@@ -30,7 +30,7 @@ namespace UnityEngine
 		public int layer { get { return layerIndex; } set { layerIndex = value; } }
 		public bool activeSelf { get { return activeSelfFlag; } }
 
-		public bool activeInHierarchy
+		internal bool activeInHierarchy
 		{
 			get
 			{
@@ -48,8 +48,6 @@ namespace UnityEngine
 				return false;
 			}
 		}
-
-		internal bool InScene { get { return !destroyed && !IsAsset; } }
 
 		public void SetActive(bool value)
 		{
@@ -102,7 +100,7 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public Component GetComponentInChildren(Type t)
+		internal Component GetComponentInChildren(Type t)
 		{
 			foreach (Component c in ActiveTree()) if (t.IsInstanceOfType(c)) return c;
 			return null;

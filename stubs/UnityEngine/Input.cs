@@ -6,7 +6,6 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None = 0,
 		Backspace = 8,
 		Return = 13,
 		Pause = 19,

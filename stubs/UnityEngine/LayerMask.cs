@@ -7,7 +7,7 @@ namespace UnityEngine
 	public struct LayerMask
 	{
 		static string[] layers;
-		public int value;
+		int value;
 
 		public static implicit operator int(LayerMask mask) { return mask.value; }
 		public static implicit operator LayerMask(int mask) { LayerMask m; m.value = mask; return m; }
@@ -18,8 +18,6 @@ namespace UnityEngine
 			for (int i = 0; i < names.Length; i++) if (names[i] == layerName && layerName != "") return i;
 			return -1;
 		}
-
-		public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? Layers()[layer] : ""; }
 
 		// reads the "layers:" list (32 entries, "- name" per line) of the settings file
 		static string[] Layers()

@@ -105,11 +105,11 @@ namespace UnityEngine
 
 	public struct Rect
 	{
-		public float x, y, width, height;
+		internal float width, height;
 
 		public Rect(float x, float y, float width, float height)
 		{
-			this.x = x; this.y = y; this.width = width; this.height = height;
+			this.width = width; this.height = height;
 		}
 	}
 
@@ -117,7 +117,7 @@ namespace UnityEngine
 	{
 		Vector3 m_Origin, m_Direction;
 
-		public Ray(Vector3 origin, Vector3 direction)
+		internal Ray(Vector3 origin, Vector3 direction)
 		{
 			m_Origin = origin;
 			m_Direction = direction.normalized;
@@ -131,7 +131,7 @@ namespace UnityEngine
 	{
 		static System.Random rng = new System.Random();
 
-		public static void InitState(int seed)
+		internal static void InitState(int seed)
 		{
 			rng = new System.Random(seed);
 		}

@@ -32,11 +32,6 @@ namespace UnityEngine
 
 		internal Object ShallowCopy() { return (Object)MemberwiseClone(); }
 
-		public static Object Instantiate(Object original)
-		{
-			return Clone(original, false, Vector3.zero, Quaternion.identity);
-		}
-
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return Clone(original, true, position, rotation);
@@ -122,7 +117,7 @@ namespace UnityEngine
 			return go;
 		}
 
-		// Unity-serialized fields (public or [SerializeField], not static/readonly/[NonSerialized]) from the concrete type up to MonoBehaviour.
+		// Unity-serialized fields (public, not static/readonly/[NonSerialized]) from the concrete type up to MonoBehaviour.
 		static readonly Dictionary<Type, List<FieldInfo>> serializedFields = new Dictionary<Type, List<FieldInfo>>();
 		static readonly Dictionary<Type, List<FieldInfo>> ownFields = new Dictionary<Type, List<FieldInfo>>();
 
@@ -136,7 +131,7 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 				{
 					if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+					if (!f.IsPublic) continue;
 					if (IsSerializable(f.FieldType)) list.Add(f);
 				}
 			}
@@ -186,7 +181,7 @@ namespace UnityEngine
 				? (t.IsValueType ? v : RuntimeHelpers.GetUninitializedObject(t)) : Activator.CreateInstance(t, true);
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 			{
-				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !f.IsPublic) continue;
 				if (IsSerializable(f.FieldType)) f.SetValue(copy, CopyValue(f.GetValue(v), map, depth + 1));
 			}
 			return copy;

@@ -51,14 +51,12 @@ namespace UnityEngine
 			return v == null ? defaultValue : int.Parse(v[1], CultureInfo.InvariantCulture);
 		}
 
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 		public static float GetFloat(string key, float defaultValue)
 		{
 			string[] v = Get(key, "f");
 			return v == null ? defaultValue : float.Parse(v[1], CultureInfo.InvariantCulture);
 		}
 
-		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue)
 		{
 			string[] v = Get(key, "s");
@@ -68,9 +66,6 @@ namespace UnityEngine
 		public static void SetInt(string key, int value) { Set(key, "i", value.ToString(CultureInfo.InvariantCulture)); }
 		public static void SetFloat(string key, float value) { Set(key, "f", value.ToString("R", CultureInfo.InvariantCulture)); }
 		public static void SetString(string key, string value) { Set(key, "s", value ?? ""); }
-		public static bool HasKey(string key) { return Data.ContainsKey(key); }
-		public static void DeleteKey(string key) { if (Data.Remove(key)) dirty = true; }
-		public static void DeleteAll() { Data.Clear(); dirty = true; }
 
 		public static void Save()
 		{

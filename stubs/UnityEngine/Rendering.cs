@@ -99,9 +99,8 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
-		internal Shader() { }
+		Shader() { }
 
-		public static Shader Find(string name) { return new Shader { name = name }; }
 		public static void WarmupAllShaders() { }
 	}
 
@@ -190,7 +189,7 @@ namespace UnityEngine
 			set { shared = value; own = false; }
 		}
 
-		public Mesh sharedMesh { get { return shared; } set { shared = value; own = false; } }
+		public Mesh sharedMesh { get { return shared; } }
 
 		internal override void OnCloned() { own = false; }
 	}

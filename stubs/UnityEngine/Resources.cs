@@ -12,7 +12,6 @@ namespace UnityEngine
 
 		internal TextAsset(byte[] data) { this.data = data; }
 
-		public byte[] bytes { get { return data; } }
 		public string text { get { return new StreamReader(new MemoryStream(data), Encoding.UTF8, true).ReadToEnd(); } }
 	}
 

@@ -6,8 +6,6 @@ namespace UnityEngine
 	public enum ForceMode
 	{
 		Force = 0,
-		Acceleration = 5,
-		Impulse = 1,
 		VelocityChange = 2,
 	}
 
@@ -32,8 +30,6 @@ namespace UnityEngine
 			switch (mode)
 			{
 				case ForceMode.Force: acceleration += force * InverseMass; break;
-				case ForceMode.Acceleration: acceleration += force; break;
-				case ForceMode.Impulse: velocityChange += force * InverseMass; break;
 				default: velocityChange += force; break;
 			}
 		}

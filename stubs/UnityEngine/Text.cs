@@ -2,13 +2,13 @@
 namespace UnityEngine
 {
 	public enum TextAlignment { Left = 0, Center = 1, Right = 2 }
-	public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
+	public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, MiddleLeft = 3, MiddleRight = 5, LowerCenter = 7 }
 
 	public class Font : Object
 	{
 		public Font() { name = ""; }
 
-		public Material material { get; set; } = new Material((Shader)null) { name = "Font Material" };
+		public Material material { get; } = new Material((Shader)null) { name = "Font Material" };
 	}
 
 	public class TextMesh : Component

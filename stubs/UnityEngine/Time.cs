@@ -13,11 +13,10 @@ namespace UnityEngine
 		public static float deltaTime { get { return inFixedStep ? fixedDelta : delta; } }
 		public static float smoothDeltaTime { get { return smooth; } }
 		public static float timeScale { get { return scale; } set { scale = value < 0f ? 0f : value; } }
-		public static float time { get { return (float)exactTime; } }
 		public static float realtimeSinceStartup { get { return (float)real; } }
 		public static float timeSinceLevelLoad { get { return (float)(exactTime - levelStart); } }
-		public static float fixedDeltaTime { get { return fixedDelta; } set { fixedDelta = value; } }
-		public static int frameCount { get { return frames; } }
+		public static float fixedDeltaTime { get { return fixedDelta; } }
+		internal static int frameCount { get { return frames; } }
 
 		internal static void BeginFrame(float dt)
 		{

@@ -30,7 +30,7 @@ namespace UnityEngine
 			set { localRot = parentTr == null ? value : Quaternion.Inverse(parentTr.rotation) * value; }
 		}
 
-		public Vector3 lossyScale
+		internal Vector3 lossyScale
 		{
 			get { return parentTr == null ? scale : Mul(parentTr.lossyScale, scale); }
 		}
@@ -109,13 +109,13 @@ namespace UnityEngine
 			return parentTr == null ? q : parentTr.TransformPoint(q);
 		}
 
-		public Vector3 InverseTransformPoint(Vector3 p)
+		internal Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 q = parentTr == null ? p : parentTr.InverseTransformPoint(p);
 			return Div(Quaternion.Inverse(localRot) * (q - localPos), scale);
 		}
 
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+		internal Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
 		// Unity's enumerator walks the live child list by index.

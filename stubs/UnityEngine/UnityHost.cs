@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 
 namespace UnityEngine
 {
@@ -43,8 +42,6 @@ namespace UnityEngine
 		public static int screenWidth = 1280, screenHeight = 720;
 		// exceptions thrown by script messages and coroutines (Unity logs them and carries on)
 		public static readonly List<Exception> exceptions = new List<Exception>();
-		public static bool rethrowExceptions;
-		// other stand-in files clear their own static state here (subscribe from a static constructor)
 
 		public static string persistentDataPath
 		{
@@ -272,7 +269,6 @@ namespace UnityEngine
 		{
 			exceptions.Add(ex);
 			Debug.LogError(ex.ToString());
-			if (rethrowExceptions) ExceptionDispatchInfo.Capture(ex).Throw();
 		}
 
 		// ---- coroutines ----

@@ -25,7 +25,6 @@ namespace UnityEngine
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : 0f; } }
 		public string error { get { return done ? failure : null; } }
-		public byte[] bytes { get { return done ? data : new byte[0]; } }
 		public string text { get { return done ? new StreamReader(new MemoryStream(data), Encoding.UTF8, true).ReadToEnd() : ""; } }
 
 		async Task Fetch(string url)

@@ -117,10 +117,10 @@ public class BootTests : IClassFixture<GameServerProcess>, IDisposable
 			"<AllowEffects value=\"false\"/><InertiaMode value=\"true\"/><InertiaDrag value=\"2\"/></Configuration>");
 		Assert.Equal("title", Boot(server.proxy));
 		Assert.Equal(1, PlayerPrefs.GetInt("DisableMouse"));
-		Assert.Equal(3f, PlayerPrefs.GetFloat("MouseSensitivity"));
+		Assert.Equal(3f, PlayerPrefs.GetFloat("MouseSensitivity", 0f));
 		Assert.Equal(0, PlayerPrefs.GetInt("option_bloom", 1));
 		Assert.Equal(1, PlayerPrefs.GetInt("InertiaMode", -1));     // the key PlayerCamera and Player read
-		Assert.Equal(2f, PlayerPrefs.GetFloat("InertiaDrag"));
+		Assert.Equal(2f, PlayerPrefs.GetFloat("InertiaDrag", 0f));
 		Assert.Equal(GameServer.News, tease.text);
 		Assert.Equal(8f, bar.localScale.x);
 		for (int tk = 1; tk <= 3; tk++)                                 // the server's seeded rows replace the local ones
@@ -138,7 +138,7 @@ public class BootTests : IClassFixture<GameServerProcess>, IDisposable
 	{
 		Assert.Equal("pilot", Boot(server.proxy));
 		Assert.Contains("<MouseSensitivity value=\"1.0\" />", File.ReadAllText(ConfigFile));
-		Assert.Equal(1f, PlayerPrefs.GetFloat("MouseSensitivity"));
+		Assert.Equal(1f, PlayerPrefs.GetFloat("MouseSensitivity", 0f));
 		Assert.Equal(1, PlayerPrefs.GetInt("UseXinput"));
 	}
 

@@ -196,7 +196,7 @@ public class CampaignTests
 		Assert.Equal(12345, PlayerPrefs.GetInt("checkpoint1_score"));
 		Assert.Equal(2, PlayerPrefs.GetInt("checkpoint1_power"));
 		Assert.Equal(1, PlayerPrefs.GetInt("checkpoint1_missile"));
-		Assert.Equal("missile", PlayerPrefs.GetString("checkpoint1_secondary"));
+		Assert.Equal("missile", PlayerPrefs.GetString("checkpoint1_secondary", ""));
 		Assert.Equal(1, PlayerPrefs.GetInt("checkpoint1_buff_tailgun"));
 	}
 

@@ -18,7 +18,7 @@ public class HiscoresTests
 	{
 		string dir = Application.persistentDataPath;
 		UnityHost.persistentDataPath = Path.Combine(dir, "elsewhere");
-		PlayerPrefs.HasKey("accountid");
+		PlayerPrefs.GetString("accountid", "");
 		UnityHost.persistentDataPath = dir;
 	}
 

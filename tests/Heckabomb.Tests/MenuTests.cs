@@ -96,7 +96,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 		Tap(KeyCode.Space);
 		Assert.Equal("ZEI", Text("PilotName"));
 		Tap(KeyCode.Return);
-		Assert.Equal("ZEI", PlayerPrefs.GetString("pilotname"));
+		Assert.Equal("ZEI", PlayerPrefs.GetString("pilotname", ""));
 		Assert.Equal(1, Pref("pilotname_done"));
 		Run(0.5f);
 		Assert.Equal("loadtitle", UnityHost.lastRequestedScene);
@@ -114,7 +114,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 		Assert.Equal("TOO SHORT! MINIMUM 3 CHARACTERS", Text("Caption"));
 		Keys("ZE");
 		Tap(KeyCode.KeypadEnter);
-		Assert.False(PlayerPrefs.HasKey("pilotname"));
+		Assert.Null(PlayerPrefs.GetString("pilotname", null));
 		Assert.Null(UnityHost.lastRequestedScene);
 		Keys("XXXXXXXXXXX");                    // 13 letters typed, 12 kept
 		Assert.Equal("ZEXXXXXXXXXX", Text("PilotName"));
@@ -127,7 +127,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 		Tap(KeyCode.RightArrow);                // the last column holds: "_" submits
 		Run(0.5f);
 		Tap(KeyCode.Space);
-		Assert.Equal("ZEXXXXXXXXX", PlayerPrefs.GetString("pilotname"));
+		Assert.Equal("ZEXXXXXXXXX", PlayerPrefs.GetString("pilotname", ""));
 	}
 
 	[Fact]
@@ -175,7 +175,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 		InputManager.ActiveDevice.SetValue(InputControlType.LeftStickX, 1f);                 // the volume slider
 		Run(0.5f);
 		InputManager.ActiveDevice.SetValue(InputControlType.LeftStickX, 0f);
-		Assert.Equal(1f, PlayerPrefs.GetFloat("mastervolume"));
+		Assert.Equal(1f, PlayerPrefs.GetFloat("mastervolume", 0f));
 		Assert.Equal("100%", Text("SoundValue"));
 		Assert.Equal(0.5f, AudioListener.volume);
 		Click("OptionsUI/Graphics/Icon");
@@ -240,7 +240,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 		Button(InputControlType.Action1);                          // the first open entry: the others are locked
 		Assert.Equal("loadplay", UnityHost.lastRequestedScene);
 		Assert.Equal(1, Pref("current_gameidx"));
-		Assert.Equal("campaign", PlayerPrefs.GetString("game_mode"));
+		Assert.Equal("campaign", PlayerPrefs.GetString("game_mode", ""));
 		Assert.Equal(0, Pref("current_score"));
 		Assert.Equal(0, Pref("gameover"));
 		Assert.Empty(UnityHost.exceptions);
@@ -260,7 +260,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 			Select(tokens[i]);
 			bool survival = i == 1;
 			Assert.Equal(survival ? "shop" : "loadplay", UnityHost.lastRequestedScene);
-			Assert.Equal(survival ? "survival" : "campaign", PlayerPrefs.GetString("game_mode"));
+			Assert.Equal(survival ? "survival" : "campaign", PlayerPrefs.GetString("game_mode", ""));
 			Assert.Equal(survival ? 30000 : 0, Pref("current_salvage"));
 			Assert.Equal(++idx, Pref("current_gameidx"));
 			if (survival) continue;
@@ -277,8 +277,8 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 			}
 			Select("duel" + secondary);
 			Assert.Equal("loadplay", UnityHost.lastRequestedScene);
-			Assert.Equal("duel", PlayerPrefs.GetString("game_mode"));
-			Assert.Equal(secondary, PlayerPrefs.GetString("current_secondary"));
+			Assert.Equal("duel", PlayerPrefs.GetString("game_mode", ""));
+			Assert.Equal(secondary, PlayerPrefs.GetString("current_secondary", ""));
 			Assert.Equal(1, Pref("unlock_" + secondary));
 			Assert.Equal(1, Pref("current_" + secondary + "_upgrade"));
 		}
@@ -309,7 +309,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 			Assert.Equal("loadplay", UnityHost.lastRequestedScene);
 			Assert.Equal(n + 1, Pref("current_gameidx"));
 			Assert.Equal(10 * n + 1, Pref("current_level"));
-			Assert.Equal("missile", PlayerPrefs.GetString("current_secondary"));
+			Assert.Equal("missile", PlayerPrefs.GetString("current_secondary", ""));
 			Assert.Equal(n == 1 ? 0 : 1, Pref("current_missile_upgrade"));
 			Assert.Equal(n, Pref("current_armor"));
 			Assert.Equal(n == 1 ? 0 : 1, Pref("buff_shieldrecharge"));
