@@ -51,14 +51,15 @@ namespace UnityEngine
 				{
 					string home = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
 					persistentPath = Path.Combine(string.IsNullOrEmpty(home) ? Path.GetTempPath() : home, "Heckabomb");
+					Directory.CreateDirectory(persistentPath);
 				}
-				Directory.CreateDirectory(persistentPath);
 				return persistentPath;
 			}
 			set
 			{
 				PlayerPrefs.Flush();
 				persistentPath = value;
+				Directory.CreateDirectory(persistentPath);
 			}
 		}
 
