@@ -684,6 +684,7 @@ public class TitleCamera : MonoBehaviour, IconListener
                 {
                     currentHiscoreTable = 3;
                 }
+                hiscoreCursor = 1;
                 hiscoreCursorLimit = 9999999;
                 UpdateHiscores();
             }else if (token.Equals("tablenext"))
@@ -692,10 +693,12 @@ public class TitleCamera : MonoBehaviour, IconListener
                 {
                     currentHiscoreTable = 1;
                 }
+                hiscoreCursor = 1;
                 hiscoreCursorLimit = 9999999;
                 UpdateHiscores();
             }else if (token.Equals("refreshscores"))
             {
+                hiscoreCursor = 1;
                 hiscoreCursorLimit = 9999999;
                 UpdateHiscores();
             }

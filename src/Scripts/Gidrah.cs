@@ -337,7 +337,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 					}
 					break;
 				}
-			} else if(!rareSpinOut) {
+			} else if(!rareSpinOut && blastPrefab != null) {
 				// Death by debris
 				blastStep += Time.smoothDeltaTime;
 				float val = 0.8f + blastStep;
@@ -527,6 +527,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 		} else if(rareSpinOut |
 			blastPrefab == null
 			) {
+			dead = true;
 			Explode();
 		} else {
 			dead = true;

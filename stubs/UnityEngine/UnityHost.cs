@@ -80,6 +80,7 @@ namespace UnityEngine
 			while (fdt > 0f && fixedAccum >= fdt - 1e-6)
 			{
 				fixedAccum -= fdt;
+				RunStarts();
 				Time.inFixedStep = true;
 				try
 				{

@@ -296,7 +296,7 @@ public class CampaignTests
 		Assert.False(PauseMode.paused);
 		Assert.Null(Find("Pause"));
 		Assert.Equal(1f, Time.timeScale);
-		Assert.True(AudioListener.volume > 0f);
+		Assert.Equal(0.375f, AudioListener.volume); // the level's half of the master volume (0.75)
 
 		// right after resuming, the cooldown keeps the pause key from pausing again
 		UnityHost.PressKey(KeyCode.Escape);

@@ -117,7 +117,7 @@ public class PauseMode : MonoBehaviour, IconListener {
                 if (!idle) {
                     pauseNode.SetActive(false);
                     freezeStep = 1f;
-                    AudioListener.volume = PlayerPrefs.GetFloat("mastervolume", 0.75f);
+                    AudioListener.volume = 0.5f * PlayerPrefs.GetFloat("mastervolume", 0.75f);
                     Time.timeScale = freezeStep;
                     idle = true;
                     GetComponent<AudioSource>().PlayOneShot(GetComponent<AudioSource>().clip);
