@@ -4,18 +4,18 @@ using InControl;
 using UnityEngine;
 using Xunit;
 
-// A campaign level on the play scene, launched as the title does, where only the waves a test fills bring foes.
+// A campaign level on the play scene, launched as the title does, where only the waves a test keeps or fills bring foes.
 public static class Arena
 {
 	public static Player player;
 
-	// Registers the play scene with every wave emptied and a sturdy pilot (9 shields, armour 3) on the given level.
-	public static void Setup(int level)
+	// Registers the play scene with every wave but the kept ones emptied and a sturdy pilot (9 shields, armour 3) on the given level.
+	public static void Setup(int level, params string[] keep)
 	{
 		Crosshair.usingMouse = false;
 		PauseMode.paused = false;
 		PlayScene.Register();
-		foreach (string k in PlayScene.Prefabs.Keys.Where(k => k.StartsWith("Waves/")).ToArray())
+		foreach (string k in PlayScene.Prefabs.Keys.Where(k => k.StartsWith("Waves/") && !keep.Contains(k.Substring(6))).ToArray())
 			UnityHost.RegisterPrefab(k, PlayScene.MakeWave(k.Substring(6)));
 		PlayScene.SetCampaignPrefs(level);
 		PlayerPrefs.SetInt("current_shields", 9);
@@ -58,12 +58,6 @@ public static class Arena
 		InputManager.ActiveDevice.SetValue(fire ? InputControlType.RightStickY : InputControlType.LeftStickY, d.z);
 	}
 
-	// A child carrying one component.
-	public static GameObject Part<T>(GameObject parent, string name) where T : Component
-	{
-		return PlayScene.Child(parent, name).AddComponent<T>().gameObject;
-	}
-
 	// Direct children of the scene object `parent` whose names start with `name`.
 	public static int Clones(string parent, string name) { return GameObject.Find(parent).transform.Cast<Transform>().Count(t => t.name.StartsWith(name)); }
 
@@ -77,30 +71,10 @@ public class BossTests
 {
 	public BossTests() { UnityHost.Reset(); }
 
-	// The saucer: UFOPattern (tag ufopattern) with UFOFighterPattern wingmen; drain-beam LineRenderer, UFO's core and lamps.
-	static GameObject Saucer()
-	{
-		GameObject fighter = PlayScene.MakeGidrah("GUFOFighter", 10, PlayScene.MakePattern<UFOFighterPattern>("UFOFighterPattern", null, Arena.Shot));
-		GameObject pat = PlayScene.MakePattern<UFOPattern>("UFOPattern", "ufopattern", Arena.Shot);
-		UFOPattern up = pat.GetComponent<UFOPattern>();
-		up.maxSpeed = 20f; up.turnFactor = 180f; up.fireInterval = 1f; up.standoffRange = 4f;
-		up.spawnPrefab = fighter;
-		GameObject g = PlayScene.MakeGidrah("GUFO", 200, pat);
-		UnityEngine.Object.DestroyImmediate(g.GetComponent<MeshRenderer>());
-		g.AddComponent<LineRenderer>().enabled = false;
-		Arena.Part<MeshRenderer>(g, "Shockwave");
-		Arena.Part<ParticleSystem>(g, "BeamParticles");
-		Arena.Part<ParticleSystem>(g, "IconParticles");
-		foreach (string n in new[] { "Core", "LampA1", "LampA2", "LampB1", "LampB2", "TopLamp" }) Arena.Part<MeshRenderer>(g, n);
-		g.AddComponent<UFO>();
-		return g;
-	}
-
 	[Fact]
 	public void SaucerSurgesFiresLaunchesWingmenOnceAndItsDrainHealsAt120Fps()
 	{
-		Arena.Setup(9);
-		Arena.Wave("UFO", Saucer());
+		Arena.Setup(9, "UFO");
 		Arena.Start();
 		Arena.Approach(610f);
 		Arena.Run(0.2f);
@@ -130,48 +104,15 @@ public class BossTests
 		Assert.Empty(UnityHost.exceptions);
 	}
 
-	// A warship (GWarship30, scale 1): WarshipPattern with escorts and a missile sweep, BossShip, mounts, ShieldBubble, launch
-	// tubes, the alert lamp (a grandchild) and, with a shield, its two shield generators.
-	static GameObject Warship(bool shield)
+	// The level's warship wave (range 399, 300 past the first) brings the warship up from halfway to the planet; returns it
+	// once it has surfaced. Level 10 brings GWarship30, level 30 the shielded GWarship50.
+	static Gidrah Surface(int level, string name)
 	{
-		GameObject escort = PlayScene.MakeGidrah("GEscort", 10, PlayScene.MakePattern<Pattern>("EscortPattern", null, Arena.Shot));
-		GameObject pat = PlayScene.MakePattern<WarshipPattern>("WarshipPattern", null, PlayScene.MakeBullet("WarshipShot", "gidrahbullet", "bullet"));
-		WarshipPattern wp = pat.GetComponent<WarshipPattern>();
-		wp.isWarship = true; wp.maxSpeed = 6f; wp.turnFactor = 30f; wp.fireInterval = 2f;
-		wp.spawninterval = 3f; wp.commonSpawnPrefab = wp.uncommonSpawnPrefab = wp.rareSpawnPrefab = escort;
-		wp.missilePrefab = PlayScene.MakeBullet("WarshipMissile", "gidrahmissile", "missile");
-		wp.hasShield = shield; wp.shieldUpDuration = 3f; wp.shieldDownDuration = 3f;
-		GameObject g = PlayScene.MakeGidrah("GWarship30", 300, pat);
-		g.AddComponent<BossShip>();
-		PlayScene.Child(g, "MountPoint1").transform.localPosition = new Vector3(-3, 0, 2);
-		PlayScene.Child(g, "MountPoint2").transform.localPosition = new Vector3(3, 0, 2);
-		GameObject bubble = Arena.Part<MeshRenderer>(PlayScene.Child(g, "Hull"), "ShieldBubble");
-		bubble.AddComponent<SphereCollider>().radius = 2f;
-		bubble.AddComponent<ShieldBubble>();
-		GameObject hull = PlayScene.Child(PlayScene.Child(g, "WarshipPrefab"), "Warship");
-		PlayScene.Child(hull, "!mount_shoot_5");
-		PlayScene.Child(hull, "!mount_shoot_6");
-		Arena.Part<MeshRenderer>(PlayScene.Child(g, "Bridge"), "AlertLamp").AddComponent<WarshipAlert>().beep = Resources.Load("Music/track1") as AudioClip;
-		for (int i = 0; shield && i < 2; i++)
-		{
-			GameObject gen = Arena.Part<MeshRenderer>(g, "ShieldGenerator" + i);
-			gen.GetComponent<MeshRenderer>().materials = new[] { PlayScene.Mat("Generator"), PlayScene.Mat("GeneratorDamage") };
-			gen.AddComponent<SphereCollider>().isTrigger = true;
-			WarshipShieldGenerator sg = gen.AddComponent<WarshipShieldGenerator>();
-			sg.left = i == 0; sg.hitPrefab = PlayScene.Prefabs["Hit"]; sg.explodePrefab = PlayScene.Prefabs["Explosion"];
-		}
-		return g;
-	}
-
-	// Level 10's Warship10 wave brings the warship up from halfway to the planet; returns it once it has surfaced.
-	static Gidrah Surface(bool shield)
-	{
-		Arena.Setup(10);
-		Arena.Wave("Warship10", Warship(shield));
+		Arena.Setup(level, "Warship" + level);
 		Arena.Start();
 		Arena.Approach(300f);
 		Arena.Run(0.2f);
-		Gidrah ship = Arena.Foe("GWarship30");
+		Gidrah ship = Arena.Foe(name);
 		Assert.True(ship.transform.position.y < -600f);
 		Arena.Until(() => GameObject.Find("AlertText").GetComponent<TextMesh>().text == "INCOMING WARSHIP", 8f);
 		Assert.InRange(ship.transform.position.y, -250f, -10f);
@@ -183,7 +124,7 @@ public class BossTests
 	[Fact]
 	public void WarshipRisesUnderItsAlertThenOrbitsFiresSpawnsAndSweepsMissiles()
 	{
-		Gidrah ship = Surface(false);
+		Gidrah ship = Surface(10, "GWarship30");
 		Assert.Equal(5.5f, GameObject.Find("AlertHealth").transform.localScale.x, 3);
 		Assert.Null(GameObject.Find("AlertLamp"));
 		Assert.Equal(41f, ship.transform.position.magnitude, 1);
@@ -191,7 +132,7 @@ public class BossTests
 		Arena.Run(1.5f);
 		Assert.Equal(0, Arena.Clones("Bullets", "WarshipShot"));
 		Arena.Until(() => Arena.Clones("Bullets", "WarshipShot") > 0, 1f);
-		Arena.Until(() => Arena.Clones("Gidrahs", "GEscort") > 0, 2f);
+		Arena.Until(() => Arena.Clones("Gidrahs", "GChaser") > 0, 2f);
 		Arena.Until(() => Arena.Clones("Bullets", "WarshipMissile") == 10, 4f);
 		Assert.Equal(41f, ship.transform.position.magnitude, 0);
 		Assert.Empty(UnityHost.exceptions);
@@ -200,19 +141,19 @@ public class BossTests
 	[Fact]
 	public void ShieldGeneratorsShotDownStopTheShieldRising()
 	{
-		Gidrah ship = Surface(true);
+		Gidrah ship = Surface(30, "GWarship50");
 		Renderer bubble = ship.transform.Find("Hull/ShieldBubble").GetComponent<Renderer>();
 		Arena.Until(() => !bubble.enabled, 1f);
 		Arena.Until(() => bubble.enabled, 4f);
 		Assert.False(ship.DealDamage(10, 99));
 		Assert.Equal(1f, ship.GetHealthFraction());
 		GameObject shell = PlayScene.MakeBullet("Shell", "playerbullet", "bullet");
-		shell.GetComponent<Bullet>().damage = 400;
+		shell.GetComponent<Bullet>().damage = 500;	// a generator has its warship's HP
 		foreach (string n in new[] { "ShieldGenerator0", "ShieldGenerator1" })
 		{
 			Transform gen = GameObject.Find(n).transform;
 			Assert.Null(gen.parent);
-			Assert.Equal(3.33f, Vector3.Distance(gen.position, ship.transform.position), 1);
+			Assert.Equal(3.82f, Vector3.Distance(gen.position, ship.transform.position), 1);
 			((GameObject)UnityEngine.Object.Instantiate(shell)).transform.position = gen.position;
 		}
 		Arena.Run(0.2f);
@@ -226,43 +167,12 @@ public class BossTests
 		Assert.Empty(UnityHost.exceptions);
 	}
 
-	// The enemy ace: BaronPattern (tag baronpattern, child Invulnerability) with aimed shots, darts, chaff, drones
-	// (DefenceDronePattern) and its smart bomb (BaronSmart with a Shockwave); an EngineDrone child on the ship.
-	static GameObject Baron()
-	{
-		GameObject pat = PlayScene.MakePattern<BaronPattern>("BaronPattern", "baronpattern", PlayScene.MakeBullet("BaronShot", "gidrahbullet", "bullet"));
-		Arena.Part<MeshRenderer>(pat, "Invulnerability");
-		BaronPattern bp = pat.GetComponent<BaronPattern>();
-		bp.maxSpeed = 8f; bp.turnFactor = 180f; bp.fireInterval = 1f; bp.standoffRange = 10f; bp.standoffOffsetRadius = 20f;
-		bp.bossWeaponPrefab = PlayScene.MakeBullet("BaronDart", "gidrahbullet", "bullet");
-		bp.bossWeaponInterval = 0.5f;
-		bp.bulletPrefab.GetComponent<Bullet>().bulletDuration = 0.1f;	// short shots: the pilot's shield stays down for the bomb
-		GameObject chaff = PlayScene.MakeEffect("BaronChaff");
-		chaff.tag = "gidrahchaff";
-		chaff.transform.localScale = Vector3.one * 4f;
-		chaff.AddComponent<Chaff>();
-		bp.chaffPrefab = chaff;
-		GameObject drone = PlayScene.MakePattern<DefenceDronePattern>("DronePattern", "defencedronepattern", Arena.Shot);
-		drone.GetComponent<Pattern>().maxSpeed = 10f;
-		bp.dronePrefab = PlayScene.MakeGidrah("GDrone", 5, drone);
-		GameObject smart = UnityHost.CreatePrefab("BaronSmart");
-		smart.AddComponent<MeshRenderer>();
-		smart.AddComponent<SphereCollider>().radius = 0.5f;
-		Arena.Part<MeshRenderer>(smart, "Shockwave");
-		BaronSmart bs = smart.AddComponent<BaronSmart>();
-		bs.damage = 10; bs.armorPenetration = 99;
-		bp.smartPrefab = smart;
-		GameObject g = PlayScene.MakeGidrah("GBaron", 100, pat);
-		Arena.Part<AudioSource>(g, "EngineDrone");
-		return g;
-	}
-
 	[Fact]
 	public void AceChaffsMissilesEvadesBombsStandsOffWithDronesAndEscapes()
 	{
 		// level 18's Baron wave (range 550, 451 past the first) brings the ace; it escapes below half health past level 10
-		Arena.Setup(18);
-		Arena.Wave("Baron", Baron());
+		Arena.Setup(18, "Baron");
+		PlayScene.Prefabs["BaronShot"].GetComponent<Bullet>().bulletDuration = 0.1f;	// short shots: the pilot's shield stays down for the bomb
 		Arena.Start();
 		Arena.Approach(460f);
 		Arena.Run(0.2f);

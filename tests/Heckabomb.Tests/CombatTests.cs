@@ -102,7 +102,7 @@ public class CombatTests
 	[Fact]
 	public void FlyByKeysAndStickThenShootAGidrahDown()
 	{
-		Fight.Launch(3);
+		Fight.Launch(3, () => PlayerPrefs.SetInt("current_multifire", 2));
 		Player p = Fight.player;
 		Vector3 start = p.transform.position;
 		UnityHost.PressKey(KeyCode.D);
@@ -120,7 +120,7 @@ public class CombatTests
 		Fight.Aim(0f, 1f);
 		Fight.Until(() => foe == null, 5f);
 		Fight.Aim(0f, 0f);
-		Assert.Equal(1, p.GetKills());
+		Assert.Equal(1, p.GetKills()); // a three-shot volley (multifire 2) whose shots land in one physics step kills once
 		Assert.Equal(20 * 5, p.GetScore());
 		Assert.Equal(16, Player.primaryDamageDealt);
 		Fight.Run(1.5f);
@@ -207,12 +207,7 @@ public class CombatTests
 	[Fact]
 	public void SmartBombBlastsTheFoesAroundAndIsSpent()
 	{
-		Fight.Launch(3, () =>
-		{
-			PlayerPrefs.SetInt("current_smarts", 1);
-			BlastRadius blast = PlayScene.Prefabs["SmartBomb"].AddComponent<BlastRadius>();
-			blast.radius = 12f; blast.damage = 50; blast.armorPenetration = 5;
-		});
+		Fight.Launch(3, () => PlayerPrefs.SetInt("current_smarts", 1));
 		Player p = Fight.player;
 		Fight.Run(1f); // no smart bomb in the first second of play
 		Gidrah near = Fight.Foe(Fight.At(6, 0), 20), far = Fight.Foe(Fight.At(-25, 0), 20);
@@ -257,7 +252,7 @@ public class CombatTests
 		Assert.True(GameObject.Find("PlayerRadar").transform.forward.x > 0.95f);
 	}
 
-	// J11: each secondary, chosen by "current_secondary", fires at its target while the player shoots
+	// J11: each secondary, chosen by "current_secondary", fires at its target while the player shoots (satellites and serpentine upgraded)
 	[Theory]
 	[InlineData("missile")]
 	[InlineData("cannon")]
@@ -271,7 +266,7 @@ public class CombatTests
 		{
 			PlayerPrefs.SetString("current_secondary", weapon);
 			PlayerPrefs.SetInt("current_satellites_upgrade", 1);
-			Arm();
+			PlayerPrefs.SetInt("current_serpentine_upgrade", 1);
 			PlayScene.Extras.Add(() => new GameObject("SerpentineAudio").AddComponent<AudioSource>().gameObject.AddComponent<SerpentineAudio>());
 		});
 		Player p = Fight.player;
@@ -297,6 +292,7 @@ public class CombatTests
 				if (b.serpentineAmplitude > 0 && Mathf.Abs(b.transform.position.x - p.transform.position.x) > 0.3f) weaves = true;
 			BeamWeapon w = p.GetComponentInChildren<BeamWeapon>();
 			if (w && w.GetComponent<LineRenderer>().enabled) beam = true;
+			if (rock) Assert.Equal(1f, foe.GetHealthFraction()); // the mining beam takes the rock before the nearer ship
 		}
 		Assert.True(Player.secondaryDamageDealt > 0);
 		if (weapon == "missile") Assert.Equal(0, Player.primaryDamageDealt);
@@ -305,14 +301,11 @@ public class CombatTests
 		{
 			Assert.True(weaves);
 			Assert.True(GameObject.Find("SerpentineAudio").GetComponent<AudioSource>().isPlaying);
+			Assert.Empty(UnityHost.exceptions);	// the upgraded shells' hits
 		}
 		else Assert.Null(GameObject.Find("SerpentineAudio"));
 		if (weapon == "miningbeam" || weapon == "arcchain") Assert.True(beam);
-		if (weapon == "miningbeam")
-		{
-			Assert.True(Asteroid.damageReceived > 0); // the rock before the nearer ship
-			Assert.Equal(1f, foe.GetHealthFraction());
-		}
+		if (weapon == "miningbeam") Assert.True(Asteroid.damageReceived > 0 && !rock);
 		if (weapon == "satellites")
 		{
 			p.DealDamage(99, 99);
@@ -320,28 +313,5 @@ public class CombatTests
 			Assert.Equal("16", Fight.LastStats()[24]); // satellites, upgraded
 			Assert.Null(GameObject.Find("OrbiterHub"));
 		}
-	}
-
-	// the secondaries' prefabs as the inspector holds them (PlayScene gives plain bullets)
-	static void Arm()
-	{
-		foreach (string n in new[] { "Missile", "Cannon", "Serpentine", "MiningBeamShot", "ArcChainShot" })
-		{
-			Bullet b = PlayScene.Prefabs[n].GetComponent<Bullet>();
-			b.playerSecondary = true; b.damage = 10; b.bulletSpeed = 14f; b.bulletDuration = 3f; b.baseFireTime = 0.8f;
-		}
-		Bullet m = PlayScene.Prefabs["Missile"].GetComponent<Bullet>();
-		m.smartWeapon = true; m.maxTurnRate = 0.5f; m.varyTurnRate = 0f; m.homingLayer = 1 << 9;
-		GameObject blast = PlayScene.MakeEffect("CannonBlast");
-		BlastRadius br = blast.AddComponent<BlastRadius>();
-		br.radius = 4f; br.damage = 10; br.armorPenetration = 1;
-		PlayScene.Prefabs["Cannon"].GetComponent<Bullet>().hitPrefab = blast;
-		Bullet s = PlayScene.Prefabs["Serpentine"].GetComponent<Bullet>();
-		s.serpentineAmplitude = 2f; s.serpentineFrequency = 10f;
-		PlayScene.Child(s.gameObject, "Guide").AddComponent<SerpentineGuide>();
-		PlayScene.Prefabs["MiningBeamShot"].GetComponent<Bullet>().beamWeapon = true;
-		Bullet arc = PlayScene.Prefabs["ArcChainShot"].GetComponent<Bullet>();
-		arc.activateOnStrike = true; arc.triggerOnRadius = 15f; arc.damage = 3;
-		PlayScene.Prefabs["ArcChain"].GetComponent<ChainLightning>().sounds = new AudioClip[0];
 	}
 }

@@ -106,18 +106,7 @@ public class EnemyTests
 	[Fact]
 	public void FiveBuffsInstallTheirPerksAndARetryUndoesTheLast()
 	{
-		Fight.Launch(3, () =>
-		{
-			PlayerPrefs.SetInt("current_speed", 1);
-			GameObject chaff = PlayScene.Prefabs["Chaff"];
-			Bullet c = chaff.GetComponent<Bullet>();
-			c.triggerOnLayer = LayerMask.NameToLayer("gidrahmissile"); c.triggerOnRadius = 10f; c.targetTag = "bullet";
-			c.bulletSpeed = 4f; c.bulletDuration = 3f; c.baseFireTime = 3f; c.hitOnTimeout = false;
-			chaff.AddComponent<ParticleSystem>();
-			chaff.AddComponent<Chaff>();
-			chaff.transform.localScale = Vector3.one * 8f;
-			PlayScene.Prefabs["Tailgun"].GetComponent<Bullet>().reversed = true;
-		});
+		Fight.Launch(3, () => PlayerPrefs.SetInt("current_speed", 1));
 		Player p = Fight.player;
 		foreach (string buff in new[] { "buff_smarts", "buff_shields", "buff_turbo", "buff_chaff", "buff_tailgun" })
 		{

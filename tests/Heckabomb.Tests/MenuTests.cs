@@ -197,6 +197,11 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 			Assert.Single(icon(i).materials);
 			Assert.False(effect(i));
 		}
+		PlayScene.Register();                                                                 // and applied in play
+		PlayScene.SetCampaignPrefs(3);
+		UnityHost.LoadScene("loadplay");
+		Run(0.25f);
+		for (int i = 0; i < 3; i++) Assert.False(effect(i));
 	}
 
 	[Fact]
@@ -459,6 +464,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	public void J6_TablesCycleAndAShortTableDoesNotCapTheLongOne()
 	{
 		ScoresPage();
+		Scroll(-1f);                                               // the campaign table scrolled, then the next table from its top
 		Button(InputControlType.DPadRight);
 		Assert.Equal("SURVIVAL", Text("HiscoreTitle"));
 		Assert.Equal("1\n2\n3\n4\n5\n\n", Text("HiscoreIndexes").Substring(0, 11));
@@ -474,6 +480,8 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 		Assert.NotNull(GameObject.Find("CloseNames"));
 		Scroll(-1f);
 		Assert.Equal("11", Line("HiscoreIndexes", 0));
+		Click("ScoresUI/Next/Icon");                               // the icons, too, open the next table at its top
+		Assert.Equal("1", Line("HiscoreIndexes", 0));
 	}
 
 	// A proxy that answers each request with the next of its replies (the last one repeats).

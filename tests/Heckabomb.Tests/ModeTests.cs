@@ -10,7 +10,6 @@ using Xunit;
 public class ModeTests
 {
 	const float Dt = 0.05f;
-	string[] survivalWaves = { "Pursuit5", "PursuitElite5", "PursuitSuperElite5" };	// easiest first
 
 	public ModeTests()
 	{
@@ -20,64 +19,9 @@ public class ModeTests
 		TitleScene.Register();
 		UnityHost.RegisterScene("shop", ShopScene.Build);
 		PlayScene.Register();
-		GameObject ace = Ace(), doll = Doll(), shot = StagedShot();
-		PlayScene.Extras.Add(() =>
-		{
-			new GameObject("Survival").AddComponent<SurvivalMode>().waves = survivalWaves;	// as the test leaves them
-			DuelMode duel = new GameObject("Duel").AddComponent<DuelMode>();
-			duel.acePrefab = ace;
-			duel.dollPrefab = doll;
-			duel.stagedBulletPrefab = shot;
-			duel.hitPrefab = PlayScene.Prefabs["Hit"].transform;
-		});
 		PlayerPrefs.SetString("pilotname", "ACE");
 		PlayerPrefs.SetInt("pilotname_done", 1);
 		foreach (string key in new[] { "unlocksurvival", "unlockduel" }) PlayerPrefs.SetInt(key + "_" + Hiscores.accountid, 1);
-	}
-
-	// ---- the mode's prefabs ----
-
-	// the enemy ace: a Gidrah (with its EngineDrone) whose pattern is a BaronPattern (with its Invulnerability shield)
-	static GameObject Ace()
-	{
-		GameObject shot = PlayScene.Prefabs["GidrahBullet"];
-		GameObject pattern = UnityHost.CreatePrefab("BaronPattern");
-		pattern.tag = "baronpattern";
-		PlayScene.Child(pattern, "Invulnerability").AddComponent<MeshRenderer>();
-		pattern.AddComponent<AudioSource>();
-		BaronPattern b = pattern.AddComponent<BaronPattern>();
-		b.maxSpeed = 8f; b.turnFactor = 90f; b.fireInterval = 2f; b.salvoSize = 1; b.salvoInterval = 0.2f;
-		b.standoffRange = 15f; b.standoffOffsetRadius = 20f; b.bossWeaponInterval = 1f;
-		b.bulletPrefab = shot; b.bossWeaponPrefab = shot;
-		b.chaffPrefab = PlayScene.Prefabs["Chaff"];
-		b.smartPrefab = PlayScene.Prefabs["SmartBomb"];
-		b.dronePrefab = PlayScene.MakeGidrah("GDrone", 5, PlayScene.MakePattern<DefenceDronePattern>("DronePattern", "defencedronepattern", shot));
-		GameObject ace = PlayScene.MakeGidrah("GBaron", 100, pattern);
-		PlayScene.Child(ace, "EngineDrone").AddComponent<AudioSource>();
-		ace.GetComponent<Gidrah>().initialDuelHP = 300;
-		return ace;
-	}
-
-	// the beaten ace's hull, a free body
-	static GameObject Doll()
-	{
-		GameObject d = UnityHost.CreatePrefab("BaronDoll");
-		d.AddComponent<MeshRenderer>();
-		d.AddComponent<SphereCollider>().radius = 2f;
-		d.AddComponent<Rigidbody>().useGravity = false;
-		return d;
-	}
-
-	// a victory shot, on the player's bullet layer (which the player's own body ignores)
-	static GameObject StagedShot()
-	{
-		GameObject s = UnityHost.CreatePrefab("StagedBullet");
-		s.layer = LayerMask.NameToLayer("playerbullet");
-		s.AddComponent<MeshRenderer>();
-		s.AddComponent<SphereCollider>().radius = 0.25f;
-		s.AddComponent<Rigidbody>().useGravity = false;
-		s.AddComponent<StagedBullet>();
-		return s;
 	}
 
 	// ---- driving ----
@@ -202,7 +146,7 @@ public class ModeTests
 	[Fact]
 	public void J19_AStageWhoseWavesAreMissingStillEndsAndTheNextBegins()
 	{
-		survivalWaves = new[] { "Nowhere" };
+		PlayScene.Extras.Add(() => GameObject.Find("Survival").GetComponent<SurvivalMode>().waves = new[] { "Nowhere" });
 		LaunchSurvival();
 		Assert.Empty(ClearStage(1));
 		Until(() => SurvivalMode.survivalStage == 2, 5f);

@@ -100,42 +100,12 @@ public class WorldTests
 		Assert.Empty(UnityHost.exceptions);
 	}
 
-	// The planet's debris: a penetrator (tag penetrator, heavy Rigidbody) whose smart prefab is a MeteorSmart blast with a Shockwave.
-	static GameObject Penetrator()
-	{
-		GameObject smart = UnityHost.CreatePrefab("MeteorSmart");
-		smart.AddComponent<MeshRenderer>();
-		smart.AddComponent<SphereCollider>().radius = 0.5f;
-		Arena.Part<MeshRenderer>(smart, "Shockwave");
-		MeteorSmart ms = smart.AddComponent<MeteorSmart>();
-		ms.maxScale = 12f; ms.damage = 4; ms.armorPenetration = 99;
-		GameObject g = UnityHost.CreatePrefab("Penetrator");
-		g.tag = "penetrator";
-		g.AddComponent<MeshRenderer>();
-		g.AddComponent<SphereCollider>().radius = 0.5f;
-		g.AddComponent<Rigidbody>().useGravity = false;
-		g.GetComponent<Rigidbody>().mass = 500f;
-		g.AddComponent<Penetrator>().smartPrefab = smart.transform;
-		return g;
-	}
-
 	[Fact]
 	public void HomeStretchShockWaveDimsTheLightsAndLaunchesPenetratorsAndRocksNoLongerComeRound()
 	{
 		Arena.Setup(3);
 		Arena.Wave("WeakAsteroids5", PlayScene.Prefabs["Asteroid"]);
-		GameObject penetrator = Penetrator();
-		PlayScene.Extras.Add(() =>
-		{
-			// "BlastLight" under its pivot, with the BlastWave, the wave's sound, the ShockScroll and FarShade
-			GameObject blast = GameObject.Find("BlastLight");
-			blast.transform.parent = new GameObject("BlastPivot").transform;
-			PlayScene.Child(blast, "BlastWave");
-			Arena.Part<AudioSource>(blast, "WaveSound");
-			new GameObject("ShockScroll").AddComponent<MeshRenderer>().enabled = false;
-			new GameObject("FarShade").AddComponent<MeshRenderer>();
-			blast.AddComponent<BlastLight>().penetratorPrefab = penetrator.transform;
-		});
+		GameObject penetrator = PlayScene.Prefabs["Penetrator"];
 		Arena.Start();
 		Light blastLight = GameObject.Find("BlastLight").GetComponent<Light>();
 		Light sun = GameObject.Find("Directional light").GetComponent<Light>();
@@ -167,6 +137,13 @@ public class WorldTests
 		((GameObject)UnityEngine.Object.Instantiate(penetrator)).transform.position = Arena.player.transform.position;
 		Arena.Run(0.1f);
 		Assert.Equal(hp - 20, Arena.player.GetHP());
+		// one strike in four bursts into a MeteorSmart, which meets the ship in the next physics step of the frame (20 fps)
+		for (int i = 0; i < 12 && !GameObject.Find("MeteorSmart(Clone)"); i++)
+		{
+			((GameObject)UnityEngine.Object.Instantiate(penetrator)).transform.position = Arena.player.transform.position;
+			Arena.Run(0.05f, 0.05f);
+		}
+		Assert.NotNull(GameObject.Find("MeteorSmart(Clone)"));
 		// its smart blast breaks the rocks it reaches in an asteroid level
 		Asteroid target = Under<Asteroid>("Asteroids")[0];
 		int broken = Arena.player.GetAsteroids();
@@ -206,44 +183,10 @@ public class WorldTests
 		Assert.Empty(UnityHost.exceptions);
 	}
 
-	// The planet's fracture: FrakAndGo over chunks whose first material is the outer surface, the second the inner.
-	static GameObject Fracture()
-	{
-		GameObject g = UnityHost.CreatePrefab("PlanetFracture");
-		for (int i = 0; i < 4; i++)
-		{
-			GameObject chunk = Arena.Part<MeshRenderer>(g, "Chunk" + i);
-			chunk.GetComponent<MeshRenderer>().materials = new[] { PlayScene.Mat("Outer"), PlayScene.Mat("Inner") };
-			chunk.transform.localPosition = new Vector3(i % 2 == 0 ? -1 : 1, i < 2 ? -1 : 1, 0);
-		}
-		g.AddComponent<FrakAndGo>();
-		return g;
-	}
-
 	[Fact]
 	public void PlanetClosesInUnderItsMarkersThenTheHeckaBombFracturesItWithItsOuterMaterial()
 	{
 		Arena.Setup(6);	// planets.xml's third planet: a cloudy one
-		GameObject marker = UnityHost.CreatePrefab("TrajectoryMarker");
-		marker.AddComponent<MeshRenderer>();
-		marker.AddComponent<Trajectory>();
-		marker.AddComponent<TrajectoryLine>().lineThickness = 2f;
-		GameObject fracture = Fracture();
-		PlayScene.Prefabs["HeckaBomb"].AddComponent<HeckaBomb>();
-		PlayScene.Extras.Add(() =>
-		{
-			TrajectoryEdges edges = new GameObject("TrajectoryEdges").AddComponent<TrajectoryEdges>();
-			edges.edgePrefab = marker.transform;
-			edges.step = 100f;
-			GameObject fence = new GameObject("PlayfieldEdgePivot");
-			Arena.Part<MeshRenderer>(fence, "Buffer").AddComponent<AudioSource>();
-			fence.AddComponent<TrajectoryLine>();
-			GameObject.Find("Halo").AddComponent<PlanetaryHalo>();
-			Arena.Part<DeadWorld>(new GameObject("DeadWorldPivot"), "DeadWorld");
-			GameObject.Find("Sun_Yellow").AddComponent<ParticleSystem>().gameObject.AddComponent<Sun>();
-			Arena.Part<Nebula>(GameObject.Find("Skybox Camera"), "Nebula").GetComponent<Nebula>().turn = 5f;
-			GameObject.Find("Planet").GetComponent<Planet>().fracturingPrefab = fracture.transform;
-		});
 		Arena.Start();
 		Transform planet = GameObject.Find("Planet").transform;
 		Renderer surface = planet.GetComponent<Renderer>();
@@ -308,13 +251,6 @@ public class WorldTests
 	public void SaucerLevelFogGathersAndFlashesWithLightningThenClearsAfterPlay()
 	{
 		Arena.Setup(9);
-		PlayScene.Extras.Add(() =>
-		{
-			GameObject fog = GameObject.Find("Fog");
-			fog.AddComponent<AudioSource>();
-			for (int i = 0; i < 8; i++) Arena.Part<MeshRenderer>(fog, "FogSheet").AddComponent<FogElement>();
-			fog.AddComponent<FogLightning>().sounds = new[] { Resources.Load("Music/track2") as AudioClip };
-		});
 		Arena.Start();
 		GameObject fog = GameObject.Find("Fog");
 		Assert.Equal("effect", fog.tag);

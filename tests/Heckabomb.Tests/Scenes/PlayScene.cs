@@ -4,6 +4,8 @@ using UnityEngine;
 
 // The play scene that "loadplay" leads to, built as the Unity scene would hold it, with the prefabs its scripts read.
 // Use: PlayScene.Register(); PlayScene.SetCampaignPrefs(3); UnityHost.LoadScene("loadplay"); then UnityHost.Step(dt).
+// It holds each object the play scene's scripts find (the "Survival" and "Duel" modes among them) and each prefab with its own
+// scripts and inspector values, so any level of levels.xml runs on it as registered.
 // Extend: add to PlayScene.Extras (run at the end of the build, before Awake) or re-register a prefab path after Register().
 public static class PlayScene
 {
@@ -84,6 +86,7 @@ public static class PlayScene
 	public static void Build()
 	{
 		new GameObject("Phases").AddComponent<Phases>();
+		new GameObject("GraphicsSettings").AddComponent<GraphicsSettings>();
 		BuildCamera();
 		BuildPlayer();
 		foreach (string n in new[] { "Bullets", "Gidrahs", "Waves", "Patterns", "Asteroids", "Explosions", "Penetrators", "Fragments" }) new GameObject(n);
@@ -92,6 +95,7 @@ public static class PlayScene
 		BuildHud();
 		BuildPanes();
 		BuildWidgets();
+		BuildModes();
 		foreach (Action a in Extras) a();
 	}
 
@@ -172,7 +176,8 @@ public static class PlayScene
 		p.transform.position = new Vector3(0, 0, -1);
 	}
 
-	// The world behind the play: planet and halo, skybox camera, lights, particle effects, suns and the asteroid pool.
+	// The world behind the play: planet and halo, skybox camera and nebula, lights, the shock-wave rig, particle effects, fog,
+	// black hole, galaxy, suns, the dead world, the altitude markers and playfield edge, and the asteroid pool.
 	static void BuildBackdrop()
 	{
 		GameObject planet = new GameObject("Planet");
@@ -181,22 +186,56 @@ public static class PlayScene
 		Planet pl = planet.AddComponent<Planet>();
 		pl.closingSpeed = 11f;
 		pl.planetExplosionPrefab = Prefabs["PlanetExplosion"];
+		pl.fracturingPrefab = Prefabs["PlanetFracture"].transform;
 		planet.transform.localScale = Vector3.one * 25f;
 		GameObject halo = new GameObject("Halo");
 		halo.AddComponent<MeshRenderer>();
+		halo.AddComponent<PlanetaryHalo>();
 		Text(new GameObject("LeftBlurb"), null);
 		GameObject sky = new GameObject("Skybox Camera");
 		sky.AddComponent<Camera>();
 		sky.AddComponent<Skybox>();
+		Part<Nebula>(sky, "Nebula").GetComponent<Nebula>().turn = 5f;
 		new GameObject("Directional light").AddComponent<Light>();
-		GameObject blast = new GameObject("BlastLight");
+		// "BlastLight" under its pivot, with the BlastWave and the wave's sound; the ShockScroll and FarShade it fades in
+		GameObject blast = Child(new GameObject("BlastPivot"), "BlastLight");
 		blast.AddComponent<Light>().intensity = 0f;
 		blast.AddComponent<ParticleSystem>();
+		Child(blast, "BlastWave");
+		Part<AudioSource>(blast, "WaveSound");
+		blast.AddComponent<BlastLight>().penetratorPrefab = Prefabs["Penetrator"].transform;
+		new GameObject("ShockScroll").AddComponent<MeshRenderer>().enabled = false;
+		new GameObject("FarShade").AddComponent<MeshRenderer>();
 		foreach (string n in new[] { "Dustfield", "Starfield", "Warp", "WarpFizz", "WarpPulse", "InterruptedHyperspace" }) new GameObject(n).AddComponent<ParticleSystem>();
 		GameObject hyper = new GameObject("Hyperspace");
 		hyper.AddComponent<ParticleSystem>();
 		hyper.AddComponent<AudioSource>();
-		foreach (string n in new[] { "Fog", "Blackhole", "Galaxy", "Sun_Yellow", "Sun_Blue", "Sun_Red", "Sun_White" }) new GameObject(n).AddComponent<MeshRenderer>();
+		// "Fog": rotating sheets and the lightning that flashes them (PlayerCamera tags it "effect" where a level has fog)
+		GameObject fog = new GameObject("Fog");
+		fog.AddComponent<MeshRenderer>();
+		fog.AddComponent<AudioSource>();
+		for (int i = 0; i < 8; i++) Part<MeshRenderer>(fog, "FogSheet").AddComponent<FogElement>();
+		fog.AddComponent<FogLightning>().sounds = new[] { Resources.Load("Sounds/Thunder") as AudioClip };
+		GameObject hole = new GameObject("Blackhole");
+		hole.AddComponent<MeshRenderer>();
+		Part<MeshRenderer>(hole, "q1");
+		Part<MeshRenderer>(hole, "q2");
+		hole.AddComponent<Blackhole>();
+		new GameObject("Galaxy").AddComponent<MeshRenderer>();
+		foreach (string n in new[] { "Sun_Yellow", "Sun_Blue", "Sun_Red", "Sun_White" })
+		{
+			GameObject sun = new GameObject(n);
+			sun.AddComponent<MeshRenderer>();
+			sun.AddComponent<ParticleSystem>();
+			sun.AddComponent<Sun>();
+		}
+		Part<DeadWorld>(new GameObject("DeadWorldPivot"), "DeadWorld").AddComponent<MeshRenderer>();
+		TrajectoryEdges edges = new GameObject("TrajectoryEdges").AddComponent<TrajectoryEdges>();
+		edges.edgePrefab = Prefabs["TrajectoryMarker"].transform;
+		edges.step = 100f;
+		GameObject fence = new GameObject("PlayfieldEdgePivot");
+		Part<MeshRenderer>(fence, "Buffer").AddComponent<AudioSource>();
+		fence.AddComponent<TrajectoryLine>();
 		GameObject pool = new GameObject("AsteroidPool");
 		pool.AddComponent<AsteroidPool>().tintMaterial = new Material((Shader)null);
 	}
@@ -274,6 +313,18 @@ public static class PlayScene
 		hub.AddComponent<OrbiterHub>().hitPrefab = Prefabs["Hit"];
 	}
 
+	// The modes' objects: "Survival" (the waves it draws from, easiest first) and "Duel" (the ace, its beaten hull, the victory shots).
+	// Each disables itself outside its own mode.
+	static void BuildModes()
+	{
+		new GameObject("Survival").AddComponent<SurvivalMode>().waves = new[] { "Pursuit5", "PursuitElite5", "PursuitSuperElite5" };
+		DuelMode duel = new GameObject("Duel").AddComponent<DuelMode>();
+		duel.acePrefab = Prefabs["Baron"];
+		duel.dollPrefab = Prefabs["BaronDoll"];
+		duel.stagedBulletPrefab = Prefabs["StagedBullet"];
+		duel.hitPrefab = Prefabs["Hit"].transform;
+	}
+
 	// The panes: pause (with its resume/quit icons), continue (prompts and continue/game-over icons), the Flyer card, FinalScores.
 	static void BuildPanes()
 	{
@@ -307,6 +358,9 @@ public static class PlayScene
 	{
 		foreach (string n in new[] { "SpawnIn", "CollisionEffect", "PlayerDeath", "HeckaBomb", "SmartBomb", "PlanetExplosion", "Explosion", "Hit", "Collect" })
 			Prefabs[n] = MakeEffect(n);
+		Prefabs["HeckaBomb"].AddComponent<HeckaBomb>();
+		BlastRadius smart = Prefabs["SmartBomb"].AddComponent<BlastRadius>();
+		smart.radius = 12f; smart.damage = 50; smart.armorPenetration = 5;
 		GameObject enemyShot = MakeBullet("GidrahBullet", "gidrahbullet", "bullet");	// solid: Player takes shots in OnCollisionEnter only
 		Prefabs["GidrahBullet"] = enemyShot;
 		GameObject shot = MakeBullet("PlayerBullet", "playerbullet", "bullet");
@@ -316,10 +370,7 @@ public static class PlayScene
 		Prefabs["RampageBullet"] = MakeBullet("RampageBullet", "playerbullet", "bullet");
 		Bullet sat = (Prefabs["SatelliteShot"] = MakeBullet("SatelliteShot", "playerbullet", "bullet")).GetComponent<Bullet>();
 		sat.reversed = true; sat.playerSecondary = true; sat.baseFireTime = 0.1f;
-		foreach (string n in new[] { "Missile", "MiningBeamShot", "ArcChainShot", "Cannon", "Serpentine", "Chaff", "Tailgun" })
-			Prefabs[n] = MakeBullet(n, "playerbullet", n == "Missile" ? "missile" : "bullet");
-		Prefabs["MiningBeam"] = MakeBeam<MiningBeam>("MiningBeam");
-		Prefabs["ArcChain"] = MakeBeam<ChainLightning>("ArcChain");
+		MakeSecondaries();
 		Prefabs["TinyCash"] = MakePickup("TinyCash", "coin");
 		Prefabs["Cash"] = MakePickup("Cash", "coin");
 		Prefabs["BigCash"] = MakePickup("BigCash", "coin");
@@ -340,17 +391,15 @@ public static class PlayScene
 		pd.explodePrefab = Prefabs["Explosion"].transform;
 		pd.salvagePrefab = Prefabs["Cash"].transform;
 		Prefabs["Planetoid"] = planetoid;
+		MakeWorldPrefabs();
 
 		Prefabs["GChaser"] = MakeGidrah("GChaser", 10, MakePattern<ChaserPattern>("ChaserPattern", "chaserpattern", enemyShot));
 		Prefabs["GChaserElite"] = MakeGidrah("GChaserElite", 20, MakePattern<ChaserPattern>("ChaserPattern", "chaserpattern", enemyShot));
 		Prefabs["GChaserSuperElite"] = MakeGidrah("GChaserSuperElite", 30, MakePattern<ChaserPattern>("ChaserPattern", "chaserpattern", enemyShot));
 		Prefabs["GFiller"] = MakeGidrah("GFiller", 10, MakePattern<ZigPattern>("ZigPattern", "meleepattern", enemyShot));
-		Prefabs["GUFOFighter"] = MakeGidrah("GUFOFighter", 10, MakePattern<Pattern>("FighterPattern", null, enemyShot));
-		Prefabs["GUFO"] = MakeGidrah("GUFO", 200, MakePattern<Pattern>("SaucerPattern", "ufopattern", enemyShot));
-		Prefabs["GWarship30"] = MakeGidrah("GWarship30", 300, MakePattern<Pattern>("WarshipPattern", null, enemyShot));
-		Prefabs["GWarship40"] = MakeGidrah("GWarship40", 400, MakePattern<Pattern>("WarshipPattern", null, enemyShot));
-		Prefabs["GWarship50"] = MakeGidrah("GWarship50", 500, MakePattern<Pattern>("WarshipPattern", null, enemyShot));
-		Prefabs["Baron"] = MakeGidrah("Baron", 300, MakePattern<Pattern>("BaronPattern", "baronpattern", enemyShot));
+		MakeSaucer(enemyShot);
+		for (int i = 3; i <= 5; i++) MakeWarship("GWarship" + i + "0", i * 100, i == 5);
+		MakeBaron(enemyShot);
 		GameObject mine = MakeGidrah("SmartMine", 5, MakePattern<Pattern>("MinePattern", null, enemyShot));
 		mine.tag = "smartmine";
 		Prefabs["SmartMine"] = mine;
@@ -380,8 +429,175 @@ public static class PlayScene
 		r.isKinematic = true;
 		Bullet b = g.AddComponent<Bullet>();
 		b.bulletSpeed = 20f; b.bulletDuration = 2f; b.baseFireTime = 1f; b.damage = 1; b.upgradedDamage = 2;
-		b.hitPrefab = Prefabs["Hit"];
+		b.hitPrefab = b.hitPrefabUpgraded = Prefabs["Hit"];
 		return g;
+	}
+
+	// The player's secondaries (PublicPrefabs) with their values: homing missile, cannon shell with its blast, serpentine with
+	// its guide, mining-beam and arc-chain shots with their beam renderers, the chaff cloud and the reversed tail gun.
+	static void MakeSecondaries()
+	{
+		foreach (string n in new[] { "Missile", "MiningBeamShot", "ArcChainShot", "Cannon", "Serpentine", "Chaff", "Tailgun" })
+			Prefabs[n] = MakeBullet(n, "playerbullet", n == "Missile" ? "missile" : "bullet");
+		foreach (string n in new[] { "Missile", "Cannon", "Serpentine", "MiningBeamShot", "ArcChainShot" })
+		{
+			Bullet b = Prefabs[n].GetComponent<Bullet>();
+			b.playerSecondary = true; b.damage = 10; b.bulletSpeed = 14f; b.bulletDuration = 3f; b.baseFireTime = 0.8f;
+		}
+		Bullet m = Prefabs["Missile"].GetComponent<Bullet>();
+		m.smartWeapon = true; m.maxTurnRate = 0.5f; m.varyTurnRate = 0f; m.homingLayer = 1 << 9;
+		GameObject blast = MakeEffect("CannonBlast");
+		BlastRadius br = blast.AddComponent<BlastRadius>();
+		br.radius = 4f; br.damage = 10; br.armorPenetration = 1;
+		Bullet shell = Prefabs["Cannon"].GetComponent<Bullet>();
+		shell.hitPrefab = shell.hitPrefabUpgraded = blast;
+		Bullet s = Prefabs["Serpentine"].GetComponent<Bullet>();
+		s.serpentineAmplitude = 2f; s.serpentineFrequency = 10f;
+		Part<SerpentineGuide>(s.gameObject, "Guide");
+		Prefabs["MiningBeamShot"].GetComponent<Bullet>().beamWeapon = true;
+		Bullet arc = Prefabs["ArcChainShot"].GetComponent<Bullet>();
+		arc.activateOnStrike = true; arc.triggerOnRadius = 15f; arc.damage = 3;
+		Bullet c = Prefabs["Chaff"].GetComponent<Bullet>();
+		c.triggerOnLayer = LayerMask.NameToLayer("gidrahmissile"); c.triggerOnRadius = 10f; c.targetTag = "bullet";
+		c.bulletSpeed = 4f; c.bulletDuration = 3f; c.baseFireTime = 3f; c.hitOnTimeout = false;
+		c.gameObject.AddComponent<ParticleSystem>();
+		c.gameObject.AddComponent<Chaff>();
+		c.transform.localScale = Vector3.one * 8f;
+		Prefabs["Tailgun"].GetComponent<Bullet>().reversed = true;
+		Prefabs["MiningBeam"] = MakeBeam<MiningBeam>("MiningBeam");
+		Prefabs["ArcChain"] = MakeBeam<ChainLightning>("ArcChain");
+		Prefabs["ArcChain"].GetComponent<ChainLightning>().sounds = new AudioClip[0];
+	}
+
+	// The backdrop's prefabs: the planet's debris (a heavy penetrator whose smart prefab is a MeteorSmart blast), the altitude
+	// marker, the planet's fracture (chunks whose first material is the outer surface, the second the inner), and the duel's
+	// beaten hull (a free body) and victory shot (on the player's bullet layer, which the player's own body ignores).
+	static void MakeWorldPrefabs()
+	{
+		GameObject smart = UnityHost.CreatePrefab("MeteorSmart");
+		smart.AddComponent<MeshRenderer>();
+		smart.AddComponent<SphereCollider>().radius = 0.5f;
+		Part<MeshRenderer>(smart, "Shockwave");
+		MeteorSmart ms = smart.AddComponent<MeteorSmart>();
+		ms.maxScale = 12f; ms.damage = 4; ms.armorPenetration = 99;
+		GameObject p = Prefabs["Penetrator"] = UnityHost.CreatePrefab("Penetrator");
+		p.tag = "penetrator";
+		p.AddComponent<MeshRenderer>();
+		p.AddComponent<SphereCollider>().radius = 0.5f;
+		p.AddComponent<Rigidbody>().useGravity = false;
+		p.GetComponent<Rigidbody>().mass = 500f;
+		p.AddComponent<Penetrator>().smartPrefab = smart.transform;
+
+		GameObject marker = Prefabs["TrajectoryMarker"] = UnityHost.CreatePrefab("TrajectoryMarker");
+		marker.AddComponent<MeshRenderer>();
+		marker.AddComponent<Trajectory>();
+		marker.AddComponent<TrajectoryLine>().lineThickness = 2f;
+
+		GameObject frak = Prefabs["PlanetFracture"] = UnityHost.CreatePrefab("PlanetFracture");
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject chunk = Part<MeshRenderer>(frak, "Chunk" + i);
+			chunk.GetComponent<MeshRenderer>().materials = new[] { Mat("Outer"), Mat("Inner") };
+			chunk.transform.localPosition = new Vector3(i % 2 == 0 ? -1 : 1, i < 2 ? -1 : 1, 0);
+		}
+		frak.AddComponent<FrakAndGo>();
+
+		GameObject doll = Prefabs["BaronDoll"] = UnityHost.CreatePrefab("BaronDoll");
+		doll.AddComponent<MeshRenderer>();
+		doll.AddComponent<SphereCollider>().radius = 2f;
+		doll.AddComponent<Rigidbody>().useGravity = false;
+		GameObject staged = Prefabs["StagedBullet"] = UnityHost.CreatePrefab("StagedBullet");
+		staged.layer = LayerMask.NameToLayer("playerbullet");
+		staged.AddComponent<MeshRenderer>();
+		staged.AddComponent<SphereCollider>().radius = 0.25f;
+		staged.AddComponent<Rigidbody>().useGravity = false;
+		staged.AddComponent<StagedBullet>();
+	}
+
+	// The saucer (GUFO): UFOPattern (tag ufopattern) launching GUFOFighter wingmen (UFOFighterPattern); the drain-beam
+	// LineRenderer, shockwave, beam and icon particles, UFO's core and lamps.
+	static void MakeSaucer(GameObject shot)
+	{
+		GameObject fighter = Prefabs["GUFOFighter"] = MakeGidrah("GUFOFighter", 10, MakePattern<UFOFighterPattern>("UFOFighterPattern", null, shot));
+		GameObject pat = MakePattern<UFOPattern>("UFOPattern", "ufopattern", shot);
+		UFOPattern up = pat.GetComponent<UFOPattern>();
+		up.maxSpeed = 20f; up.turnFactor = 180f; up.fireInterval = 1f; up.standoffRange = 4f;
+		up.spawnPrefab = fighter;
+		GameObject g = Prefabs["GUFO"] = MakeGidrah("GUFO", 200, pat);
+		UnityEngine.Object.DestroyImmediate(g.GetComponent<MeshRenderer>());
+		g.AddComponent<LineRenderer>().enabled = false;
+		Part<MeshRenderer>(g, "Shockwave");
+		Part<ParticleSystem>(g, "BeamParticles");
+		Part<ParticleSystem>(g, "IconParticles");
+		foreach (string n in new[] { "Core", "LampA1", "LampA2", "LampB1", "LampB2", "TopLamp" }) Part<MeshRenderer>(g, n);
+		g.AddComponent<UFO>();
+	}
+
+	// A warship (scale 1): WarshipPattern spawning chasers and sweeping missiles, BossShip, mounts, ShieldBubble, launch tubes,
+	// the alert lamp (a grandchild) and, on the shielded one, its two shield generators.
+	static void MakeWarship(string name, int hp, bool shield)
+	{
+		if (!Prefabs.ContainsKey("WarshipShot"))
+		{
+			Prefabs["WarshipShot"] = MakeBullet("WarshipShot", "gidrahbullet", "bullet");
+			Prefabs["WarshipMissile"] = MakeBullet("WarshipMissile", "gidrahmissile", "missile");
+		}
+		GameObject pat = MakePattern<WarshipPattern>("WarshipPattern", null, Prefabs["WarshipShot"]);
+		WarshipPattern wp = pat.GetComponent<WarshipPattern>();
+		wp.isWarship = true; wp.maxSpeed = 6f; wp.turnFactor = 30f; wp.fireInterval = 2f;
+		wp.spawninterval = 3f;
+		wp.commonSpawnPrefab = Prefabs["GChaser"]; wp.uncommonSpawnPrefab = Prefabs["GChaserElite"]; wp.rareSpawnPrefab = Prefabs["GChaserSuperElite"];
+		wp.missilePrefab = Prefabs["WarshipMissile"];
+		wp.hasShield = shield; wp.shieldUpDuration = 3f; wp.shieldDownDuration = 3f;
+		GameObject g = Prefabs[name] = MakeGidrah(name, hp, pat);
+		g.AddComponent<BossShip>();
+		Child(g, "MountPoint1").transform.localPosition = new Vector3(-3, 0, 2);
+		Child(g, "MountPoint2").transform.localPosition = new Vector3(3, 0, 2);
+		GameObject bubble = Part<MeshRenderer>(Child(g, "Hull"), "ShieldBubble");
+		bubble.AddComponent<SphereCollider>().radius = 2f;
+		bubble.AddComponent<ShieldBubble>();
+		GameObject hull = Child(Child(g, "WarshipPrefab"), "Warship");
+		Child(hull, "!mount_shoot_5");
+		Child(hull, "!mount_shoot_6");
+		Part<MeshRenderer>(Child(g, "Bridge"), "AlertLamp").AddComponent<WarshipAlert>().beep = Resources.Load("Sounds/WarshipBeep") as AudioClip;
+		for (int i = 0; shield && i < 2; i++)
+		{
+			GameObject gen = Part<MeshRenderer>(g, "ShieldGenerator" + i);
+			gen.GetComponent<MeshRenderer>().materials = new[] { Mat("Generator"), Mat("GeneratorDamage") };
+			gen.AddComponent<SphereCollider>().isTrigger = true;
+			WarshipShieldGenerator sg = gen.AddComponent<WarshipShieldGenerator>();
+			sg.left = i == 0; sg.hitPrefab = Prefabs["Hit"]; sg.explodePrefab = Prefabs["Explosion"];
+		}
+	}
+
+	// The enemy ace (campaign wave and duel): BaronPattern (tag baronpattern, child Invulnerability) with aimed shots, darts,
+	// chaff, drones (DefenceDronePattern) and its smart bomb (BaronSmart with a Shockwave); an EngineDrone child on the ship.
+	static void MakeBaron(GameObject shot)
+	{
+		GameObject pat = MakePattern<BaronPattern>("BaronPattern", "baronpattern", Prefabs["BaronShot"] = MakeBullet("BaronShot", "gidrahbullet", "bullet"));
+		Part<MeshRenderer>(pat, "Invulnerability");
+		BaronPattern bp = pat.GetComponent<BaronPattern>();
+		bp.maxSpeed = 8f; bp.turnFactor = 180f; bp.fireInterval = 1f; bp.standoffRange = 10f; bp.standoffOffsetRadius = 20f;
+		bp.bossWeaponPrefab = MakeBullet("BaronDart", "gidrahbullet", "bullet");
+		bp.bossWeaponInterval = 0.5f;
+		GameObject chaff = MakeEffect("BaronChaff");
+		chaff.tag = "gidrahchaff";
+		chaff.transform.localScale = Vector3.one * 4f;
+		chaff.AddComponent<Chaff>();
+		bp.chaffPrefab = chaff;
+		GameObject drone = MakePattern<DefenceDronePattern>("DronePattern", "defencedronepattern", shot);
+		drone.GetComponent<Pattern>().maxSpeed = 10f;
+		bp.dronePrefab = MakeGidrah("GDrone", 5, drone);
+		GameObject smart = UnityHost.CreatePrefab("BaronSmart");
+		smart.AddComponent<MeshRenderer>();
+		smart.AddComponent<SphereCollider>().radius = 0.5f;
+		Part<MeshRenderer>(smart, "Shockwave");
+		BaronSmart bs = smart.AddComponent<BaronSmart>();
+		bs.damage = 10; bs.armorPenetration = 99;
+		bp.smartPrefab = smart;
+		GameObject g = Prefabs["Baron"] = MakeGidrah("GBaron", 100, pat);
+		g.GetComponent<Gidrah>().initialDuelHP = 300;
+		Part<AudioSource>(g, "EngineDrone");
 	}
 
 	// A one-off effect: particles, sound and a renderer.
@@ -487,6 +703,12 @@ public static class PlayScene
 		g.transform.localPosition = Vector3.zero;
 		g.layer = parent.layer;
 		return g;
+	}
+
+	// A child carrying one component.
+	public static GameObject Part<T>(GameObject parent, string name) where T : Component
+	{
+		return Child(parent, name).AddComponent<T>().gameObject;
 	}
 
 	// A TextMesh child of parent named name (or a TextMesh on parent itself when name is null).
