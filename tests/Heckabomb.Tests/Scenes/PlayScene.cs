@@ -398,6 +398,8 @@ public static class PlayScene
 		Prefabs["GChaserSuperElite"] = MakeGidrah("GChaserSuperElite", 30, MakePattern<ChaserPattern>("ChaserPattern", "chaserpattern", enemyShot));
 		Prefabs["GFiller"] = MakeGidrah("GFiller", 10, MakePattern<ZigPattern>("ZigPattern", "meleepattern", enemyShot));
 		MakeSaucer(enemyShot);
+		Prefabs["WarshipShot"] = MakeBullet("WarshipShot", "gidrahbullet", "bullet");
+		Prefabs["WarshipMissile"] = MakeBullet("WarshipMissile", "gidrahmissile", "missile");
 		for (int i = 3; i <= 5; i++) MakeWarship("GWarship" + i + "0", i * 100, i == 5);
 		MakeBaron(enemyShot);
 		GameObject mine = MakeGidrah("SmartMine", 5, MakePattern<Pattern>("MinePattern", null, enemyShot));
@@ -537,11 +539,6 @@ public static class PlayScene
 	// the alert lamp (a grandchild) and, on the shielded one, its two shield generators.
 	static void MakeWarship(string name, int hp, bool shield)
 	{
-		if (!Prefabs.ContainsKey("WarshipShot"))
-		{
-			Prefabs["WarshipShot"] = MakeBullet("WarshipShot", "gidrahbullet", "bullet");
-			Prefabs["WarshipMissile"] = MakeBullet("WarshipMissile", "gidrahmissile", "missile");
-		}
 		GameObject pat = MakePattern<WarshipPattern>("WarshipPattern", null, Prefabs["WarshipShot"]);
 		WarshipPattern wp = pat.GetComponent<WarshipPattern>();
 		wp.isWarship = true; wp.maxSpeed = 6f; wp.turnFactor = 30f; wp.fireInterval = 2f;
