@@ -74,7 +74,6 @@ namespace UnityEngine
 		public static void Step(float dt)
 		{
 			Time.BeginFrame(dt);
-			RunStarts();
 			float fdt = Time.fixedDeltaTime;
 			fixedAccum += Time.deltaTime;
 			while (fdt > 0f && fixedAccum >= fdt - 1e-6)
