@@ -133,7 +133,10 @@ public class BossTests
 		Assert.Equal(0, Arena.Clones("Bullets", "WarshipShot"));
 		Arena.Until(() => Arena.Clones("Bullets", "WarshipShot") > 0, 1f);
 		Arena.Until(() => Arena.Clones("Gidrahs", "GChaser") > 0, 2f);
-		Arena.Until(() => Arena.Clones("Bullets", "WarshipMissile") == 10, 4f);
+		Gidrah escort = GameObject.Find("Gidrahs").GetComponentsInChildren<Gidrah>().First(g => g.name.StartsWith("GChaser"));
+		Assert.True(Arena.Distance(escort, ship) < 3f);	// out of a launch tube
+		Arena.Until(() => Arena.Clones("Bullets", "WarshipMissile") >= 5, 4f);	// the sweep (the first missiles strike the ship)
+		Arena.Until(() => escort.GetPattern() is ChaserPattern, 2f);	// launched, it takes up its pattern
 		Assert.Equal(41f, ship.transform.position.magnitude, 0);
 		Assert.Empty(UnityHost.exceptions);
 	}

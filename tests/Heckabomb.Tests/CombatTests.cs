@@ -285,11 +285,15 @@ public class CombatTests
 		if (weapon == "cannon") aside = Fight.Foe(Fight.At(3, 10), 300);
 		Fight.Aim(0f, weapon == "miningbeam" || weapon == "satellites" ? -1f : 1f);
 		bool weaves = false, beam = false;
+		int shotDamage = 0;
 		for (int i = 0; i < 60; i++)
 		{
 			UnityHost.Step(0.05f);
 			foreach (Bullet b in GameObject.Find("Bullets").GetComponentsInChildren<Bullet>())
+			{
 				if (b.serpentineAmplitude > 0 && Mathf.Abs(b.transform.position.x - p.transform.position.x) > 0.3f) weaves = true;
+				if (b.serpentineAmplitude > 0) shotDamage = b.GetDamage();
+			}
 			BeamWeapon w = p.GetComponentInChildren<BeamWeapon>();
 			if (w && w.GetComponent<LineRenderer>().enabled) beam = true;
 			if (rock) Assert.Equal(1f, foe.GetHealthFraction()); // the mining beam takes the rock before the nearer ship
@@ -300,6 +304,7 @@ public class CombatTests
 		if (weapon == "serpentine")
 		{
 			Assert.True(weaves);
+			Assert.Equal(15, shotDamage);	// upgraded: 10 + (15 - 10)
 			Assert.True(GameObject.Find("SerpentineAudio").GetComponent<AudioSource>().isPlaying);
 			Assert.Empty(UnityHost.exceptions);	// the upgraded shells' hits
 		}

@@ -122,12 +122,11 @@ public class EnemyTests
 		Fight.Aim(0f, 0f);
 		Assert.Contains(GameObject.Find("Bullets").GetComponentsInChildren<Bullet>(), b => b.name == "Tailgun(Clone)" && b.GetDirection().y < -0.9f);
 
-		GameObject m = PlayScene.MakeBullet("Missile", "gidrahmissile", "bullet");
-		m.GetComponent<Collider>().isTrigger = false;
-		Bullet missile = Spawn(m, Fight.At(0, 9)).GetComponent<Bullet>();
+		Bullet missile = Spawn(PlayScene.Prefabs["WarshipMissile"], Fight.At(0, 9)).GetComponent<Bullet>();
 		missile.bulletSpeed = 4f;
 		missile.Fire(0f, -1f);
 		Fight.Until(() => missile.IsDefused(), 2f); // the chaff cloud took it
+		Assert.NotNull(GameObject.Find("Chaff(Clone)"));
 		Assert.Equal(30, p.GetHP());
 
 		Camera.main.GetComponent<PlayerCamera>().RetryLevel();

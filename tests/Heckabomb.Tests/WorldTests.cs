@@ -123,7 +123,10 @@ public class WorldTests
 		Assert.True(Phases.homeStretch);
 		Assert.Equal("PLANETARY DEBRIS", GameObject.Find("AlertText").GetComponent<TextMesh>().text);
 		Arena.Run(3f);
-		Assert.True(GameObject.Find("Penetrators").transform.childCount > 0);
+		Transform debris = GameObject.Find("Penetrators").transform.GetChild(0);
+		Vector3 launched = debris.position;
+		Arena.Run(0.5f);
+		Assert.True(Vector3.Distance(debris.position, launched) > 3f);	// pushed across the playfield, faster than the rocks drift
 		Assert.True(blastLight.enabled && blastLight.intensity > 2f);
 		Assert.True(sun.intensity < daylight);
 		Assert.True(GameObject.Find("ShockScroll").GetComponent<Renderer>().enabled);
@@ -238,12 +241,16 @@ public class WorldTests
 			Assert.Same(surface.materials[0], c.GetComponent<Renderer>().sharedMaterial);
 			Assert.StartsWith("Inner", c.GetComponent<Renderer>().materials[1].name);
 		});
-		// the chunks fly apart; the halo swells and fades
+		// the chunks fly apart with sparks, and embers after 1.5 s; the halo swells and fades
+		Assert.All(frak.transform.Cast<Transform>(), c => Assert.NotNull(c.Find("ChunkSparks(Clone)")));
 		float haloScale = halo.localScale.x;
 		Arena.Run(1f);
+		Assert.Null(frak.transform.GetChild(0).Find("ChunkEmbers(Clone)"));
 		Assert.All(frak.transform.Cast<Transform>().Select((c, i) => Vector3.Distance(c.position, frak.transform.position) - spread[i]), d => Assert.True(d > 1f));
 		Assert.True(halo.localScale.x > haloScale + 5f);
 		Assert.True(halo.GetComponent<Renderer>().sharedMaterial.GetColor("_TintColor").a < 0.9f);
+		Arena.Run(0.3f);
+		Assert.All(frak.transform.Cast<Transform>(), c => Assert.NotNull(c.Find("ChunkEmbers(Clone)")));
 		Assert.Empty(UnityHost.exceptions);
 	}
 

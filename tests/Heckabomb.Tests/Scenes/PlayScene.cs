@@ -128,6 +128,8 @@ public static class PlayScene
 		pp.chaff = Prefabs["Chaff"];
 		pp.tailgun = Prefabs["Tailgun"];
 		pp.spawnInEffect = Prefabs["SpawnIn"];
+		pp.fracturedChunkParticles = Prefabs["ChunkSparks"].transform;
+		pp.fracturedChunkLateParticles = Prefabs["ChunkEmbers"].transform;
 		cam.AddComponent<SunShafts>();
 		cam.AddComponent<Bloom>();
 		cam.AddComponent<ContrastEnhance>();
@@ -356,7 +358,7 @@ public static class PlayScene
 	// Makes the prefabs the scene and the levels use, and registers the wave prefabs under "Waves/<name>".
 	static void MakePrefabs()
 	{
-		foreach (string n in new[] { "SpawnIn", "CollisionEffect", "PlayerDeath", "HeckaBomb", "SmartBomb", "PlanetExplosion", "Explosion", "Hit", "Collect" })
+		foreach (string n in new[] { "SpawnIn", "CollisionEffect", "PlayerDeath", "HeckaBomb", "SmartBomb", "PlanetExplosion", "Explosion", "Hit", "Collect", "ChunkSparks", "ChunkEmbers" })
 			Prefabs[n] = MakeEffect(n);
 		Prefabs["HeckaBomb"].AddComponent<HeckaBomb>();
 		BlastRadius smart = Prefabs["SmartBomb"].AddComponent<BlastRadius>();
@@ -393,13 +395,18 @@ public static class PlayScene
 		Prefabs["Planetoid"] = planetoid;
 		MakeWorldPrefabs();
 
-		Prefabs["GChaser"] = MakeGidrah("GChaser", 10, MakePattern<ChaserPattern>("ChaserPattern", "chaserpattern", enemyShot));
-		Prefabs["GChaserElite"] = MakeGidrah("GChaserElite", 20, MakePattern<ChaserPattern>("ChaserPattern", "chaserpattern", enemyShot));
-		Prefabs["GChaserSuperElite"] = MakeGidrah("GChaserSuperElite", 30, MakePattern<ChaserPattern>("ChaserPattern", "chaserpattern", enemyShot));
+		// the waves' chasers, and the warship's escorts, which leave its launch tubes before taking up their pattern
+		string[] chasers = { "GChaser", "GChaserElite", "GChaserSuperElite" };
+		for (int i = 0; i < chasers.Length; i++)
+		{
+			GameObject pat = MakePattern<ChaserPattern>("ChaserPattern", "chaserpattern", enemyShot);
+			Prefabs[chasers[i]] = MakeGidrah(chasers[i], 10 * (i + 1), pat);
+			(Prefabs[chasers[i] + "Escort"] = MakeGidrah(chasers[i] + "Escort", 10 * (i + 1), pat)).GetComponent<Gidrah>().warshipLaunch = true;
+		}
 		Prefabs["GFiller"] = MakeGidrah("GFiller", 10, MakePattern<ZigPattern>("ZigPattern", "meleepattern", enemyShot));
 		MakeSaucer(enemyShot);
 		Prefabs["WarshipShot"] = MakeBullet("WarshipShot", "gidrahbullet", "bullet");
-		Prefabs["WarshipMissile"] = MakeBullet("WarshipMissile", "gidrahmissile", "missile");
+		Prefabs["WarshipMissile"] = MakeBullet("WarshipMissile", "gidrahmissile", "bullet");
 		for (int i = 3; i <= 5; i++) MakeWarship("GWarship" + i + "0", i * 100, i == 5);
 		MakeBaron(enemyShot);
 		GameObject mine = MakeGidrah("SmartMine", 5, MakePattern<Pattern>("MinePattern", null, enemyShot));
@@ -444,7 +451,7 @@ public static class PlayScene
 		foreach (string n in new[] { "Missile", "Cannon", "Serpentine", "MiningBeamShot", "ArcChainShot" })
 		{
 			Bullet b = Prefabs[n].GetComponent<Bullet>();
-			b.playerSecondary = true; b.damage = 10; b.bulletSpeed = 14f; b.bulletDuration = 3f; b.baseFireTime = 0.8f;
+			b.playerSecondary = true; b.damage = 10; b.upgradedDamage = 15; b.bulletSpeed = 14f; b.bulletDuration = 3f; b.baseFireTime = 0.8f;
 		}
 		Bullet m = Prefabs["Missile"].GetComponent<Bullet>();
 		m.smartWeapon = true; m.maxTurnRate = 0.5f; m.varyTurnRate = 0f; m.homingLayer = 1 << 9;
@@ -458,7 +465,7 @@ public static class PlayScene
 		Part<SerpentineGuide>(s.gameObject, "Guide");
 		Prefabs["MiningBeamShot"].GetComponent<Bullet>().beamWeapon = true;
 		Bullet arc = Prefabs["ArcChainShot"].GetComponent<Bullet>();
-		arc.activateOnStrike = true; arc.triggerOnRadius = 15f; arc.damage = 3;
+		arc.activateOnStrike = true; arc.triggerOnRadius = 15f; arc.damage = 3; arc.upgradedDamage = 5;
 		Bullet c = Prefabs["Chaff"].GetComponent<Bullet>();
 		c.triggerOnLayer = LayerMask.NameToLayer("gidrahmissile"); c.triggerOnRadius = 10f; c.targetTag = "bullet";
 		c.bulletSpeed = 4f; c.bulletDuration = 3f; c.baseFireTime = 3f; c.hitOnTimeout = false;
@@ -487,7 +494,7 @@ public static class PlayScene
 		p.AddComponent<MeshRenderer>();
 		p.AddComponent<SphereCollider>().radius = 0.5f;
 		p.AddComponent<Rigidbody>().useGravity = false;
-		p.GetComponent<Rigidbody>().mass = 500f;
+		p.GetComponent<Rigidbody>().mass = 60f;
 		p.AddComponent<Penetrator>().smartPrefab = smart.transform;
 
 		GameObject marker = Prefabs["TrajectoryMarker"] = UnityHost.CreatePrefab("TrajectoryMarker");
@@ -535,7 +542,7 @@ public static class PlayScene
 		g.AddComponent<UFO>();
 	}
 
-	// A warship (scale 1): WarshipPattern spawning chasers and sweeping missiles, BossShip, mounts, ShieldBubble, launch tubes,
+	// A warship (scale 1): WarshipPattern spawning escorts and sweeping missiles, BossShip, mounts, ShieldBubble, launch tubes,
 	// the alert lamp (a grandchild) and, on the shielded one, its two shield generators.
 	static void MakeWarship(string name, int hp, bool shield)
 	{
@@ -543,7 +550,7 @@ public static class PlayScene
 		WarshipPattern wp = pat.GetComponent<WarshipPattern>();
 		wp.isWarship = true; wp.maxSpeed = 6f; wp.turnFactor = 30f; wp.fireInterval = 2f;
 		wp.spawninterval = 3f;
-		wp.commonSpawnPrefab = Prefabs["GChaser"]; wp.uncommonSpawnPrefab = Prefabs["GChaserElite"]; wp.rareSpawnPrefab = Prefabs["GChaserSuperElite"];
+		wp.commonSpawnPrefab = Prefabs["GChaserEscort"]; wp.uncommonSpawnPrefab = Prefabs["GChaserEliteEscort"]; wp.rareSpawnPrefab = Prefabs["GChaserSuperEliteEscort"];
 		wp.missilePrefab = Prefabs["WarshipMissile"];
 		wp.hasShield = shield; wp.shieldUpDuration = 3f; wp.shieldDownDuration = 3f;
 		GameObject g = Prefabs[name] = MakeGidrah(name, hp, pat);
