@@ -48,8 +48,6 @@ public static class Arena
 	// The planet rises by dy at once (as the approach would in dy/11 seconds): the waves riding with it that far enact.
 	public static void Approach(float dy) { GameObject.Find("Planet").transform.position += Vector3.up * dy; }
 
-	public static GameObject Shot { get { return PlayScene.Prefabs["GidrahBullet"]; } }
-
 	// The pilot's stick (left: fly, right: fire) pushed toward d on the ground plane.
 	public static void Steer(Vector3 d, bool fire = false)
 	{

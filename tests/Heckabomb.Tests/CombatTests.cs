@@ -289,10 +289,10 @@ public class CombatTests
 		for (int i = 0; i < 60; i++)
 		{
 			UnityHost.Step(0.05f);
-			foreach (Bullet b in GameObject.Find("Bullets").GetComponentsInChildren<Bullet>())
+			foreach (Bullet b in GameObject.Find("Bullets").GetComponentsInChildren<Bullet>().Where(b => b.serpentineAmplitude > 0))
 			{
-				if (b.serpentineAmplitude > 0 && Mathf.Abs(b.transform.position.x - p.transform.position.x) > 0.3f) weaves = true;
-				if (b.serpentineAmplitude > 0) shotDamage = b.GetDamage();
+				if (Mathf.Abs(b.transform.position.x - p.transform.position.x) > 0.3f) weaves = true;
+				shotDamage = b.GetDamage();
 			}
 			BeamWeapon w = p.GetComponentInChildren<BeamWeapon>();
 			if (w && w.GetComponent<LineRenderer>().enabled) beam = true;
