@@ -134,7 +134,12 @@ public class BossTests
 		Gidrah escort = GameObject.Find("Gidrahs").GetComponentsInChildren<Gidrah>().First(g => g.name.StartsWith("GChaser"));
 		Assert.True(Arena.Distance(escort, ship) < 3f);	// out of a launch tube
 		Arena.Until(() => Arena.Clones("Bullets", "WarshipMissile") >= 5, 4f);	// the sweep (the first missiles strike the ship)
-		Arena.Until(() => escort.GetPattern() is ChaserPattern, 2f);	// launched, it takes up its pattern
+		Arena.Until(() => escort.GetPattern() != null, 2f);	// launched, it flies on from where it left the tube
+		Vector3 left = escort.transform.position;
+		UnityHost.Step(0.1f);
+		Assert.True(Vector3.Distance(escort.transform.position, left) < 1f);
+		Arena.Run(1.5f);
+		Assert.True(Vector3.Distance(escort.transform.position, left) > 2f);
 		Assert.Equal(41f, ship.transform.position.magnitude, 0);
 		Assert.Empty(UnityHost.exceptions);
 	}

@@ -395,16 +395,16 @@ public static class PlayScene
 		Prefabs["Planetoid"] = planetoid;
 		MakeWorldPrefabs();
 
-		// the waves' chasers, and the warship's escorts, which leave its launch tubes before taking up their pattern
+		MakeSaucer(enemyShot);
+		// the waves' chasers, and the warship's escorts, which leave its launch tubes and fly on from there as the saucer's wingmen do
+		GameObject wingman = Prefabs["GUFOFighter"].GetComponent<Gidrah>().patternPrefab;
 		string[] chasers = { "GChaser", "GChaserElite", "GChaserSuperElite" };
 		for (int i = 0; i < chasers.Length; i++)
 		{
-			GameObject pat = MakePattern<ChaserPattern>("ChaserPattern", "chaserpattern", enemyShot);
-			Prefabs[chasers[i]] = MakeGidrah(chasers[i], 10 * (i + 1), pat);
-			(Prefabs[chasers[i] + "Escort"] = MakeGidrah(chasers[i] + "Escort", 10 * (i + 1), pat)).GetComponent<Gidrah>().warshipLaunch = true;
+			Prefabs[chasers[i]] = MakeGidrah(chasers[i], 10 * (i + 1), MakePattern<ChaserPattern>("ChaserPattern", "chaserpattern", enemyShot));
+			(Prefabs[chasers[i] + "Escort"] = MakeGidrah(chasers[i] + "Escort", 10 * (i + 1), wingman)).GetComponent<Gidrah>().warshipLaunch = true;
 		}
 		Prefabs["GFiller"] = MakeGidrah("GFiller", 10, MakePattern<ZigPattern>("ZigPattern", "meleepattern", enemyShot));
-		MakeSaucer(enemyShot);
 		Prefabs["WarshipShot"] = MakeBullet("WarshipShot", "gidrahbullet", "bullet");
 		Prefabs["WarshipMissile"] = MakeBullet("WarshipMissile", "gidrahmissile", "bullet");
 		for (int i = 3; i <= 5; i++) MakeWarship("GWarship" + i + "0", i * 100, i == 5);
