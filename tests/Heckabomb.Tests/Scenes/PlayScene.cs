@@ -478,7 +478,7 @@ public static class PlayScene
 		Prefabs["ArcChain"].GetComponent<ChainLightning>().sounds = new AudioClip[0];
 	}
 
-	// The backdrop's prefabs: the planet's debris (a heavy penetrator whose smart prefab is a MeteorSmart blast), the altitude
+	// The backdrop's prefabs: the planet's debris (a penetrator light enough for the blast's push, whose smart prefab is a MeteorSmart blast), the altitude
 	// marker, the planet's fracture (chunks whose first material is the outer surface, the second the inner), and the duel's
 	// beaten hull (a free body) and victory shot (on the player's bullet layer, which the player's own body ignores).
 	static void MakeWorldPrefabs()
