@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using InControl;
 using UnityEngine;
@@ -229,6 +230,20 @@ public class CampaignTests
 		Assert.Contains(Find("Waves").GetComponentsInChildren<Wave>(), w => w.name == wave + "(Clone)");
 		Assert.Equal(level == 31 ? 3 : 0, PlayerPrefs.GetInt("max_checkpoint"));
 		Assert.Empty(UnityHost.exceptions);
+	}
+
+	[Fact]
+	public void LateGameLevelStopsWhenItsGroupsRunOutOfWaves()
+	{
+		// three groups of one wave each that comes only once, none worth under 7
+		string res = Path.Combine(UnityHost.persistentDataPath, "Assets", "Resources");
+		Directory.CreateDirectory(res);
+		File.WriteAllText(Path.Combine(res, "groups.xml"), "<groups><group name=\"a\"/><group name=\"b\"/><group name=\"c\"/><a wave=\"Pursuit5\" value=\"20\" norepeat=\"true\"/>"
+			+ "<b wave=\"PursuitElite5\" value=\"25\" norepeat=\"true\"/><c wave=\"PursuitSuperElite5\" value=\"35\" norepeat=\"true\"/></groups>");
+		UnityHost.dataPath = Path.Combine(UnityHost.persistentDataPath, "Assets");
+		// level 42 takes each once, short of its target; frantic level 36 finds none to take
+		Assert.Equal(3, LateGameLevel.Generate(42)[0].SelectNodes("wave[@prefab!='SmartMine24']").Count);
+		Assert.Equal(0, LateGameLevel.Generate(36)[0].SelectNodes("wave[@prefab!='SmartMine24']").Count);
 	}
 
 	[Theory]

@@ -14,14 +14,20 @@ public class WorldTests
 	{
 		Arena.Setup(3);
 		Arena.Wave("WeakAsteroids5", PlayScene.Prefabs["Asteroid"]);
+		GameObject first = UnityHost.CreatePrefab("1_4");
+		Texture skin = new Texture2D(4, 4);
+		first.AddComponent<MeshRenderer>().sharedMaterial.SetTexture("_MainTex", skin);
+		UnityHost.RegisterPrefab("Asteroid Assets/Asteroids Set 1/1/1_4", first);
 		Arena.Start();
-		// the backdrop pool: 60 tumbling rocks from the placeholders, tinted by the skybox's hint (level 3: "blue")
+		// the backdrop pool: 60 tumbling rocks from the placeholders, tinted by the skybox's hint (level 3: "blue"), each keeping its own texture
 		Transform pool = GameObject.Find("AsteroidPool").transform;
 		Assert.Equal(60, pool.childCount);
 		Assert.Equal("60_4(Clone)", pool.GetChild(59).name);
 		Assert.All(pool.Cast<Transform>(), r => Assert.NotNull(r.GetComponent<TumbleRandomly>()));
 		Assert.Null(pool.GetChild(0).GetComponent<EvasiveBackgroundoid>());
 		Assert.Equal(new Color(0.125f, 0.125f, 1f), pool.GetChild(0).GetComponentInChildren<MeshRenderer>().sharedMaterial.GetColor("_TintColor"));
+		Assert.Same(skin, pool.GetChild(0).GetComponentInChildren<MeshRenderer>().sharedMaterial.GetTexture("_MainTex"));
+		Assert.Null(pool.GetChild(1).GetComponentInChildren<MeshRenderer>().sharedMaterial.GetTexture("_MainTex"));
 
 		// the wave's rock enters upstream and drifts along the field
 		Arena.Until(() => Under<Asteroid>("Asteroids").Length > 0, 1f);
@@ -72,14 +78,18 @@ public class WorldTests
 	public void PlanetLevelKeepsTwentyPlanetoidsAndFarRocksSlideOutOfTheCamerasWay()
 	{
 		Arena.Setup(2);
-		PlayScene.Extras.Add(() => new GameObject("AsteroidField").AddComponent<AsteroidField>().prefabs = new[] { Resources.Load("Asteroid Assets/Asteroids Set 1/7/7_4") as GameObject });
+		PlayScene.Extras.Add(() => new GameObject("AsteroidField").AddComponent<AsteroidField>().prefabs = new[] { Resources.Load("Asteroid Assets/Asteroids Set 1/7/7_4") as GameObject, Resources.Load("Asteroid Assets/Asteroids Set 1/8/8_4") as GameObject });
 		Arena.Start();
 		Transform pool = GameObject.Find("AsteroidPool").transform;
 		Assert.Equal("1_3(Clone)", pool.GetChild(0).name);
 		Assert.All(pool.Cast<Transform>(), r => Assert.NotNull(r.GetComponent<EvasiveBackgroundoid>()));
-		// the distant field: a tumbling ring of 90 rocks 800 to 1800 out
+		// this level's roll (three in four) rings them round the descent at most 115 out (some slide aside from the camera); the rest lie farther
+		Assert.All(pool.Cast<Transform>(), r => Assert.InRange(new Vector3(r.localPosition.x, 0, r.localPosition.z).magnitude, 0f, 116f));
+		// the distant field: a tumbling ring of 90 rocks 800 to 1800 out, from each of its prefabs
 		Transform field = GameObject.Find("AsteroidField").transform;
 		Assert.Equal(90, field.childCount);
+		Assert.Contains(field.Cast<Transform>(), r => r.name == "7_4(Clone)");
+		Assert.Contains(field.Cast<Transform>(), r => r.name == "8_4(Clone)");
 		Assert.All(field.Cast<Transform>(), r => { Assert.InRange(new Vector3(r.localPosition.x, 0, r.localPosition.z).magnitude, 800f, 1800f); Assert.NotNull(r.GetComponent<TumbleRandomly>()); });
 		Arena.Until(() => Under<Planetoid>("Asteroids").Length == 20, 7f);
 		Arena.Run(1f);

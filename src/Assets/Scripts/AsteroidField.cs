@@ -12,7 +12,7 @@ public class AsteroidField : MonoBehaviour
 		while (theta<2f*Mathf.PI) {
 			float r = 800 + 1000*Random.value;
 			
-			int which = Mathf.FloorToInt(Random.value*(prefabs.Length-1));
+			int which = Random.Range(0, prefabs.Length);
 			GameObject obj = (GameObject)GameObject.Instantiate(prefabs[which]);
 			obj.transform.parent = this.transform;
 			float x = r*Mathf.Sin(theta-0.5f*Mathf.PI);

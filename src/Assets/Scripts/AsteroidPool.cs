@@ -29,7 +29,7 @@ public class AsteroidPool : MonoBehaviour
 			float psiSpeed = Mathf.Deg2Rad*6;
 			
 			while(++i<=60) {
-				float r = (farther? 80f : 80000f)+35*Mathf.Sin(theta);
+				float r = (farther? 80000f : 80f)+35*Mathf.Sin(theta);
 				float x = r*Mathf.Sin(phi);
 				
 				float yRange = Random.value*(obj.transform.position.y+500);
@@ -54,8 +54,8 @@ public class AsteroidPool : MonoBehaviour
 				render.reflectionProbeUsage = UnityEngine.Rendering.ReflectionProbeUsage.Off;
 				render.useLightProbes = false;
 				
-				Texture defaultTexture = render.material.GetTexture("_MainTex");
-				render.sharedMaterial = tintMaterial;
+				Texture defaultTexture = render.sharedMaterial.GetTexture("_MainTex");
+				render.sharedMaterial = Instantiate(tintMaterial) as Material;
 				render.sharedMaterial.SetFloat("_MaxRange", Mathf.Abs(obj.transform.position.y) );
 				render.sharedMaterial.SetTexture("_MainTex", defaultTexture);
 				render.sharedMaterial.SetColor("_TintColor", tintColor);
@@ -102,8 +102,8 @@ public class AsteroidPool : MonoBehaviour
 				render.reflectionProbeUsage = UnityEngine.Rendering.ReflectionProbeUsage.Off;
 				render.useLightProbes = false;
 				
-				Texture defaultTexture = render.material.GetTexture("_MainTex");
-				render.sharedMaterial = tintMaterial;
+				Texture defaultTexture = render.sharedMaterial.GetTexture("_MainTex");
+				render.sharedMaterial = Instantiate(tintMaterial) as Material;
 				render.sharedMaterial.SetTexture("_MainTex", defaultTexture);
 				render.sharedMaterial.SetColor("_TintColor", tintColor);
 				render.sharedMaterial.SetFloat("_MinBrightness", 0.5f);

@@ -100,7 +100,7 @@ public class FogLightning : MonoBehaviour
 					tick = 0.33f + 0.67f * Random.value;
 					mode = BRIGHT;
 					flashTick = 0.1f;
-					int index = (int)(Random.value * (sounds.Length - 1));
+					int index = Random.Range(0, sounds.Length);
                     GetComponent<AudioSource>().PlayOneShot(sounds[index]);
 				}
 				break;

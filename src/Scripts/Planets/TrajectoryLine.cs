@@ -289,7 +289,7 @@ public class TrajectoryLine : MonoBehaviour
 			
 			bufferRenderer.material.SetFloat ("_Alpha", a * colA);
 			
-			col.a = colA;
+			col.a = Phases.homeStretch ? Mathf.Min (col.a, colA) : colA;
 			line.SetColor (col);
 			
 			if (Phases.phase == Phases.PHASE_PLAY) {

@@ -243,7 +243,7 @@ public static class LateGameLevel {
 			newLevel.AppendChild(newWarp);
 		}
 		
-		while(--q>0&&levelCalories<targetCalories) {
+		while(--q>0&&levelCalories<targetCalories&&wavesData.Count>0) {
 			
 			int valueRemaining = targetCalories - levelCalories;
 			WaveData wave;
@@ -282,7 +282,7 @@ public static class LateGameLevel {
 		}
 		
 		int spacing = 100;
-		int increment = 1700/levelWaves.Count;
+		int increment = 1700/Mathf.Max(1, levelWaves.Count);
 		q = 100;
 		while(--q>0&&levelWaves.Count>0) {
 			XmlNode newWave = doc.CreateNode(XmlNodeType.Element, "wave", "");
