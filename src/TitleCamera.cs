@@ -603,6 +603,10 @@ public class TitleCamera : MonoBehaviour, IconListener
             {
                 AboutScreen();
             }
+            else if (token.Equals("talmerex"))
+            {
+                Talmerex();
+            }
             else if (token.Equals("mainmenu"))
             {
                 MainMenu();
@@ -2098,7 +2102,7 @@ public class TitleCamera : MonoBehaviour, IconListener
 
         WWW www = new WWW(submissionURI);
         yield return www;
-        Debug.Log("Submitted hiscore to server");
+        Debug.Log(www.error == null ? "Submitted hiscore to server" : "Failed to submit hiscore to server: " + www.error);
     }
 
     void Play()

@@ -143,6 +143,15 @@ public class BootTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
+	public void UnreadableNumbersInTheConfigTakeTheirDefaults()
+	{
+		File.WriteAllText(ConfigFile, "<Configuration><MouseSensitivity value=\"\"/><InertiaDrag value=\"fast\"/></Configuration>");
+		Assert.Equal("pilot", Boot("http://127.0.0.1:" + FreePort()));
+		Assert.Equal(10f, PlayerPrefs.GetFloat("MouseSensitivity", 0f));
+		Assert.Equal(0.75f, PlayerPrefs.GetFloat("InertiaDrag", 0f));
+	}
+
+	[Fact]
 	public void OfflineBootKeepsTheLocalTablesAndReachesTheMenu()
 	{
 		EarlierRun();

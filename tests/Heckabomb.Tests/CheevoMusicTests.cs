@@ -215,9 +215,13 @@ public class CheevoMusicTests
 		Run(1.5f);
 		Assert.InRange(list.position.y, 45f, 50f);
 		Assert.Null(UnityHost.lastRequestedScene);
+		int loads = 0;
+		UnityHost.RegisterScene("loadtitle", () => loads++);
 		InputManager.ActiveDevice.Press(InputControlType.Action2);
 		UnityHost.Step(0.1f);
 		Assert.Equal("loadtitle", UnityHost.lastRequestedScene);
+		Run(0.2f);
+		Assert.Equal(1, loads);	// held down, it asks for the title once
 	}
 
 	// J22: the casual ending sets the wreck burning, marks the game over and returns to the title on Action2
@@ -249,9 +253,13 @@ public class CheevoMusicTests
 		Assert.Equal(1, PlayerPrefs.GetInt("gameover", 0));
 		UnityHost.Step(0.1f);
 		Assert.Null(UnityHost.lastRequestedScene);
+		int loads = 0;
+		UnityHost.RegisterScene("loadtitle", () => loads++);
 		InputManager.ActiveDevice.Press(InputControlType.Action2);
 		UnityHost.Step(0.1f);
 		Assert.Equal("loadtitle", UnityHost.lastRequestedScene);
+		Run(0.2f);
+		Assert.Equal(1, loads);	// held down, it asks for the title once
 		Assert.Empty(UnityHost.exceptions);
 	}
 
@@ -310,6 +318,7 @@ public class CheevoMusicTests
 	{
 		UnityHost.RegisterScene("Startup", () => CheevoMusicScenes.Music());
 		UnityHost.LoadScene("Startup");
+		PlayerPrefs.SetFloat("mastervolume", 0.8f);
 		AudioSource main = Source("Music");
 		Phases.gameMode = Phases.GAMEMODE_DUEL;
 		Run(0.5f);
@@ -325,5 +334,8 @@ public class CheevoMusicTests
 		Run(0.5f);
 		Assert.True(main.isPlaying);
 		Assert.Contains(main.clip.name, new[] { "track1", "track2", "track3" });
+		Assert.Equal(0.4f, AudioListener.volume, 3);	// back up to half the master volume
+		Run(1f);
+		Assert.Equal(0.4f, AudioListener.volume, 3);
 	}
 }

@@ -131,6 +131,18 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
+	public void J2_AHeldStickMovesTheCursorOneKey()
+	{
+		PilotScreen();
+		InputManager.ActiveDevice.SetValue(InputControlType.LeftStickX, 1f);
+		Run(1f);
+		InputManager.ActiveDevice.SetValue(InputControlType.LeftStickX, 0f);
+		Run(0.5f);
+		Tap(KeyCode.Space);
+		Assert.Equal("B", Text("PilotName"));
+	}
+
+	[Fact]
 	public void J3_PagesOptionsAboutNewsAndExit()
 	{
 		Pilot("ZED");

@@ -79,6 +79,19 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void BuyingOnACellWithoutAButtonDoesNothing()
+	{
+		ShopScene.Prefs("campaign", 2, 500);
+		UnityHost.LoadScene("shop");
+		ShopScene.Frames(10);
+		GameObject.Find("Armor3").SetActive(false);	// the scene leaves cell (2, 6) empty
+		ShopScene.Go(2, 6);
+		ShopScene.Pad(InputControlType.Action3);
+		Assert.Equal(500, PlayerPrefs.GetInt("current_salvage", 0));
+		Assert.Empty(UnityHost.exceptions);
+	}
+
+	[Fact]
 	public void SecondariesUnlockEquipAndUpgrade()
 	{
 		ShopScene.Prefs("campaign", 3, 6000);

@@ -26,7 +26,7 @@ public class CasualCamera : MonoBehaviour, IconListener {
 	// Update is called once per frame
     void Update()
     {
-        if (InputManager.ActiveDevice.Action2)
+        if (InputManager.ActiveDevice.Action2.WasPressed)
         {
             ClickIcon("exit");
         }

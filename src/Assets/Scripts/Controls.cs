@@ -29,19 +29,19 @@ public class Controls : MonoBehaviour {
     }
     
     public static bool WasCursorUpPressed() {
-        return Input.GetKeyDown (KeyCode.W) | Input.GetKeyDown (KeyCode.UpArrow) | InControl.InputManager.ActiveDevice.Direction.Up.Value > DIRECTION_THRESHOLD  ;
+        return Input.GetKeyDown (KeyCode.W) | Input.GetKeyDown (KeyCode.UpArrow) | InControl.InputManager.ActiveDevice.Direction.Up.WasPressed  ;
     }
     
     public static bool WasCursorDownPressed() {
-        return Input.GetKeyDown (KeyCode.S) | Input.GetKeyDown (KeyCode.DownArrow) | InControl.InputManager.ActiveDevice.Direction.Down.Value > DIRECTION_THRESHOLD;
+        return Input.GetKeyDown (KeyCode.S) | Input.GetKeyDown (KeyCode.DownArrow) | InControl.InputManager.ActiveDevice.Direction.Down.WasPressed;
     }
     
     public static bool WasCursorLeftPressed() {
-        return Input.GetKeyDown (KeyCode.A) | Input.GetKeyDown (KeyCode.LeftArrow) | InControl.InputManager.ActiveDevice.Direction.Left.Value > DIRECTION_THRESHOLD;
+        return Input.GetKeyDown (KeyCode.A) | Input.GetKeyDown (KeyCode.LeftArrow) | InControl.InputManager.ActiveDevice.Direction.Left.WasPressed;
     }
     
     public static bool WasCursorRightPressed() {
-        return Input.GetKeyDown (KeyCode.D) | Input.GetKeyDown (KeyCode.RightArrow) | InControl.InputManager.ActiveDevice.Direction.Right.Value > DIRECTION_THRESHOLD;
+        return Input.GetKeyDown (KeyCode.D) | Input.GetKeyDown (KeyCode.RightArrow) | InControl.InputManager.ActiveDevice.Direction.Right.WasPressed;
     }
     
     public static bool IsCursorLeftPressed() {

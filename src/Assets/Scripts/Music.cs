@@ -88,10 +88,10 @@ public class Music : MonoBehaviour {
     }
     else if (wasDead) {
       recoveryTarget += Time.deltaTime;
+      masterVolume = PlayerPrefs.GetFloat("mastervolume",0);
+      AudioListener.volume = Mathf.MoveTowards(AudioListener.volume,masterVolume*0.5f,Time.deltaTime);
       if(recoveryTarget >= 1f) {
         wasDead = false;
-        masterVolume = PlayerPrefs.GetFloat("mastervolume",0);
-        AudioListener.volume = Mathf.MoveTowards(AudioListener.volume,masterVolume*0.5f,Time.deltaTime);
         recoveryTarget = 0;
       }
     }

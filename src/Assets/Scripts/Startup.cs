@@ -87,6 +87,7 @@ public class Startup : MonoBehaviour
                         if (s.Contains("<script"))
                         {
                             newsFeed = new WWW("http://game.example/heckabomb.txt");
+                            return;
                         }
                         else
                         {
@@ -225,13 +226,14 @@ public class Startup : MonoBehaviour
     void LoadConfigFile()
     {
         XmlReader xmlReader;
+        float value;
         try {
-            xmlReader = XmlReader.Create(new StreamReader(GetDataPath() + "/config.txt"));
+            xmlReader = XmlReader.Create(new StreamReader(GetDataPath() + "/config.txt"), new XmlReaderSettings { CloseInput = true });
         } catch {
             CreateConfigFile();
             try
             {
-                xmlReader = XmlReader.Create(new StreamReader(GetDataPath() + "/config.txt"));
+                xmlReader = XmlReader.Create(new StreamReader(GetDataPath() + "/config.txt"), new XmlReaderSettings { CloseInput = true });
             }
             catch {
                 Debug.LogError("COULD NOT CREATE CONFIG FILE!");
@@ -242,6 +244,7 @@ public class Startup : MonoBehaviour
 
         XmlDocument doc = new XmlDocument();
         doc.Load(xmlReader);
+        xmlReader.Close();
 
         XmlNodeList nl = doc.GetElementsByTagName("DisableMouse");
         if (nl.Count > 0 &&
@@ -280,9 +283,9 @@ public class Startup : MonoBehaviour
         nl = doc.GetElementsByTagName("MouseSensitivity");
         if (nl.Count > 0 &&
             (nl.Item(0).Attributes.GetNamedItem("value") != null) &&
-            nl.Item(0).Attributes.GetNamedItem("value").InnerXml.ToLower() != null)
+            float.TryParse(nl.Item(0).Attributes.GetNamedItem("value").InnerXml, out value))
         {
-            PlayerPrefs.SetFloat("MouseSensitivity", float.Parse( nl.Item(0).Attributes.GetNamedItem("value").InnerXml));
+            PlayerPrefs.SetFloat("MouseSensitivity", value);
         } else {
             PlayerPrefs.SetFloat("MouseSensitivity", 10f);
         }
@@ -351,9 +354,9 @@ public class Startup : MonoBehaviour
         nl = doc.GetElementsByTagName("InertiaAccelleration");
         if (nl.Count > 0 &&
             (nl.Item(0).Attributes.GetNamedItem("value") != null) &&
-            nl.Item(0).Attributes.GetNamedItem("value").InnerXml.ToLower() != null)
+            float.TryParse(nl.Item(0).Attributes.GetNamedItem("value").InnerXml, out value))
         {
-            PlayerPrefs.SetFloat("InertiaAccelleration", float.Parse(nl.Item(0).Attributes.GetNamedItem("value").InnerXml));
+            PlayerPrefs.SetFloat("InertiaAccelleration", value);
         }
         else
         {
@@ -363,9 +366,9 @@ public class Startup : MonoBehaviour
         nl = doc.GetElementsByTagName("InertiaSpeedFactor");
         if (nl.Count > 0 &&
             (nl.Item(0).Attributes.GetNamedItem("value") != null) &&
-            nl.Item(0).Attributes.GetNamedItem("value").InnerXml.ToLower() != null)
+            float.TryParse(nl.Item(0).Attributes.GetNamedItem("value").InnerXml, out value))
         {
-            PlayerPrefs.SetFloat("InertiaSpeedFactor", float.Parse(nl.Item(0).Attributes.GetNamedItem("value").InnerXml));
+            PlayerPrefs.SetFloat("InertiaSpeedFactor", value);
         }
         else
         {
@@ -376,9 +379,9 @@ public class Startup : MonoBehaviour
         nl = doc.GetElementsByTagName("InertiaDrag");
         if (nl.Count > 0 &&
             (nl.Item(0).Attributes.GetNamedItem("value") != null) &&
-            nl.Item(0).Attributes.GetNamedItem("value").InnerXml.ToLower() != null)
+            float.TryParse(nl.Item(0).Attributes.GetNamedItem("value").InnerXml, out value))
         {
-            PlayerPrefs.SetFloat("InertiaDrag", float.Parse(nl.Item(0).Attributes.GetNamedItem("value").InnerXml));
+            PlayerPrefs.SetFloat("InertiaDrag", value);
         }
         else
         {
@@ -519,6 +522,12 @@ public class Startup : MonoBehaviour
         sr.WriteLine("<MouseSensitivity value=\"" + PlayerPrefs.GetFloat("MouseSensitivity",10f) + "\" />");
         sr.WriteLine("<AllowEffects value=\"" + (PlayerPrefs.GetInt("AllowEffects", 0) == 1 ? "true" : "false") + "\" />");
         sr.WriteLine("<ReduceDetail value=\"" + (PlayerPrefs.GetInt("ReduceDetail", 0) == 1 ? "true" : "false") + "\" />");
+        sr.WriteLine("<BulletsInheritPlayerVelocity value=\"" + (PlayerPrefs.GetInt("BulletsInheritPlayerVelocity", 0) == 1 ? "true" : "false") + "\" />");
+        sr.WriteLine("<OppositeLock value=\"" + (PlayerPrefs.GetInt("OppositeLock", 0) == 1 ? "true" : "false") + "\" />");
+        sr.WriteLine("<InertiaMode value=\"" + (PlayerPrefs.GetInt("InertiaMode", 0) == 1 ? "true" : "false") + "\" />");
+        sr.WriteLine("<InertiaAccelleration value=\"" + PlayerPrefs.GetFloat("InertiaAccelleration", 5f) + "\" />");
+        sr.WriteLine("<InertiaSpeedFactor value=\"" + PlayerPrefs.GetFloat("InertiaSpeedFactor", 0.1f) + "\" />");
+        sr.WriteLine("<InertiaDrag value=\"" + PlayerPrefs.GetFloat("InertiaDrag", 0.75f) + "\" />");
         sr.WriteLine("</Configuration>");
         sr.Close();
     }

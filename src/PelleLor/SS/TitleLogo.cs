@@ -56,9 +56,9 @@ public class TitleLogo : MonoBehaviour {
 		ring2 = transform.FindChild("TitleRing2");
 		ring3 = transform.FindChild("TitleRing3");		
 		
-		a1 = 6.2831855f * Random.value;
-		a2 = 6.2831855f * Random.value;
-		a3 = 6.2831855f * Random.value;
+		a1 = 360f * Random.value;
+		a2 = 360f * Random.value;
+		a3 = 360f * Random.value;
 		
 		sparNode = transform.FindChild ("Spars");
 		spars = new Transform[sparNode.childCount];

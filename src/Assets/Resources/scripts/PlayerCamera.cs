@@ -1430,6 +1430,7 @@ public class PlayerCamera : MonoBehaviour
 		if ((skyboxForward.x == 0) && (skyboxForward.y == 0) && (skyboxForward.z == 0)) {
 			skyboxForward = Vector3.forward;
 		}
+		skyboxUp = skyboxCamera.transform.up;
 
 		hazeColor = new Color(
 			float.Parse(skyboxNode.Attributes.GetNamedItem("hazer").InnerXml),
@@ -1978,7 +1979,7 @@ public class PlayerCamera : MonoBehaviour
 		if (Phases.gameMode == Phases.GAMEMODE_DUEL) {
 			continuePane.transform.FindChild("Prompt1").GetComponent<TextMesh>().text = "GAME OVER";
 		} else if (!continuePaneOpen) {
-			if ((current_level != 11) && (current_level != 21) && (current_level != 31)) {
+			if ((current_level != 1) && (current_level != 11) && (current_level != 21) && (current_level != 31)) {
 				continuePane.transform.FindChild("Prompt1").GetComponent<TextMesh>().text = PlayerPrefs.GetInt("continues",0).ToString()+" CONTINUE"+((PlayerPrefs.GetInt("continues",0) == 1)? "" : "S")+" REMAINING";
 			} else {
 				if (current_level == 1) {

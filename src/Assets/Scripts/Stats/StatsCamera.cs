@@ -134,7 +134,7 @@ public class StatsCamera : MonoBehaviour, IconListener
             token = "down";
         }
 
-        if (inputDevice.Action2)
+        if (inputDevice.Action2.WasPressed)
         {
             token = "exit";
         }

@@ -212,6 +212,7 @@ public class PilotCamera : MonoBehaviour {
 		} else {
             PlayerPrefs.SetString("pilotname", pilotName.text);
             pilotName.color = Color.yellow;
+            cooldown = 999999f;
             GetComponent<AudioSource>().PlayOneShot(submitSound);
             if (PlayerPrefs.GetInt("pilotname_done", 0) == 1)
                 StartCoroutine("Title");

@@ -35,9 +35,9 @@ public class StagingLogo : MonoBehaviour {
         ring2 = transform.FindChild("TitleRing2");
         ring3 = transform.FindChild("TitleRing3");
 
-        a1 = 2 * Mathf.PI * Random.value;
-        a2 = 2 * Mathf.PI * Random.value;
-        a3 = 2 * Mathf.PI * Random.value;
+        a1 = 360f * Random.value;
+        a2 = 360f * Random.value;
+        a3 = 360f * Random.value;
 
         sparNode = transform.FindChild("Spars");
         spars = new Transform[sparNode.childCount];

@@ -394,6 +394,9 @@ public class Shop : MonoBehaviour {
 	
 	void Buy() {
 		GameObject	gob	= GetButtonFromGrid(cursorX, cursorY);
+		if( gob == null ) {
+			return;
+		}
 		string		cost = gob.GetComponent<ShopButton>().GetCost();
 		
 		if( gob.GetComponent<ShopButton>().GetState() == ShopButton.STATE_STAGED ) {
