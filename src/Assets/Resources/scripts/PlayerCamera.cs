@@ -1110,7 +1110,7 @@ public class PlayerCamera : MonoBehaviour
 		// ignore saucer skyboxes because we just want background randomness, not an easy route through enemy waves
 		XmlNode skyboxNode = null;
 		do {
-			randomBgIndex = Mathf.FloorToInt(Random.value*(skyboxes.Count-1.001f));
+			randomBgIndex = Random.Range(0, skyboxes.Count);
 			skyboxNode = skyboxes.Item(randomBgIndex);
 		} while (skyboxNode.Attributes.GetNamedItem("saucers") != null);
 		
@@ -1295,7 +1295,7 @@ public class PlayerCamera : MonoBehaviour
 		// ignore saucer skyboxes because we just want background randomness, not an easy route through enemy waves
 		XmlNode skyboxNode = null;
 		do {
-			randomBgIndex = Mathf.FloorToInt(Random.value*(skyboxes.Count-1.001f));
+			randomBgIndex = Random.Range(0, skyboxes.Count);
 			skyboxNode = skyboxes.Item(randomBgIndex);
 		} while (skyboxNode.Attributes.GetNamedItem("saucers") != null);
 		
