@@ -59,7 +59,7 @@ public class ChainLightning : BeamWeapon
 				float x = here.x - range + Random.value * 2* range;
 				float z = here.z - range + Random.value * 2* range;
 				here.Set(x, 0, z);
-				line.SetPosition(1, here);
+				line.SetPosition(4, here);
 			}
 			else
 			{
@@ -68,7 +68,7 @@ public class ChainLightning : BeamWeapon
 				float x = here.x - range + Random.value * 2* range;
 				float z = here.z - range + Random.value * 2* range;
 				here.Set(x, 0, z);
-				line.SetPosition(1, here);
+				line.SetPosition(4, here);
 			}
 			float length = Vector3.Distance(rise, here);
 			float sway = length * 0.1f;
@@ -121,7 +121,7 @@ public class ChainLightning : BeamWeapon
 		if ( ChainFire () )
         {
 			sustain = maxSustain;
-            fireDelay = fireDelay;
+            fireDelay = fireInterval;
         }
         else
         {
@@ -174,7 +174,7 @@ public class ChainLightning : BeamWeapon
 
     		if ( sounds.Length > 0 )
 			{
-    			int which = Mathf.FloorToInt(Random.value * sounds.Length);
+    			int which = Random.Range(0, sounds.Length);
     			GetComponent<AudioSource>().PlayOneShot ( sounds[which] );
 			}
 			else

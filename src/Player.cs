@@ -824,7 +824,7 @@ public class Player : MonoBehaviour, Hittable {
                 secondaryTick -= Time.deltaTime;
 
                 if (secondaryBulletLogic.triggerOnLayer > 0) {
-                    if (Physics.CheckSphere (transform.position, secondaryBulletLogic.triggerOnRadius, 1 << secondaryBulletLogic.triggerOnLayer)) {
+                    if (secondaryTick <= 0 && Physics.CheckSphere (transform.position, secondaryBulletLogic.triggerOnRadius, 1 << secondaryBulletLogic.triggerOnLayer)) {
                         // find for real
                         Vector3 distanceVector = Vector3.zero;
                         Vector3 v;
@@ -1115,7 +1115,7 @@ public class Player : MonoBehaviour, Hittable {
             return true;
         } else {
             Rumble (0.25f);
-            int rando = (int) (Random.value * ((float) hitSounds.Length - 1f));
+            int rando = Random.Range (0, hitSounds.Length);
             myAudio.PlayOneShot (hitSounds [rando]);
             if (shield != Mathf.CeilToInt (health.GetHP () / 10f)) {
                 invulnerability = 1f - (health.GetHP () / 100f);

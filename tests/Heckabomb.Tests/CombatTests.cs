@@ -319,4 +319,89 @@ public class CombatTests
 			Assert.Null(GameObject.Find("OrbiterHub"));
 		}
 	}
+
+	// J11: the mining beam takes the nearer of two rocks of one size, whichever it sees first
+	[Fact]
+	public void MiningBeamTakesTheNearerOfTwoSameSizeRocks()
+	{
+		Fight.Launch(3, () => PlayerPrefs.SetString("current_secondary", "miningbeam"));
+		Asteroid near = ((GameObject)UnityEngine.Object.Instantiate(PlayScene.Prefabs["Asteroid"])).GetComponent<Asteroid>();
+		Asteroid far = ((GameObject)UnityEngine.Object.Instantiate(PlayScene.Prefabs["Asteroid"])).GetComponent<Asteroid>();
+		near.initialHP = 1;
+		far.initialHP = 1000;
+		UnityHost.Step(0.05f);
+		near.transform.position = Fight.At(0, -5);
+		far.transform.position = Fight.At(0, 7);
+		Fight.Aim(1f, 0f);
+		Fight.Run(0.5f);
+		Assert.True(near == null);
+	}
+
+	// J11: the upgraded serpentine shot weaves alike at 20 and at 100 frames a second
+	[Fact]
+	public void SerpentineWeavesAlikeAtAnyFrameRate()
+	{
+		Assert.InRange(SerpentineSwings(0.05f) - SerpentineSwings(0.01f), -1, 1);
+	}
+
+	// one upgraded serpentine shot fired ahead, stepped at dt for 2 s: how often it crosses the line of fire
+	static int SerpentineSwings(float dt)
+	{
+		UnityHost.Reset();
+		Fight.Launch(3, () => { PlayerPrefs.SetString("current_secondary", "serpentine"); PlayerPrefs.SetInt("current_serpentine_upgrade", 1); });
+		Fight.Run(0.5f, dt);
+		float x = Fight.player.transform.position.x, last = 0f;
+		Fight.Aim(0f, 1f);
+		UnityHost.Step(dt);
+		Fight.Aim(0f, 0f);
+		Bullet shot = GameObject.Find("Bullets").GetComponentsInChildren<Bullet>().Single(b => b.serpentineAmplitude > 0);
+		int swings = 0;
+		for (float t = 0; t < 2f; t += dt)
+		{
+			UnityHost.Step(dt);
+			float side = shot.transform.position.x - x;
+			if (side * last < 0) swings++;
+			if (side != 0) last = side;
+		}
+		return swings;
+	}
+
+	// J11: an auto-targeting secondary fires once per fire time while a foe stays in its reach
+	[Fact]
+	public void AutoTargetingSecondaryKeepsItsFireTime()
+	{
+		Fight.Launch(3, () =>
+		{
+			PlayerPrefs.SetString("current_secondary", "missile");
+			Bullet m = PlayScene.Prefabs["Missile"].GetComponent<Bullet>();
+			m.triggerOnLayer = 9; m.triggerOnRadius = 10f; m.targetTag = "gidrah";
+		});
+		Gidrah foe = Fight.Foe(Fight.At(0, 6), 300);
+		Fight.Run(2f);
+		Assert.InRange(foe.GetHealthFraction(), 0.8f, 0.95f); // three 10-damage shots (at 0, 0.8 and 1.6 s), not one a frame
+	}
+
+	// J11: the arc chain's end follows its target as it moves
+	[Fact]
+	public void ArcChainEndFollowsItsTarget()
+	{
+		Fight.Launch(3, () =>
+		{
+			PlayerPrefs.SetString("current_secondary", "arcchain");
+			PlayScene.Prefabs["ArcChain"].GetComponent<LineRenderer>().SetVertexCount(5);
+		});
+		Gidrah foe = Fight.Foe(Fight.At(0, 8), 300);
+		Fight.Aim(0f, 1f);
+		LineRenderer line = null;
+		Fight.Until(() => (line = Fight.player.GetComponentInChildren<LineRenderer>()) != null && line.enabled, 3f);
+		Fight.Aim(0f, 0f);
+		var points = typeof(LineRenderer).GetField("positions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		for (int i = 0; i < 4 && line.enabled; i++)
+		{
+			foe.transform.position += new Vector3(1.5f, 0, 0);
+			UnityHost.Step(0.05f);
+			Vector3 end = ((Vector3[])points.GetValue(line))[4];
+			Assert.InRange(end.x - foe.transform.position.x, -1f, 1f);
+		}
+	}
 }

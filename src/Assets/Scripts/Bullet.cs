@@ -328,8 +328,9 @@ public class Bullet : MonoBehaviour, Hittable
                 gameObject.GetComponent<Renderer>().enabled = false;
             }
         }
-        foreach(Transform child in transform)
+        for (int i = transform.childCount - 1; i >= 0; i--)
         {
+            Transform child = transform.GetChild(i);
             if(child.GetComponent<ParticleSystem>() != null)
             {
                 child.GetComponent<ParticleSystem>().Stop();

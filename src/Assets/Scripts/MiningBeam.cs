@@ -18,6 +18,7 @@ public class MiningBeam : BeamWeapon {
         if(level > maxSize) {
           selection = c.transform;
           maxSize = level;
+          minDistance = Vector3.Distance(player.transform.position, c.transform.position);
         }
         else if (level == maxSize) {
           float distanceToBoss = Vector3.Distance(player.transform.position, c.transform.position);

@@ -69,7 +69,7 @@ public class SerpentineGuide : MonoBehaviour {
 		
 		amplitude = Mathf.Max(0.1f, amplitude - falloffRate * Time.smoothDeltaTime);
 		angle += frequency * Time.smoothDeltaTime;
-		frequency = Mathf.Max(0.0f, frequency - frequencyFalloff);
+		frequency = Mathf.Max(0.0f, frequency - frequencyFalloff * Time.smoothDeltaTime);
 		if (upgrade == 1)
 			secondSeed += 0.23f * Time.smoothDeltaTime;
 	}

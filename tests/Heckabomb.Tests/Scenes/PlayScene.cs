@@ -276,7 +276,7 @@ public static class PlayScene
 
 	// The HUD widgets and weapon objects: bonus and salvage-target banners, turbo meter and trail, radar, ring, rampage sound,
 	// and the satellites' OrbiterHub (Player destroys it unless "satellites" is the secondary). No SerpentineAudio: its Start
-	// destroys it outside serpentine runs, and its Update throws that frame (as in Unity); tests that need it add it.
+	// destroys it outside serpentine runs; tests that need it add it.
 	static void BuildWidgets()
 	{
 		GameObject bonus = new GameObject("BonusUI");

@@ -18,6 +18,7 @@ public class SerpentineAudio : MonoBehaviour {
 	void Start () {
 		if(PlayerPrefs.GetString("current_secondary", "none") != "serpentine") {
 			Destroy(gameObject);
+			enabled = false;
 			return;
 		}
 

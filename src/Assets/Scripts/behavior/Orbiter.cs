@@ -25,6 +25,7 @@ public class Orbiter : MonoBehaviour {
         upgrade = PlayerPrefs.GetInt("current_satellites_upgrade", 0);
         if (minimumUpgrade > upgrade) {
             Object.Destroy(gameObject);
+            enabled = false;
             return;
         }
 
@@ -80,7 +81,7 @@ public class Orbiter : MonoBehaviour {
                 // now move the bullet to the satellite and turn the direction from world to local
                 g.transform.position = child.transform.position;
                 g.transform.parent = GameObject.Find("Bullets").transform;
-                g.transform.localRotation = Quaternion.AngleAxis(facter, Vector3.up);
+                g.transform.localRotation = Quaternion.AngleAxis(facter * Mathf.Rad2Deg, Vector3.up);
 
                 Bullet blip = g.GetComponent<Bullet>();
                 blip.Fire(tempx, tempz);
