@@ -267,7 +267,6 @@ public class CombatTests
 			PlayerPrefs.SetString("current_secondary", weapon);
 			PlayerPrefs.SetInt("current_satellites_upgrade", 1);
 			PlayerPrefs.SetInt("current_serpentine_upgrade", 1);
-			PlayScene.Extras.Add(() => new GameObject("SerpentineAudio").AddComponent<AudioSource>().gameObject.AddComponent<SerpentineAudio>());
 		});
 		Player p = Fight.player;
 		Assert.Equal(weapon == "satellites", GameObject.Find("OrbiterHub") != null);
@@ -385,11 +384,7 @@ public class CombatTests
 	[Fact]
 	public void ArcChainEndFollowsItsTarget()
 	{
-		Fight.Launch(3, () =>
-		{
-			PlayerPrefs.SetString("current_secondary", "arcchain");
-			PlayScene.Prefabs["ArcChain"].GetComponent<LineRenderer>().SetVertexCount(5);
-		});
+		Fight.Launch(3, () => PlayerPrefs.SetString("current_secondary", "arcchain"));
 		Gidrah foe = Fight.Foe(Fight.At(0, 8), 300);
 		Fight.Aim(0f, 1f);
 		LineRenderer line = null;

@@ -275,8 +275,8 @@ public static class PlayScene
 	}
 
 	// The HUD widgets and weapon objects: bonus and salvage-target banners, turbo meter and trail, radar, ring, rampage sound,
-	// and the satellites' OrbiterHub (Player destroys it unless "satellites" is the secondary). No SerpentineAudio: its Start
-	// destroys it outside serpentine runs; tests that need it add it.
+	// the satellites' OrbiterHub (Player destroys it unless "satellites" is the secondary) and SerpentineAudio (its Start destroys
+	// it unless "serpentine" is).
 	static void BuildWidgets()
 	{
 		GameObject bonus = new GameObject("BonusUI");
@@ -297,6 +297,7 @@ public static class PlayScene
 		radar.AddComponent<PlayerRadar>();
 		new GameObject("Ring").AddComponent<Ring>();
 		new GameObject("RampageAudio").AddComponent<AudioSource>().gameObject.AddComponent<RampageAudio>();
+		new GameObject("SerpentineAudio").AddComponent<AudioSource>().gameObject.AddComponent<SerpentineAudio>();
 		GameObject hub = new GameObject("OrbiterHub");
 		for (int i = 0; i < 2; i++)
 		{
@@ -476,6 +477,7 @@ public static class PlayScene
 		Prefabs["MiningBeam"] = MakeBeam<MiningBeam>("MiningBeam");
 		Prefabs["ArcChain"] = MakeBeam<ChainLightning>("ArcChain");
 		Prefabs["ArcChain"].GetComponent<ChainLightning>().sounds = new AudioClip[0];
+		Prefabs["ArcChain"].GetComponent<LineRenderer>().SetVertexCount(5);	// from the weapon to the target's jittered end, three swaying points between
 	}
 
 	// The backdrop's prefabs: the planet's debris (a penetrator light enough for the blast's push, whose smart prefab is a MeteorSmart blast), the altitude
