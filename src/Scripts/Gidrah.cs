@@ -213,7 +213,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 
 		if (warshipLaunch) {
 			if(Phases.phase != Phases.PHASE_PLAY) {
-				UnityEngine.Object.Destroy(this);
+				UnityEngine.Object.Destroy(gameObject);
 				return;
 			}
 			float lerp = Mathf.SmoothStep(0f, 1f, launchLerp);
@@ -341,7 +341,9 @@ public class Gidrah : MonoBehaviour, Hittable {
 				// Death by debris
 				blastStep += Time.smoothDeltaTime;
 				float val = 0.8f + blastStep;
-				flareNode.GetComponent<Renderer>().materials[1].SetFloat( "_Alpha", val );
+				if (hasDamageLayer) {
+					flareNode.GetComponent<Renderer>().materials[1].SetFloat( "_Alpha", val );
+				}
 				if(blastStep > 2f) {
 					Explode();
 				} else {
@@ -483,9 +485,11 @@ public class Gidrah : MonoBehaviour, Hittable {
 				GameObject go = (GameObject)GameObject.Instantiate(uniqueDropPrefab);
 				go.transform.position = transform.position;
 			}
-			GameObject go2 = (GameObject)GameObject.Instantiate(blastPrefab);
-			go2.transform.position = transform.position;
-			GameObject.Destroy(go2, 10f);
+			if (blastPrefab != null) {
+				GameObject go2 = (GameObject)GameObject.Instantiate(blastPrefab);
+				go2.transform.position = transform.position;
+				GameObject.Destroy(go2, 10f);
+			}
 			dead = true;
 			gameObject.GetComponent<Collider>().enabled = false;
 			spinOutSpeed = 0f;
@@ -512,7 +516,9 @@ public class Gidrah : MonoBehaviour, Hittable {
 				spinOutVector = transform.forward;
 				spinOutSpeed = pattern.CurrentSpeed() * 2f;
 				spinOutRange = UnityEngine.Random.value;
-				SpawnBlast();
+				if (blastPrefab != null) {
+					SpawnBlast();
+				}
 				SpawnFlaming();
 				break;
 			case 5:

@@ -86,7 +86,7 @@ public class BossTests
 		ufo.DealDamage(120, 99);
 		Arena.Run(0.2f);
 		int wingmen = Arena.Clones("Gidrahs", "GUFOFighter");
-		Assert.True(wingmen >= 4, wingmen + " wingmen");
+		Assert.Equal(4, wingmen);
 		Assert.All(GameObject.Find("Gidrahs").GetComponentsInChildren<Gidrah>().Where(g => g.name.StartsWith("GUFOFighter")), g => Assert.IsType<UFOFighterPattern>(g.GetPattern()));
 
 		// the drain beam, after its cooldown, at 120 frames a second: it heals the saucer and bleeds the player

@@ -252,6 +252,13 @@ public class EnemyTests
 				Assert.True(foes[0].GetPattern().IsShieldUp());
 				Assert.False(foes[0].DealDamage(40, 99));
 				Assert.Equal(16, GameObject.Find("Bullets").GetComponentsInChildren<Bullet>().Count(b => !seen.Contains(b))); // panic burst
+				SquadPattern squad = foes[0].GetPattern().GetComponent<SquadPattern>();
+				Fight.Until(() => squad.GetMode() == SquadPattern.EVADE, 2f);
+				Fight.Until(() => squad.GetMode() == SquadPattern.ENGAGE, 8f);
+				foes[0].TriggerSmartCountermeasure(); // after that evade, a countermeasure brings a full evade of its own
+				Fight.Until(() => squad.GetMode() == SquadPattern.EVADE, 2f);
+				Fight.Run(2f);
+				Assert.Equal(SquadPattern.EVADE, squad.GetMode());
 				break;
 			case "spiro":
 				foreach (Gidrah w in foes.Skip(1)) Assert.Equal((float)Math.Sqrt(34), Vector3.Distance(w.transform.position, foes[0].transform.position), 1);
@@ -297,16 +304,22 @@ public class EnemyTests
 		UnityEngine.Object.Destroy(shielded.gameObject);
 
 		Gidrah burner = Doomed(Fight.At(-15, 10), false), spinner = Doomed(Fight.At(15, 10), true);
+		Gidrah plain = Doomed(Fight.At(-15, 20), false), rare = Doomed(Fight.At(15, 20), true);
+		plain.transform.Find("Hull").GetComponent<Renderer>().materials = new[] { PlayScene.Mat("Hull") }; // no damage layer
 		UnityHost.Step(0.05f);
+		rare.rareSpinOut = true; // its spin-out rolled, and it has no blast
+		rare.blastPrefab = null;
 		burner.DealDamage(999, 99);
 		spinner.DealDamage(999, 99);
+		plain.DealDamage(999, 99);
+		rare.DealDamage(999, 99);
 		Assert.NotNull(GameObject.Find("BigCash(Clone)")); // the spinner's own drop, at once
 		Assert.False(spinner.GetComponent<Collider>().enabled);
 		Fight.Run(1.5f);
 		Assert.True(burner != null); // burns for 2 s, squirting salvage
 		Assert.True(GameObject.FindGameObjectsWithTag("coin").Length > 5);
 		Assert.True(spinner.transform.position.y < -5f); // spirals down out of the play
-		Fight.Until(() => burner == null && spinner == null, 10f);
+		Fight.Until(() => burner == null && spinner == null && plain == null && rare == null, 10f);
 	}
 
 	[Fact]

@@ -154,7 +154,7 @@ public class CentipedePattern : Pattern {
 			float tempSign = orbitAngle;
 			orbitDirectionSign = directionSign;
 			
-			orbitAngle = orbitDirectionSign * Mathf.Deg2Rad * (Mathf.SmoothStep(oldIam,newIam,iamStep) * 5);
+			orbitAngle = orbitDirectionSign * Mathf.Deg2Rad * ((Mathf.SmoothStep(oldIam,newIam,iamStep + Time.smoothDeltaTime) - Mathf.SmoothStep(oldIam,newIam,iamStep)) * 5);
 			orbitAngle += tempSign;
 
 			iamStep += Time.smoothDeltaTime;

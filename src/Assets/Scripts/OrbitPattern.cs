@@ -32,8 +32,8 @@ public class OrbitPattern : Pattern {
     Vector3 pointAlong = new Vector3(sinAngle, 0, cosAngle);
     startMovement = pointAlong*75f;
     finishMovement = pointAlong*55f;
-    startRotation = Quaternion.Euler(0,launchAngle,0);
-    finishRotation = Quaternion.Euler(0,launchAngle,0);
+    startRotation = Quaternion.Euler(0,launchAngle*Mathf.Rad2Deg,0);
+    finishRotation = Quaternion.Euler(0,launchAngle*Mathf.Rad2Deg,0);
     gidrah.position = startMovement;
     gidrah.localRotation = startRotation;
     fireDelay = 0.1f*fireInterval + 0.9f*fireInterval*UnityEngine.Random.value;
@@ -129,7 +129,7 @@ public class OrbitPattern : Pattern {
 
     // Fire only if the gun can target the player, and it is mid-salvo or aimed close to the centre.
     if( (bulletSpeedX != 0 | bulletSpeedZ != 0) & (salvoCount < salvoSize |
-        Mathf.Abs(bulletAngle-aimingAngle) < 15) ) {
+        Mathf.Abs(Mathf.Repeat(bulletAngle-aimingAngle+180,360)-180) < 15) ) {
       mountTransform = gidrah.Find("sphereship").Find("!mount_gun_"+mountFire);
       vec3 = new Vector3(mountTransform.position.x,
                                    mountTransform.position.y,

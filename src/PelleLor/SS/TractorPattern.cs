@@ -85,7 +85,7 @@ public class TractorPattern : Pattern
 			angle = Random.value * 2 * 3.1415927f;
 			float x = 75 * Mathf.Sin (angle);
 			float z = 75 * Mathf.Cos (angle);			
-			gidrah.position = new Vector3 (x, 0, z);	
+			gidrah.position = pathStart;	
 			startMovement = pathStart;
 			finishMovement = pathFinish;			
 			

@@ -65,7 +65,7 @@ public class UFOPattern : Pattern
 
 			if (spawnPrefab != null)
 			{
-				for (float i = 0; i <= Mathf.PI * 2; i += Mathf.PI/2)
+				for (float i = 0; i < Mathf.PI * 2; i += Mathf.PI/2)
 				{
 					float spawnX = gidrah.position.x + 6 * Mathf.Sin (i);
 					float spawnZ = gidrah.position.z + 6 * Mathf.Cos (i);

@@ -50,7 +50,6 @@ public class WarshipPattern : Pattern
 		//	And final position for entering
 		startMovement = new Vector3 (transform.position.x * 25, transform.position.y, transform.position.z * 25);
 		movementStep = 0;
-		movementStepRate = (maxSpeed * 5) / (Vector3.Distance (startMovement, finishMovement));
 		
 		startRotation = Quaternion.Euler (-90, 0, 0);
 		finishRotation = startRotation;
@@ -59,6 +58,7 @@ public class WarshipPattern : Pattern
 		angle = orbitRadius * (Mathf.Sin (orbitAngle));
 		z = orbitRadius * (Mathf.Cos (orbitAngle));
 		finishMovement = new Vector3 (angle, 0, z);
+		movementStepRate = (maxSpeed * 5) / (Vector3.Distance (startMovement, finishMovement));
 		y = Mathf.Atan2 (angle, z) * Mathf.Rad2Deg;
 		y += directionSign * 90;
 		finishRotation = Quaternion.Euler (0, y, 0);

@@ -354,7 +354,7 @@ public class BaronPattern : Pattern {
 				newSpeed = maxSpeed * 1.5F;
 				changingMode = true;
 				
-				if (transform.position.x == 0 && transform.position.y == 0)
+				if (transform.position.x == 0 && transform.position.z == 0)
 					esVec.Set(150, 0, 0);
 				else {
 					esVec = transform.position.normalized * 150;
@@ -372,7 +372,7 @@ public class BaronPattern : Pattern {
 					lastHealth = hp - alertHealth;
 					oldMode = mode;
 					if (hp < escapeFraction && Phases.gameMode != Phases.GAMEMODE_DUEL) {
-						if (transform.position.x == 0 && transform.position.y == 0)
+						if (transform.position.x == 0 && transform.position.z == 0)
 							esVec.Set(150, 0, 0);
 						else {
 							esVec = transform.position.normalized * 150;

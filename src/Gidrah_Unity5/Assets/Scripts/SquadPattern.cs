@@ -283,7 +283,7 @@ public class SquadPattern : Pattern {
                     changingMode = true;
                     if(transform.position.x == 0f)
                     {
-                        if(transform.position.y == 0f)
+                        if(transform.position.z == 0f)
                         {
                             esVec.Set(150f, 0f, 0f);                            
                         } else
@@ -551,13 +551,15 @@ public class SquadPattern : Pattern {
             }
         }
 
-        if (! changingMode)
+        if (! changingMode && mode != EVADE && mode != ESCAPE)
         {
+            oldMode = mode;
             newMode = EVADE;
             modeLerp = 0f;
             oldSpeed = surgeSpeed;
             newSpeed = maxSpeed * 1.5f;
             changingMode = true;
+            evadeCooldown = 5f;
             panicking = true;
             panicTick = 0.2f;
         }

@@ -336,7 +336,7 @@ public class Pattern : MonoBehaviour {
     /// <param name="gidrah">Gidrah.</param>
     protected void ApplyRoll(Transform gidrah) {
         if (Phases.phase == Phases.PHASE_DEAD) {
-            roll *= Mathf.Min(1-Phases.phaseStep, roll*0.5f);
+            roll *= Mathf.Min(1-Phases.phaseStep, Mathf.Abs(roll)*0.5f);
         } else if (Phases.phase == Phases.PHASE_END_PREP) {
             roll *= 1-Phases.phaseStep;
         }
