@@ -234,7 +234,7 @@ public class EnemyTests
 				Assert.True((foes[0].transform.position - foes[1].transform.position).magnitude > 60f); // opposite slots
 				break;
 			case "chaser":
-				Assert.True(foes[0].transform.position.magnitude < 75f); // the ring tightens
+				Assert.True(foes[0].transform.position.magnitude < start[0].magnitude - 15f); // the ring tightens
 				break;
 			case "centipede":
 				Assert.Equal(new[] { "GCentipede_0", "GCentipede_1", "GCentipede_2" }, foes.Select(f => f.name).OrderBy(n => n));

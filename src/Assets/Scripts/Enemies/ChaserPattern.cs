@@ -79,7 +79,7 @@ public class ChaserPattern : Pattern {
             }
             otherCount = others.Length;
             
-            orbitAngle = (masterAngle + (360f/otherCount)*(float)iam);
+            orbitAngle = (masterAngle*Mathf.Rad2Deg + (360f/otherCount)*(float)iam);
             
             //Calculate new spawn ring
             float angle = (orbitAngle + orbitRotation1)*Mathf.Deg2Rad;
