@@ -82,9 +82,6 @@ public class TractorPattern : Pattern
 			pathStart = new Vector3 (port, 0, starboard);
 			pathFinish = new Vector3 (port2, 0, starboard2);			
 			
-			angle = Random.value * 2 * 3.1415927f;
-			float x = 75 * Mathf.Sin (angle);
-			float z = 75 * Mathf.Cos (angle);			
 			gidrah.position = pathStart;	
 			startMovement = pathStart;
 			finishMovement = pathFinish;			
