@@ -44,7 +44,7 @@ public sealed class GameServerProcess : IDisposable
 	}
 }
 
-// J1: the boot through PreStartup, Startup and SteamKit to the menus, online (server stand-in) and offline.
+// The boot through PreStartup, Startup and SteamKit to the menus, online (server stand-in) and offline.
 public class BootTests : IClassFixture<GameServerProcess>, IDisposable
 {
 	readonly GameServerProcess server;

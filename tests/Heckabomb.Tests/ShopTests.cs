@@ -2,7 +2,7 @@ using InControl;
 using UnityEngine;
 using Xunit;
 
-// J8: the shop between levels (Shop with ShopButton and TextBlurb), driven by the mouse and the pad.
+// The shop between levels (Shop with ShopButton and TextBlurb), driven by the mouse and the pad.
 public class ShopTests
 {
 	public ShopTests()
