@@ -40,7 +40,7 @@ public class PreStartup : MonoBehaviour {
 	
 	IEnumerator Reveal() {
 		yield return true;
-		if(shade == null) shade = ((GameObject)GameObject.Find("Shade")).GetComponent<Renderer>();
+		if(shade == null) shade = GameObject.Find("Shade").GetComponent<Renderer>();
 		float alpha = 1f;
 		while(alpha > 0) {
 			alpha -= Time.deltaTime;
@@ -72,7 +72,7 @@ public class PreStartup : MonoBehaviour {
 	}
 	
 	void Status(string s) {
-		if(status == null) status = (TextMesh)((GameObject)GameObject.Find("Status")).GetComponent<TextMesh>();
+		if(status == null) status = GameObject.Find("Status").GetComponent<TextMesh>();
 		status.text = s;
 	}
 	
