@@ -19,7 +19,7 @@ public class Hiscore
     public Hiscore(string a, int s, string n, long dt)
     {
         this.accountid = a;
-        this.score = (float)s;
+        this.score = s;
         this.player = n;
         this.datetime = dt;
     }
