@@ -350,28 +350,28 @@ public class Shop : MonoBehaviour {
 			case ShopButton.STATE_VOID:
 				break;
 			case ShopButton.STATE_CHECKED:
-				Material[]	materials	= new Material[2];
-				materials[0] = gobs[i].GetComponent<Renderer>().material;
-				materials[1] = checkmarkMaterial;
-				gobs[i].GetComponent<Renderer>().materials = materials;
+				Material[]	checkedMaterials	= new Material[2];
+				checkedMaterials[0] = gobs[i].GetComponent<Renderer>().material;
+				checkedMaterials[1] = checkmarkMaterial;
+				gobs[i].GetComponent<Renderer>().materials = checkedMaterials;
 				break;
 			case ShopButton.STATE_LOCKED:
-				Material[]	materials1	= new Material[1];
-				materials1[0] = gobs[i].GetComponent<Renderer>().material;
-				gobs[i].GetComponent<Renderer>().materials = materials1;
+				Material[]	lockedMaterials	= new Material[1];
+				lockedMaterials[0] = gobs[i].GetComponent<Renderer>().material;
+				gobs[i].GetComponent<Renderer>().materials = lockedMaterials;
 				break;
 			case ShopButton.STATE_UNLOCKED:
-				Material[]	materials2	= new Material[2];
-				materials2[0] = gobs[i].GetComponent<Renderer>().material;
-				materials2[1] = checkmarkMaterial;
-				gobs[i].GetComponent<Renderer>().materials = materials2;
+				Material[]	unlockedMaterials	= new Material[2];
+				unlockedMaterials[0] = gobs[i].GetComponent<Renderer>().material;
+				unlockedMaterials[1] = checkmarkMaterial;
+				gobs[i].GetComponent<Renderer>().materials = unlockedMaterials;
 				numSecondariesUnlocked++;
 				break;
 			case ShopButton.STATE_SPECIAL:
-				Material[]	materials3	= new Material[2];
-				materials3[0] = gobs[i].GetComponent<Renderer>().material;
-				materials3[1] = checkmarkMaterial;
-				gobs[i].GetComponent<Renderer>().materials = materials3;
+				Material[]	equippedMaterials	= new Material[2];
+				equippedMaterials[0] = gobs[i].GetComponent<Renderer>().material;
+				equippedMaterials[1] = checkmarkMaterial;
+				gobs[i].GetComponent<Renderer>().materials = equippedMaterials;
 				numSecondariesUnlocked++;
 				break;
 			}
