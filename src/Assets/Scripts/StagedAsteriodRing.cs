@@ -8,21 +8,21 @@ public class StagedAsteroidRing : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-        float ogffd = 0f;
-        while(ogffd < (2f * Mathf.PI))
+        float angle = 0f;
+        while(angle < (2f * Mathf.PI))
         {
             float warpScale = 0.67f + (0.33f * Random.value);
             int prefabIndex = Mathf.Min(Mathf.FloorToInt(Random.value * prefabs.Length), prefabs.Length - 1);
             GameObject newAsteroid = (GameObject)GameObject.Instantiate(prefabs[prefabIndex]);
             newAsteroid.transform.parent = gameObject.transform;
-            float ampX = (warpScale * Mathf.Sin((ogffd - (0.5f*Mathf.PI))));
+            float ampX = (warpScale * Mathf.Sin((angle - (0.5f*Mathf.PI))));
             float ampY = -1f + (Random.value * 2f);
-            float ampZ = (warpScale * Mathf.Cos((ogffd - (0.5f*Mathf.PI))));
-            float t5 = (0.1f + Random.value) * 0.1f;
+            float ampZ = (warpScale * Mathf.Cos((angle - (0.5f*Mathf.PI))));
+            float scale = (0.1f + Random.value) * 0.1f;
             newAsteroid.transform.localPosition = new Vector3(ampX, ampY, ampZ);
-            newAsteroid.transform.localScale = Vector3.one * t5 * 0.005f;
+            newAsteroid.transform.localScale = Vector3.one * scale * 0.005f;
             newAsteroid.AddComponent(typeof(TumbleRandomly));
-            ogffd += 0.0698131701f;
+            angle += 0.0698131701f;
 
             if(replacementMaterial != null)
             {
