@@ -10,12 +10,12 @@ public class StagedPlayer : MonoBehaviour {
         {
             Camera cam = GameObject.Find("Main Camera").GetComponent<Camera>();
 
-            int x1 = 3840;
-            int y1 = 2160;
+            int width = 3840;
+            int height = 2160;
 
-            Texture2D image = new Texture2D(x1, y1, TextureFormat.RGB24, false);
+            Texture2D image = new Texture2D(width, height, TextureFormat.RGB24, false);
             RenderTexture.active = cam.targetTexture;
-            image.ReadPixels(new Rect(0f, 0f, (float)x1, (float)y1), 0, 0);
+            image.ReadPixels(new Rect(0f, 0f, width, height), 0, 0);
             image.Apply();
             
             byte[] bytes = image.EncodeToPNG();
