@@ -214,16 +214,16 @@ public class Chart : MonoBehaviour {
 		
 		float center = 0;
 		
-		int sanity = -1;
+		int index = -1;
 		Vector2[] points = new Vector2[values.Length];
-		while ( ++sanity < values.Length )
+		while ( ++index < values.Length )
 		{				
 			float cx = center + barWidth;
-			float cy = values[sanity];
-			points[sanity] = new Vector2(cx, cy);
+			float cy = values[index];
+			points[index] = new Vector2(cx, cy);
 			
-			if ( null != labels ) CreateLabelBottom(labels[sanity], center + barWidth);
-			if ( 0 != valueDisplay ) CreateLabelTop ( Mathf.RoundToInt(values[sanity] * valueDisplay).ToString(), center + barWidth);
+			if ( null != labels ) CreateLabelBottom(labels[index], center + barWidth);
+			if ( 0 != valueDisplay ) CreateLabelTop ( Mathf.RoundToInt(values[index] * valueDisplay).ToString(), center + barWidth);
 	
 			center += barWidth + barWidth;
 		}
@@ -274,18 +274,18 @@ public class Chart : MonoBehaviour {
 		
 		float center = 0.5f * offsetWidth;
 		
-		int sanity = -1;
-		while ( ++sanity < values.Length )
+		int index = -1;
+		while ( ++index < values.Length )
 		{				
 			float ll_x = center;
 			float ll_y = 0;
 			float ur_x = ll_x + barWidth;
-			float ur_y = values[sanity];
+			float ur_y = values[index];
 			
 			OutlineRect ( ll_x, ll_y, ur_x, ur_y, Color.white, Color.gray );
 			
-			if ( null != labels ) CreateLabelBottom(labels[sanity], ll_x + barWidth * 0.5f);
-			if ( 0 != valueDisplay ) CreateLabelTop ( Mathf.RoundToInt(values[sanity] * valueDisplay).ToString(), ll_x + barWidth * 0.5f);
+			if ( null != labels ) CreateLabelBottom(labels[index], ll_x + barWidth * 0.5f);
+			if ( 0 != valueDisplay ) CreateLabelTop ( Mathf.RoundToInt(values[index] * valueDisplay).ToString(), ll_x + barWidth * 0.5f);
 	
 			center += barWidth + offsetWidth;
 		}
@@ -321,18 +321,18 @@ public class Chart : MonoBehaviour {
 		
 		float center = 0.5f * offsetWidth;
 		
-		int sanity = -1;
-		while ( ++sanity < values.Length )
+		int index = -1;
+		while ( ++index < values.Length )
 		{				
 			float ll_x = 0;
 			float ll_y = center;
-			float ur_x = values[sanity];
+			float ur_x = values[index];
 			float ur_y = ll_y + barWidth;
 			
 			OutlineRect ( ll_x, ll_y, ur_x, ur_y, Color.white, Color.gray );
 			
-			if ( null != labels ) CreateLabelLeft(labels[sanity], ll_y + barWidth * 0.5f);
-			if ( 0 != valueDisplay ) CreateLabelRight ( Mathf.RoundToInt(values[sanity] * valueDisplay).ToString(), ll_y + barWidth * 0.5f);
+			if ( null != labels ) CreateLabelLeft(labels[index], ll_y + barWidth * 0.5f);
+			if ( 0 != valueDisplay ) CreateLabelRight ( Mathf.RoundToInt(values[index] * valueDisplay).ToString(), ll_y + barWidth * 0.5f);
 	
 			center += barWidth + offsetWidth;
 		}
