@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// J25: Chart draws line, bar and grid charts into its 64x32 front texture, with TextMesh labels as children.
+// Chart draws line, bar and grid charts into its 64x32 front texture, with TextMesh labels as children.
 public class ChartTests
 {
 	public ChartTests() { UnityHost.Reset(); }

@@ -4,7 +4,7 @@ using System.IO.Compression;
 using UnityEngine;
 using Xunit;
 
-// J24: the debug and trailer tools, each in a small scene built in code; files land in a temp working directory.
+// The debug and trailer tools, each in a small scene built in code; files land in a temp working directory.
 public class ToolsTests : IDisposable
 {
 	readonly string oldDir = Environment.CurrentDirectory;
