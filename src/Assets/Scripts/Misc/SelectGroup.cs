@@ -96,15 +96,15 @@ public class SelectGroup : MonoBehaviour {
 			}
 			
 			if(Input.GetMouseButtonDown(0)) {
-				ray = Camera.main.ScreenPointToRay((Vector3)Crosshair.mousePosition);
+				ray = Camera.main.ScreenPointToRay(Crosshair.mousePosition);
 				Debug.DrawLine(ray.origin, ray.origin + ray.direction*100.0f, Color.green, 1);
 				if(Physics.Raycast(ray, out hit, 100.0f)) {
 					i = -1;
 					while(++i < kids.Length) {
 						if(hit.collider == kids[i].GetComponent<Collider>()) {
 							if(cursor == i) {
-								IconListener a = Camera.main.GetComponent(typeof(IconListener)) as IconListener;
-								a.ClickIcon(GetToken());
+								IconListener listener = Camera.main.GetComponent(typeof(IconListener)) as IconListener;
+								listener.ClickIcon(GetToken());
 							} else {
 								oldCursor = cursor;
 								cursorTarget = i;
@@ -149,7 +149,7 @@ public class SelectGroup : MonoBehaviour {
 		total = kids.Length;
 		
 		if(cursorNode == null) {
-			cursorNode = (GameObject)Instantiate(cursorPrefab);
+			cursorNode = Instantiate(cursorPrefab);
 			cursorNode.transform.parent = transform;
 		}
 	}
