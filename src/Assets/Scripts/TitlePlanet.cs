@@ -7,7 +7,7 @@ public class TitlePlanet : MonoBehaviour{
 	
 	void Update () {	
 		v = transform.localRotation.eulerAngles;
-		float y = v.y + Time.deltaTime * 0.017453292f * speed;
+		float y = v.y + Time.deltaTime * Mathf.Deg2Rad * speed;
 		v.Set (v.x, y, v.z);
 		transform.localRotation = Quaternion.Euler (v);
 	}
