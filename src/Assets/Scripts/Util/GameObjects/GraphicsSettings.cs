@@ -1,5 +1,3 @@
-using System;
-using System.Security.Cryptography;
 using UnityEngine;
 
 public class GraphicsSettings : MonoBehaviour
@@ -11,10 +9,6 @@ public class GraphicsSettings : MonoBehaviour
     private MonoBehaviour pp;
 
     private float tick;
-
-    public GraphicsSettings()
-    {
-    }
 
     private void Start()
     {
@@ -36,7 +30,7 @@ public class GraphicsSettings : MonoBehaviour
             this.pp.enabled = (PlayerPrefs.GetInt("option_postprocessing", 1) == 1);
             if (Application.loadedLevelName != "title")
             {
-                UnityEngine.Object.Destroy(base.gameObject);
+                Destroy(gameObject);
             }
             this.tick = 0.2f;
         }
