@@ -40,8 +40,7 @@ public class StatsCamera : MonoBehaviour, IconListener
         foreach (Cheevo c in cheevos)
         {
 
-            Texture t = null;
-             t = Resources.Load("Textures/Cheevos/" + c.key) as Texture;
+            Texture t = Resources.Load("Textures/Cheevos/" + c.key) as Texture;
 
             if (t != null)
             {
@@ -50,9 +49,9 @@ public class StatsCamera : MonoBehaviour, IconListener
                 node.transform.localPosition = spot;
                 spot.y -= 2f;
 
-                var icon = Instantiate(iconPrefab) as Transform;
-                var title = Instantiate(textPrefab) as Transform;
-                var text = Instantiate(textPrefab) as Transform;
+                var icon = Instantiate(iconPrefab);
+                var title = Instantiate(textPrefab);
+                var text = Instantiate(textPrefab);
 
                 icon.parent = node.transform;
                 title.parent = node.transform;
@@ -91,8 +90,7 @@ public class StatsCamera : MonoBehaviour, IconListener
                     fsText.GetComponent<TextMesh>().color = darkGray;
                     if (c.requires > 1 && !c.perlevel)
                     {
-                        TextMesh x = fsTitle.GetComponent<TextMesh>();
-                        x.text += " (" + c.progress + " of " + c.requires + ")";
+                        fsTitle.GetComponent<TextMesh>().text += " (" + c.progress + " of " + c.requires + ")";
 
                     }
                 }
