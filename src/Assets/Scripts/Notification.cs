@@ -60,8 +60,8 @@ public class Notification : MonoBehaviour {
     }
   }
 
-  public static void Notify(string t, string x) {
-    receiveNotificationTitle = t;
-    receiveNotificationMain = x;
+  public static void Notify(string title, string text) {
+    receiveNotificationTitle = title;
+    receiveNotificationMain = text;
   }
 }
