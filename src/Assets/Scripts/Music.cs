@@ -53,7 +53,6 @@ public class Music : MonoBehaviour {
   private float titleVolume;
 
   void Start() {
-    int debounce = 1000;
     TextAsset source = (TextAsset) Resources.Load("playlist");
     XmlReader r = XmlReader.Create(new StringReader(source.text));
     XmlDocument playlistXmlDocument = new XmlDocument();
