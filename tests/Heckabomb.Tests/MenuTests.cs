@@ -9,7 +9,7 @@ using InControl;
 using UnityEngine;
 using Xunit;
 
-// J2-J6: pilot name, title menu and options, launching a game, game over, hiscore tables (scenes: Scenes/TitleScene.cs).
+// Pilot name, title menu and options, launching a game, game over, hiscore tables (scenes: Scenes/TitleScene.cs).
 public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 {
 	const float Dt = 1f / 30f;
@@ -84,7 +84,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J2_NameTypedAndPickedOnTheKeyboardIsStoredAndLeadsToTheTitle()
+	public void NameTypedAndPickedOnTheKeyboardIsStoredAndLeadsToTheTitle()
 	{
 		PilotScreen();
 		Assert.Equal("CURRENT NAME: HECKABOMBER", Text("Previous"));
@@ -106,7 +106,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J2_EmptyOrShortNameIsRefusedAndTheKeysKeepTheirLimits()
+	public void EmptyOrShortNameIsRefusedAndTheKeysKeepTheirLimits()
 	{
 		PilotScreen();
 		Tap(KeyCode.Backspace);                 // nothing to delete
@@ -131,7 +131,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J2_AHeldStickMovesTheCursorOneKey()
+	public void AHeldStickMovesTheCursorOneKey()
 	{
 		PilotScreen();
 		InputManager.ActiveDevice.SetValue(InputControlType.LeftStickX, 1f);
@@ -143,7 +143,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J3_PagesOptionsAboutNewsAndExit()
+	public void PagesOptionsAboutNewsAndExit()
 	{
 		Pilot("ZED");
 		OpenTitle();
@@ -173,7 +173,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J3_EachOptionKeepsItsPrefItsCheckAndItsCameraEffect()
+	public void EachOptionKeepsItsPrefItsCheckAndItsCameraEffect()
 	{
 		string[] names = { "AntiAliasing", "Bloom", "PostProcessing" };
 		Type[] effects = { typeof(AntialiasingAsPostEffect), typeof(Bloom), typeof(ContrastEnhance) };
@@ -217,7 +217,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J3_NewsFeedRetriesAfterAPortalPageAndFallsBackOffline()
+	public void NewsFeedRetriesAfterAPortalPageAndFallsBackOffline()
 	{
 		using (FakeProxy portal = new FakeProxy("<html><script>location='/login'</script></html>", "Fresh news"))
 		{
@@ -231,7 +231,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J3_ChangePilotOpensThePilotScreenAndCancelComesBack()
+	public void ChangePilotOpensThePilotScreenAndCancelComesBack()
 	{
 		Pilot("ZED");
 		OpenTitle();
@@ -247,7 +247,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J4_NewCampaignFromTheStartMenu()
+	public void NewCampaignFromTheStartMenu()
 	{
 		Pilot("ZED");
 		PlayerPrefs.SetInt("current_score", 999);                 // left from an earlier run
@@ -264,7 +264,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J4_EachModeAndDuelSecondarySetsItsRunAndLoadsItsScene()
+	public void EachModeAndDuelSecondarySetsItsRunAndLoadsItsScene()
 	{
 		Pilot("ZED");
 		foreach (string key in new[] { "asteroidlevel", "unlocksurvival", "unlockhardcore", "unlockduel" })
@@ -303,7 +303,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J4_NoPilotNameAsksForOneAndCheckpointTokensRestoreTheSavedRuns()
+	public void NoPilotNameAsksForOneAndCheckpointTokensRestoreTheSavedRuns()
 	{
 		OpenTitle();
 		Select("level1");
@@ -336,7 +336,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J4_RestoreContinuesTheRunAndAbandonEndsIt()
+	public void RestoreContinuesTheRunAndAbandonEndsIt()
 	{
 		Pilot("ZED");
 		PlayerPrefs.SetInt("gameover", 0);
@@ -385,7 +385,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J5_GameOverShowsTheRunFilesItLocallyAndOnTheServer()
+	public void GameOverShowsTheRunFilesItLocallyAndOnTheServer()
 	{
 		Pilot("OVERLORD");
 		GameOver("campaign", 0, 31337, 14, 9);
@@ -406,7 +406,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J5_SurvivalKeepsItsBestAndEachModeFilesItsOwnTable()
+	public void SurvivalKeepsItsBestAndEachModeFilesItsOwnTable()
 	{
 		Pilot("ZED");
 		PlayerPrefs.SetInt("survival_pbest", 3000);
@@ -453,7 +453,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J6_CampaignTableScrollsAndShowsTheBlockNearThePilot()
+	public void CampaignTableScrollsAndShowsTheBlockNearThePilot()
 	{
 		ScoresPage();
 		Assert.Equal(4, Page);
@@ -473,7 +473,7 @@ public class MenuTests : IClassFixture<GameServerProcess>, IDisposable
 	}
 
 	[Fact]
-	public void J6_TablesCycleAndAShortTableDoesNotCapTheLongOne()
+	public void TablesCycleAndAShortTableDoesNotCapTheLongOne()
 	{
 		ScoresPage();
 		Scroll(-1f);                                               // the campaign table scrolled, then the next table from its top
