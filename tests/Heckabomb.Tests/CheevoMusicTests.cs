@@ -4,7 +4,7 @@ using InControl;
 using UnityEngine;
 using Xunit;
 
-// The scenes of J7, J22 and J23 as their scene files would hold them.
+// The scenes of the achievement, casual ending and music tests as their scene files would hold them.
 static class CheevoMusicScenes
 {
 	public static GameObject Camera(string name, string tag)
@@ -93,9 +93,9 @@ public class CheevoMusicTests
 		return Rows().First(r => r.GetChild(1).GetComponent<TextMesh>().text.StartsWith(title));
 	}
 
-	// J7: kills progress through the prefs, kill100 is awarded once with its toast, and the stats screen lists it
+	// kills progress through the prefs, kill100 is awarded once with its toast, and the stats screen lists it
 	[Fact]
-	public void J7_KillsAwardHunterOnceWithToastAndStatsListsIt()
+	public void KillsAwardHunterOnceWithToastAndStatsListsIt()
 	{
 		UnityHost.RegisterScene("play", CheevoMusicScenes.Toast);
 		UnityHost.RegisterScene("stats", CheevoMusicScenes.Stats);
@@ -224,9 +224,9 @@ public class CheevoMusicTests
 		Assert.Equal(1, loads);	// held down, it asks for the title once
 	}
 
-	// J22: the casual ending sets the wreck burning, marks the game over and returns to the title on Action2
+	// the casual ending sets the wreck burning, marks the game over and returns to the title on Action2
 	[Fact]
-	public void J22_CasualEndingBurnsTheWarshipAndReturnsToTitle()
+	public void CasualEndingBurnsTheWarshipAndReturnsToTitle()
 	{
 		UnityHost.RegisterScene("casual", () =>
 		{
@@ -265,9 +265,9 @@ public class CheevoMusicTests
 
 	static AudioSource Source(string name) { return GameObject.Find(name).GetComponent<AudioSource>(); }
 
-	// J23: silent at startup, title music, crossfade to the shop after a scene change, the level's track in play, Backspace skips
+	// silent at startup, title music, crossfade to the shop after a scene change, the level's track in play, Backspace skips
 	[Fact]
-	public void J23_MusicCrossfadesTitleShopGameAndSkipsTracks()
+	public void MusicCrossfadesTitleShopGameAndSkipsTracks()
 	{
 		Phases.SetPhase(Phases.PHASE_STARTUP);
 		UnityHost.RegisterScene("Startup", () => CheevoMusicScenes.Music());
