@@ -21,9 +21,9 @@ public class MiningBeam : BeamWeapon {
           minDistance = Vector3.Distance(player.transform.position, c.transform.position);
         }
         else if (level == maxSize) {
-          float distanceToBoss = Vector3.Distance(player.transform.position, c.transform.position);
-          if (distanceToBoss < minDistance) {
-            minDistance = distanceToBoss;
+          float distanceToAsteroid = Vector3.Distance(player.transform.position, c.transform.position);
+          if (distanceToAsteroid < minDistance) {
+            minDistance = distanceToAsteroid;
             selection = c.transform;
           }
         }
