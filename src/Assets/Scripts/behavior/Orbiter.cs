@@ -72,19 +72,19 @@ public class Orbiter : MonoBehaviour {
                 fireDelay = fireInterval;
 
                 // while in world space, compute the direction from the satellite towards the center
-                float tempx = transform.position.x - child.transform.position.x;
-                float tempz = transform.position.z - child.transform.position.z;
-                float facter = Mathf.Atan2(tempx, tempz);
+                float dx = transform.position.x - child.transform.position.x;
+                float dz = transform.position.z - child.transform.position.z;
+                float heading = Mathf.Atan2(dx, dz);
 
-                GameObject g = (GameObject)Object.Instantiate(bulletPrefab);
+                GameObject g = Object.Instantiate(bulletPrefab);
 
                 // now move the bullet to the satellite and turn the direction from world to local
                 g.transform.position = child.transform.position;
                 g.transform.parent = GameObject.Find("Bullets").transform;
-                g.transform.localRotation = Quaternion.AngleAxis(facter * Mathf.Rad2Deg, Vector3.up);
+                g.transform.localRotation = Quaternion.AngleAxis(heading * Mathf.Rad2Deg, Vector3.up);
 
                 Bullet blip = g.GetComponent<Bullet>();
-                blip.Fire(tempx, tempz);
+                blip.Fire(dx, dz);
             } else {
                 fireDelay -= Time.smoothDeltaTime;
             }
