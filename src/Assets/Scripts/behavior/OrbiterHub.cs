@@ -41,7 +41,7 @@ public class OrbiterHub : MonoBehaviour {
                 }
 
                 cam.GetComponent<AudioSource>().PlayOneShot(sound);
-                GameObject g = (GameObject)Object.Instantiate(hitPrefab);
+                GameObject g = Object.Instantiate(hitPrefab);
                 g.transform.position = c.contacts[0].point;
                 Object.Destroy(g, 2f);
             } else {
@@ -55,7 +55,7 @@ public class OrbiterHub : MonoBehaviour {
                     while (++i < orbiters.Length) {
                         if (blip.bulletSpeed > 0) {
                             // create a fire ball at each satellite
-                            GameObject g = (GameObject)Object.Instantiate(c.gameObject);
+                            GameObject g = Object.Instantiate(c.gameObject);
                             g.transform.position = orbiters[i].transform.position;
                             g.layer = LayerMask.NameToLayer("playerbullet");
                             g.tag = "bullet";
