@@ -23,7 +23,7 @@ public class Penetrator : MonoBehaviour {
 
             // randomly descends
             if (Random.value > 0.75f) {
-                Transform smart = (Transform)Object.Instantiate(smartPrefab);
+                Transform smart = Object.Instantiate(smartPrefab);
                 smart.transform.position = transform.position;
             } else {
                 return;
