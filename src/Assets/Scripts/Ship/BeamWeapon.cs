@@ -138,7 +138,7 @@ public class BeamWeapon:MonoBehaviour {
 
 	protected void Hit () {
 		float avgSize = (beamEnd.gameObject.GetComponent<Collider>().bounds.extents.x + beamEnd.gameObject.GetComponent<Collider>().bounds.extents.y + beamEnd.gameObject.GetComponent<Collider>().bounds.extents.z) / 3f;
-		GameObject fx = (GameObject)Instantiate(hitPrefab);
+		GameObject fx = Instantiate(hitPrefab);
 		Vector3 pos = beamEnd.position;
 		pos.Set(pos.x - avgSize + 2 * avgSize * Random.value, pos.y, pos.z);
 		fx.transform.position = pos;
