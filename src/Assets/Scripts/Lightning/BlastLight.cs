@@ -58,7 +58,7 @@ public class BlastLight:MonoBehaviour {
 				launchTick = launchDelay + 0.1f * Random.value;
 				launchDelay = Mathf.Max(0.1f, launchDelay - 0.2f);
 				if (penetratorNode.childCount < 50) {
-					Transform penetrator = (Transform)Instantiate(penetratorPrefab);
+					Transform penetrator = Instantiate(penetratorPrefab);
 					penetrator.transform.parent = penetratorNode;
 					penetrator.transform.localPosition = (transform.parent.localPosition - (25 * Vector3.right + 75 * Vector3.forward) + 50 * Random.value * Vector3.right + 50 * Random.value * Vector3.forward);
 					penetrator.GetComponent<Rigidbody>().AddForce(penetratorNode.transform.forward * 30000 * forceScale);
