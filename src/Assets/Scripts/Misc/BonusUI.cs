@@ -89,15 +89,15 @@ public class BonusUI:MonoBehaviour {
 		}
 	}
 	
-	public void SetText(string s1, string s2) {
-		large.text = s1;
-		small.text = s2;
+	public void SetText(string largeText, string smallText) {
+		large.text = largeText;
+		small.text = smallText;
 		mode = MODE_ENTER;
 		transform.localPosition = onScreenPos;
 	}
 
-	public static void Enact(string s1, string s2) {
-		instance.SetText(s1, s2);
+	public static void Enact(string largeText, string smallText) {
+		instance.SetText(largeText, smallText);
 	}
 
 }
