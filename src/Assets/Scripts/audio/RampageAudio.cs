@@ -9,7 +9,7 @@ public class RampageAudio : MonoBehaviour {
 	float pitch;
 	float volume;
 	Player player;
-	float r;
+	float rampage;
 	
 	void Start () {
 		player = GameObject.Find("Player").GetComponent<Player>();		activated = false;
@@ -21,17 +21,17 @@ public class RampageAudio : MonoBehaviour {
 		bool firing = player.GetFiring();
 
 		if(Phases.phase != Phases.PHASE_PLAY) {
-			r = Mathf.Max(0, r - Time.smoothDeltaTime);
-			if(r > 0.75f) fading = false;
+			rampage = Mathf.Max(0, rampage - Time.smoothDeltaTime);
+			if(rampage > 0.75f) fading = false;
 		} else if(firing == true) {
-			r = player.GetRampageDuration();
-			if(r > 0.75f) fading = false;
+			rampage = player.GetRampageDuration();
+			if(rampage > 0.75f) fading = false;
 		} else {
-			r = Mathf.Min(1, r * 0.95f);
+			rampage = Mathf.Min(1, rampage * 0.95f);
 		}
 				
 		if(activated == false) {
-			if(firing == true && r > 0) {
+			if(firing == true && rampage > 0) {
 				activated = true;
 				pitch = 0;
 				volume = 0.5f;
@@ -41,12 +41,12 @@ public class RampageAudio : MonoBehaviour {
 						
 			if(pitch < 1) pitch += 10 * Time.deltaTime;
 			else pitch = 1;
-			float f = Mathf.Min(r, pitch);
+			float f = Mathf.Min(rampage, pitch);
 			GetComponent<AudioSource>().pitch = f;
 			
 			if(volume < 1) volume += 5 * Time.deltaTime;
 			else volume = 1;
-			f = Mathf.Min(r, volume);
+			f = Mathf.Min(rampage, volume);
 			GetComponent<AudioSource>().volume = f;
 			
 			if(f <= 0.1f) {
