@@ -69,9 +69,9 @@ public class Bullet : MonoBehaviour, Hittable
 
     Vector3     baseScale;
 
-    public void Fire(float startIX, float startIZ, bool u)
+    public void Fire(float startIX, float startIZ, bool isUpgraded)
     {
-        upgraded = u;
+        upgraded = isUpgraded;
         Fire(startIX, startIZ);
     }
 
