@@ -590,7 +590,7 @@ public class Player : MonoBehaviour, Hittable {
             smartCooldown = Mathf.Max (0f, smartCooldown - Time.deltaTime);
             if (smarts > 0 && IsSmartPressed() && smartCooldown <= 0f) {
                 smartsUsed += 1;
-                GameObject smart_bomb = (GameObject) Instantiate (smartBombPrefab);
+                GameObject smart_bomb = Instantiate (smartBombPrefab);
                 smart_bomb.transform.position = transform.position;
                 smartCooldown = 3;
                 smarts --;
@@ -749,7 +749,7 @@ public class Player : MonoBehaviour, Hittable {
                         }
                     }
                     if (cancel) {
-                        GameObject newBullet = (GameObject)GameObject.Instantiate (chaffPrefab);
+                        GameObject newBullet = GameObject.Instantiate (chaffPrefab);
                         newBullet.transform.position = transform.position;
                         newBullet.transform.parent = bulletParent;
                         newBullet.GetComponent<Bullet> ().Fire (distanceVector.x, distanceVector.z);
@@ -778,7 +778,7 @@ public class Player : MonoBehaviour, Hittable {
                 if (tailgunDelay > 0) {
                     tailgunDelay -= Time.deltaTime;
                 } else if (!(firingX == 0 && firingZ == 0)) {
-                    GameObject newBullet = (GameObject) GameObject.Instantiate (tailgunPrefab);
+                    GameObject newBullet = GameObject.Instantiate (tailgunPrefab);
                     newBullet.transform.position = transform.position;
                     newBullet.transform.parent = bulletParent;
                     newBullet.GetComponent<Bullet>().Fire(firingX, firingZ);
@@ -846,7 +846,7 @@ public class Player : MonoBehaviour, Hittable {
                             }
                         }
                         if (cancel) {
-                            GameObject newBullet = (GameObject)GameObject.Instantiate (secondaryWeaponPrefab);
+                            GameObject newBullet = GameObject.Instantiate (secondaryWeaponPrefab);
                             newBullet.transform.position = transform.position;
                             newBullet.transform.parent = bulletParent;
                             newBullet.GetComponent<Bullet> ().SetBonusDamage (secondaryBonusDamage);
@@ -861,7 +861,7 @@ public class Player : MonoBehaviour, Hittable {
                             float bd = Vector3.Distance (beamWeaponReturnStrike.position, transform.position);
                             if (bd <= secondaryBulletLogic.triggerOnRadius) {
                                 if (beamWeapon == null) {
-                                    beamWeapon = (GameObject)GameObject.Instantiate (beamWeaponPrefab);
+                                    beamWeapon = GameObject.Instantiate (beamWeaponPrefab);
                                 }
                                 beamWeapon.transform.parent = this.transform;
                                 beamWeapon.GetComponent<BeamWeapon> ().Setup (beamWeaponTargetTag, beamWeaponRange, secondaryBulletLogic.damage + secondaryBonusDamage, secondaryBulletLogic.armorPenetration, secondaryBulletLogic.hitPrefab, beamWeaponSustain, beamWeaponReturnStrike);
@@ -878,7 +878,7 @@ public class Player : MonoBehaviour, Hittable {
                         if (secondaryBulletLogic.beamWeapon) {
                             if (beamWeapon == null) {
                                 if (beamWeapon == null) {
-                                    beamWeapon = (GameObject) GameObject.Instantiate(beamWeaponPrefab);
+                                    beamWeapon = GameObject.Instantiate(beamWeaponPrefab);
                                 }
                                 beamWeapon.transform.parent = this.transform;
                                 beamWeapon.GetComponent<BeamWeapon>().Setup(beamWeaponTargetTag, beamWeaponRange, secondaryBulletLogic.damage + secondaryBonusDamage, secondaryBulletLogic.armorPenetration, secondaryBulletLogic.hitPrefab, beamWeaponSustain, null);
@@ -893,7 +893,7 @@ public class Player : MonoBehaviour, Hittable {
                                 firingX = Mathf.Sin (tempangle);
                                 firingZ = Mathf.Cos (tempangle);
                             }
-                            GameObject newBullet = (GameObject) GameObject.Instantiate (secondaryWeaponPrefab);
+                            GameObject newBullet = GameObject.Instantiate (secondaryWeaponPrefab);
                             newBullet.transform.position = transform.position;
                             newBullet.transform.localRotation = transform.localRotation;
                             newBullet.transform.parent = bulletParent;
@@ -986,7 +986,7 @@ public class Player : MonoBehaviour, Hittable {
                     gidrahCollision = 0f;
                     float r = 1f;
                     Vector3 wherever = transform.position + new Vector3 (-r + (Random.value * 2 * r), -r + (Random.value * 2 * r), -r + (Random.value * 2 * r));
-                    GameObject explosion = (GameObject) Instantiate (collisionEffectPrefab) as GameObject;
+                    GameObject explosion = Instantiate (collisionEffectPrefab);
                     explosion.transform.position = wherever;
                     Destroy (explosion.gameObject, 5f);
                 }
@@ -1143,7 +1143,7 @@ public class Player : MonoBehaviour, Hittable {
             Destroy (orb);
         }
 
-        GameObject explosion = (GameObject) GameObject.Instantiate (playerDeathExplosion);
+        GameObject explosion = GameObject.Instantiate (playerDeathExplosion);
         explosion.transform.position = transform.position;
         Destroy (explosion.gameObject, 10f);
 
@@ -1289,7 +1289,7 @@ public class Player : MonoBehaviour, Hittable {
                 Cheevo.Notify (Cheevo.FULLPERKS);
             }
             #region particles
-            GameObject explosion = (GameObject)Instantiate (collectEffect) as GameObject;
+            GameObject explosion = Instantiate (collectEffect);
             explosion.transform.position = c.gameObject.transform.position;
             Destroy (explosion, 5f);
 
@@ -1359,9 +1359,9 @@ public class Player : MonoBehaviour, Hittable {
             GameObject newBullet;
 
             if (rampageDuration > 0) {
-                newBullet = (GameObject) GameObject.Instantiate (rampagePrefab);
+                newBullet = GameObject.Instantiate (rampagePrefab);
             } else {
-                newBullet = (GameObject) GameObject.Instantiate (bulletPrefab);
+                newBullet = GameObject.Instantiate (bulletPrefab);
             }
 
             newBullet.transform.position = transform.position;
