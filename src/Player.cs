@@ -342,7 +342,7 @@ public class Player : MonoBehaviour, Hittable {
             Destroy (GameObject.Find ("OrbiterHub"));
             secondaryDelay = secondaryWeaponPrefab.GetComponent<Bullet> ().baseFireTime;
             if (PlayerPrefs.GetInt ("current_missile_upgrade", 0) == 1) {
-                secondaryDelay *= minimumCollisionInterval;
+                secondaryDelay *= 0.67f;
                 initSecondary += 10;
             }
         } else if (sec_wep == "miningbeam") {
@@ -402,7 +402,7 @@ public class Player : MonoBehaviour, Hittable {
             secondaryDelay = secondaryWeaponPrefab.GetComponent<Bullet> ().baseFireTime;
             if (PlayerPrefs.GetInt ("current_serpentine_upgrade", 0) == 1) {
                 initSecondary += 10;
-                secondaryDelay *= minimumCollisionInterval;
+                secondaryDelay *= 0.67f;
                 secondaryBulletUpgraded = true;
             }
         } else if (sec_wep == "satellites"){
