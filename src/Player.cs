@@ -1653,7 +1653,7 @@ public class Player : MonoBehaviour, Hittable {
         }
         int lvl = PlayerPrefs.GetInt ("current_level", 0);
         int ow = won ? 1 : 0;
-        int dh = Gidrah.damageReceived + Asteroid.damageReceived;
+        int damageDealt = Gidrah.damageReceived + Asteroid.damageReceived;
         long ltime = (long) (playEndTime - PlayerCamera.playStartTime - PauseMode.onPauseTime);
         int r = PlayerPrefs.GetInt ("current_rate", 0);
         int mf = PlayerPrefs.GetInt ("current_multifire", 0);
@@ -1673,7 +1673,7 @@ public class Player : MonoBehaviour, Hittable {
             damageTakenThisPeriod, 
             shieldDownsThisPeriod, 
             shieldUpsThisPeriod, 
-            dh, 
+            damageDealt, 
             ltime, 
             r,
             mf,
