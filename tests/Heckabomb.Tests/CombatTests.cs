@@ -94,7 +94,7 @@ public static class Fight
 	public static Vector3 At(float x, float z) { return player.transform.position + new Vector3(x, 0, z); }
 }
 
-// J10 fly and fight (Player, Bullet, Health, Crosshair and the HUD) and J11 secondary weapons.
+// Flying and fighting (Player, Bullet, Health, Crosshair and the HUD) and the secondary weapons.
 public class CombatTests
 {
 	public CombatTests() { UnityHost.Reset(); }
@@ -252,7 +252,7 @@ public class CombatTests
 		Assert.True(GameObject.Find("PlayerRadar").transform.forward.x > 0.95f);
 	}
 
-	// J11: each secondary, chosen by "current_secondary", fires at its target while the player shoots (satellites and serpentine upgraded)
+	// each secondary, chosen by "current_secondary", fires at its target while the player shoots (satellites and serpentine upgraded)
 	[Theory]
 	[InlineData("missile")]
 	[InlineData("cannon")]
@@ -319,7 +319,7 @@ public class CombatTests
 		}
 	}
 
-	// J11: the mining beam takes the nearer of two rocks of one size, whichever it sees first
+	// the mining beam takes the nearer of two rocks of one size, whichever it sees first
 	[Fact]
 	public void MiningBeamTakesTheNearerOfTwoSameSizeRocks()
 	{
@@ -336,7 +336,7 @@ public class CombatTests
 		Assert.True(near == null);
 	}
 
-	// J11: the upgraded serpentine shot weaves alike at 20 and at 100 frames a second
+	// the upgraded serpentine shot weaves alike at 20 and at 100 frames a second
 	[Fact]
 	public void SerpentineWeavesAlikeAtAnyFrameRate()
 	{
@@ -365,7 +365,7 @@ public class CombatTests
 		return swings;
 	}
 
-	// J11: an auto-targeting secondary fires once per fire time while a foe stays in its reach
+	// an auto-targeting secondary fires once per fire time while a foe stays in its reach
 	[Fact]
 	public void AutoTargetingSecondaryKeepsItsFireTime()
 	{
@@ -380,7 +380,7 @@ public class CombatTests
 		Assert.InRange(foe.GetHealthFraction(), 0.8f, 0.95f); // three 10-damage shots (at 0, 0.8 and 1.6 s), not one a frame
 	}
 
-	// J11: the arc chain's end follows its target as it moves
+	// the arc chain's end follows its target as it moves
 	[Fact]
 	public void ArcChainEndFollowsItsTarget()
 	{

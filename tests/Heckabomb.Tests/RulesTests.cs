@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// The rules the jobs rest on, through the project's own classes under the stand-in's loop.
+// The rules the game rests on, through the project's own classes under the stand-in's loop.
 public class RulesTests
 {
 	public RulesTests() { UnityHost.Reset(); }
