@@ -46,7 +46,7 @@ public static class Fight
 			pattern = PlayScene.MakePattern<Pattern>("HoldPattern", null, PlayScene.Prefabs["GidrahBullet"]);
 			pattern.GetComponent<Pattern>().maxSpeed = 0f;
 		}
-		Gidrah g = ((GameObject)UnityEngine.Object.Instantiate(PlayScene.MakeGidrah("GTarget", hp, pattern))).GetComponent<Gidrah>();
+		Gidrah g = UnityEngine.Object.Instantiate(PlayScene.MakeGidrah("GTarget", hp, pattern)).GetComponent<Gidrah>();
 		Transform mark = new GameObject("Mark").transform;
 		mark.position = at;
 		g.OverridePatternStartup(mark);
@@ -276,7 +276,7 @@ public class CombatTests
 		else if (weapon == "miningbeam")
 		{
 			foe = Fight.Foe(Fight.At(-4, 0), 300);
-			rock = ((GameObject)UnityEngine.Object.Instantiate(PlayScene.Prefabs["Asteroid"])).GetComponent<Asteroid>();
+			rock = UnityEngine.Object.Instantiate(PlayScene.Prefabs["Asteroid"]).GetComponent<Asteroid>();
 			UnityHost.Step(0.05f);
 			rock.transform.position = Fight.At(5, 0);
 		}
@@ -324,8 +324,8 @@ public class CombatTests
 	public void MiningBeamTakesTheNearerOfTwoSameSizeRocks()
 	{
 		Fight.Launch(3, () => PlayerPrefs.SetString("current_secondary", "miningbeam"));
-		Asteroid near = ((GameObject)UnityEngine.Object.Instantiate(PlayScene.Prefabs["Asteroid"])).GetComponent<Asteroid>();
-		Asteroid far = ((GameObject)UnityEngine.Object.Instantiate(PlayScene.Prefabs["Asteroid"])).GetComponent<Asteroid>();
+		Asteroid near = UnityEngine.Object.Instantiate(PlayScene.Prefabs["Asteroid"]).GetComponent<Asteroid>();
+		Asteroid far = UnityEngine.Object.Instantiate(PlayScene.Prefabs["Asteroid"]).GetComponent<Asteroid>();
 		near.initialHP = 1;
 		far.initialHP = 1000;
 		UnityHost.Step(0.05f);
