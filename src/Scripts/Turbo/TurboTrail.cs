@@ -14,32 +14,32 @@ public class TurboTrail : MonoBehaviour {
 		if (Phases.phase == Phases.PHASE_PLAY && playerLogic.GetTurboActive ()) {
 			GetComponent<Renderer>().enabled = true;
 			o = GetComponent<Renderer>().material.GetTextureOffset ("_MainTex");
-			float o2 = o.x;
-			o2 -= Time.deltaTime;
-			while (o2 <= 1f) {
-				o2 += 1f;
+			float offsetX = o.x;
+			offsetX -= Time.deltaTime;
+			while (offsetX <= 1f) {
+				offsetX += 1f;
 			}
-			o.Set (o2, 0);
+			o.Set (offsetX, 0);
 			GetComponent<Renderer>().material.SetTextureOffset ("_MainTex", o);
-			o.Set (o2 * 2, 0);
+			o.Set (offsetX * 2, 0);
 			GetComponent<Renderer>().material.SetTextureOffset ("_InterpolatorTex", o);
-			o.Set (o2 * 3, 0);
+			o.Set (offsetX * 3, 0);
 			GetComponent<Renderer>().material.SetTextureOffset ("_SecondaryTex", o);
 			GetComponent<Renderer>().material.SetFloat ("_Alpha", alpha);
 			alpha = Mathf.Min (1, alpha + 10 * Time.deltaTime);
 		} else if (alpha > 0) {
 			GetComponent<Renderer>().enabled = true;
 			o = GetComponent<Renderer>().material.GetTextureOffset ("_MainTex");
-			float o2 = o.x;
-			o2 -= Time.deltaTime;
-			while (o2 <= 1f) {
-				o2 += 1f;
+			float offsetX = o.x;
+			offsetX -= Time.deltaTime;
+			while (offsetX <= 1f) {
+				offsetX += 1f;
 			}
-			o.Set (o2, 0);
+			o.Set (offsetX, 0);
 			GetComponent<Renderer>().material.SetTextureOffset ("_MainTex", o);
-			o.Set (o2 * 2, 0);
+			o.Set (offsetX * 2, 0);
 			GetComponent<Renderer>().material.SetTextureOffset ("_InterpolatorTex", o);
-			o.Set (o2 * 3, 0);
+			o.Set (offsetX * 3, 0);
 			GetComponent<Renderer>().material.SetTextureOffset ("_SecondaryTex", o);
 			GetComponent<Renderer>().material.SetFloat ("_Alpha", alpha);
 			alpha = Mathf.Max (0, alpha - 1.33f * Time.deltaTime);
