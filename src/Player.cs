@@ -858,8 +858,8 @@ public class Player : MonoBehaviour, Hittable {
                 } else if (secondaryBulletLogic.activateOnStrike) { // Return S spitballs are the bullets
                     if (beamWeaponReturnStrike != null) { // we can only return S if a transform has been recorded
                         if (secondaryTick <= 0) {
-                            float bd = Vector3.Distance (beamWeaponReturnStrike.position, transform.position);
-                            if (bd <= secondaryBulletLogic.triggerOnRadius) {
+                            float strikeDistance = Vector3.Distance (beamWeaponReturnStrike.position, transform.position);
+                            if (strikeDistance <= secondaryBulletLogic.triggerOnRadius) {
                                 if (beamWeapon == null) {
                                     beamWeapon = GameObject.Instantiate (beamWeaponPrefab);
                                 }
@@ -1218,14 +1218,14 @@ public class Player : MonoBehaviour, Hittable {
                 #endregion
                 myAudio.PlayOneShot (collectSound);
             } else if (c.gameObject.tag == "health") {
-                int t = health.GetHP ();
-                if (t >= 81) {
-                    t = 90;
+                int hp = health.GetHP ();
+                if (hp >= 81) {
+                    hp = 90;
                 } else {
-                    t = t + 10;
+                    hp = hp + 10;
                     shieldUpsThisPeriod += 1;
                 }
-                health.SetHP (t);
+                health.SetHP (hp);
                 myAudio.PlayOneShot (collectSound);
             } else if (c.gameObject.tag == "rampage") {
                 rampageDuration += 10f;
