@@ -4,7 +4,7 @@ using InControl;
 using UnityEngine;
 using Xunit;
 
-// J9 campaign level (PlayerCamera, Phases, Wave, LateGameLevel) and J21 pause (PauseMode), on the play scene "loadplay" leads to.
+// Campaign levels (PlayerCamera, Phases, Wave, LateGameLevel) and pause (PauseMode), on the play scene "loadplay" leads to.
 public class CampaignTests
 {
 	public CampaignTests()
@@ -52,7 +52,7 @@ public class CampaignTests
 		return s == "" ? new string[0][] : s.Split('\n').Select(r => r.Split(',')).ToArray();
 	}
 
-	// ---- J9 campaign level ----
+	// ---- campaign level ----
 
 	[Fact]
 	public void PlanetLevelRunsFromIntroToShop()
@@ -283,7 +283,7 @@ public class CampaignTests
 		Assert.Null(Find("Continue"));
 	}
 
-	// ---- J21 pause ----
+	// ---- pause ----
 
 	[Fact]
 	public void PauseFreezesThePlayAndResumeRestoresIt()

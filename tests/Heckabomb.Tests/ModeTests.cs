@@ -5,7 +5,7 @@ using InControl;
 using UnityEngine;
 using Xunit;
 
-// J19 survival (SurvivalMode on "Survival") and J20 duel (DuelMode on "Duel", StagedBullet): each launched from the title's
+// Survival (SurvivalMode on "Survival") and duel (DuelMode on "Duel", StagedBullet): each launched from the title's
 // tokens, survival through the shop, on the play scene of Scenes/PlayScene.cs, which holds both mode objects.
 public class ModeTests
 {
@@ -100,10 +100,10 @@ public class ModeTests
 		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f);
 	}
 
-	// ---- J19 survival ----
+	// ---- survival ----
 
 	[Fact]
-	public void J19_SurvivalFromTheTitleThroughTheShopToStagesAndBackToTheGameOver()
+	public void SurvivalFromTheTitleThroughTheShopToStagesAndBackToTheGameOver()
 	{
 		LaunchSurvival();
 		Assert.Equal(Phases.GAMEMODE_SURVIVAL, Phases.gameMode);
@@ -144,7 +144,7 @@ public class ModeTests
 	}
 
 	[Fact]
-	public void J19_AStageWhoseWavesAreMissingStillEndsAndTheNextBegins()
+	public void AStageWhoseWavesAreMissingStillEndsAndTheNextBegins()
 	{
 		PlayScene.Extras.Add(() => GameObject.Find("Survival").GetComponent<SurvivalMode>().waves = new[] { "Nowhere" });
 		LaunchSurvival();
@@ -154,10 +154,10 @@ public class ModeTests
 		Assert.Empty(UnityHost.exceptions);
 	}
 
-	// ---- J20 duel ----
+	// ---- duel ----
 
 	[Fact]
-	public void J20_DuelFromTheTitleBeatsTheAceShootsTheHullAndReturns()
+	public void DuelFromTheTitleBeatsTheAceShootsTheHullAndReturns()
 	{
 		Launch("readyduel", "duelmissile");
 		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f);
@@ -192,7 +192,7 @@ public class ModeTests
 	}
 
 	[Fact]
-	public void J20_ALostDuelOffersTheDuelsContinueThenRetriesOrGivesUp()
+	public void ALostDuelOffersTheDuelsContinueThenRetriesOrGivesUp()
 	{
 		Launch("readyduel", "duelcannon");
 		Until(() => Phases.phase == Phases.PHASE_PLAY, 8f);

@@ -3,7 +3,7 @@ using System.Linq;
 using Poly2Tri;
 using Xunit;
 
-// J26: src/Poly2Tri.cs's P2T over the Poly2Tri stand-in: the triangles cover each shape once.
+// src/Poly2Tri.cs's P2T over the Poly2Tri stand-in: the triangles cover each shape once.
 public class TriangulationTests
 {
 	public TriangulationTests() { UnityEngine.UnityHost.Reset(); }

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J17 asteroids and debris, J18 planet approach and finale, on the play scene (Arena, in BossTests.cs).
+// Asteroids and debris, the planet approach and finale, on the play scene (Arena, in BossTests.cs).
 public class WorldTests
 {
 	public WorldTests() { UnityHost.Reset(); }
