@@ -147,13 +147,13 @@ public class WorldTests
 		Assert.False(rock);
 		// debris that strikes the player hurts through its armour
 		int hp = Arena.player.GetHP();
-		((GameObject)UnityEngine.Object.Instantiate(penetrator)).transform.position = Arena.player.transform.position;
+		UnityEngine.Object.Instantiate(penetrator).transform.position = Arena.player.transform.position;
 		Arena.Run(0.1f);
 		Assert.Equal(hp - 20, Arena.player.GetHP());
 		// one strike in four bursts into a MeteorSmart, which meets the ship in the next physics step of the frame (20 fps)
 		for (int i = 0; i < 12 && !GameObject.Find("MeteorSmart(Clone)"); i++)
 		{
-			((GameObject)UnityEngine.Object.Instantiate(penetrator)).transform.position = Arena.player.transform.position;
+			UnityEngine.Object.Instantiate(penetrator).transform.position = Arena.player.transform.position;
 			Arena.Run(0.05f, 0.05f);
 		}
 		Assert.NotNull(GameObject.Find("MeteorSmart(Clone)"));
