@@ -160,9 +160,9 @@ public class Asteroid : MonoBehaviour, Hittable
 		}
 		
 		if (explodePrefab != null) {
-			GameObject er = (GameObject)Instantiate(explodePrefab, transform.position, Quaternion.identity);
-			er.transform.parent = explosionsNode;
-			Destroy(er, 10f);
+			GameObject explosion = (GameObject)Instantiate(explodePrefab, transform.position, Quaternion.identity);
+			explosion.transform.parent = explosionsNode;
+			Destroy(explosion, 10f);
 		}
 		
 		// split into two rocks of the next size down
@@ -176,12 +176,12 @@ public class Asteroid : MonoBehaviour, Hittable
 				rock.transform.parent = asteroidsNode;
 				rock.transform.localScale = transform.localScale * 0.6f;
 				
-				Asteroid a2 = rock.GetComponent<Asteroid>();
-				a2.level = level + 1;
-				a2.initialHP = Mathf.Max(1, initialHP / 2);
-				a2.fragment = true;
-				a2.broken = false;
-				a2.health = null;
+				Asteroid rockLogic = rock.GetComponent<Asteroid>();
+				rockLogic.level = level + 1;
+				rockLogic.initialHP = Mathf.Max(1, initialHP / 2);
+				rockLogic.fragment = true;
+				rockLogic.broken = false;
+				rockLogic.health = null;
 				
 				Rigidbody rockBody = rock.GetComponent<Rigidbody>();
 				rockBody.mass = body.mass * 0.5f;
