@@ -13,15 +13,15 @@ public class AsteroidField : MonoBehaviour
 			float r = 800 + 1000*Random.value;
 			
 			int which = Random.Range(0, prefabs.Length);
-			GameObject obj = (GameObject)GameObject.Instantiate(prefabs[which]);
-			obj.transform.parent = this.transform;
+			GameObject rock = GameObject.Instantiate(prefabs[which]);
+			rock.transform.parent = this.transform;
 			float x = r*Mathf.Sin(theta-0.5f*Mathf.PI);
 			float y = -100f + Random.value*200f;
 			float z = r*Mathf.Cos(theta-0.5f*Mathf.PI);
 			float scale = (0.1f + Random.value)*0.1f;
-			obj.transform.localPosition = new Vector3(x,y,z);
-			obj.transform.localScale = Vector3.one*scale*2f;
-			obj.AddComponent(typeof(TumbleRandomly));
+			rock.transform.localPosition = new Vector3(x,y,z);
+			rock.transform.localScale = Vector3.one*scale*2f;
+			rock.AddComponent(typeof(TumbleRandomly));
 			
 			theta += 4*Mathf.Deg2Rad; 
 		}
