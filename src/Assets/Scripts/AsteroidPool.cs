@@ -16,7 +16,7 @@ public class AsteroidPool : MonoBehaviour
 			bool farther = false;
 			if(Random.value<.25f) farther = true;
 			
-			Transform obj = GameObject.Find("Planet").transform;
+			Transform planet = GameObject.Find("Planet").transform;
 			
 			Vector3 baseScale = Vector3.one*0.02f;
 			
@@ -32,31 +32,30 @@ public class AsteroidPool : MonoBehaviour
 				float r = (farther? 80000f : 80f)+35*Mathf.Sin(theta);
 				float x = r*Mathf.Sin(phi);
 				
-				float yRange = Random.value*(obj.transform.position.y+500);
-				float y = yRange;
+				float y = Random.value*(planet.transform.position.y+500);
 				
 				float z = r*Mathf.Cos(phi);
 				float scale = 0.5f + Random.value;
 				
 				GameObject prefab = Resources.Load("Asteroid Assets/Asteroids Set 1/"+i+"/"+i+"_"+(PlayerPrefs.GetInt("ReduceDetail", 0)==0 ? "3" : "2")) as GameObject;
 				
-				GameObject newPrefab = GameObject.Instantiate(prefab) as GameObject;
-				newPrefab.transform.parent = pool;
-				newPrefab.transform.localPosition = new Vector3(x,y,z);
-				newPrefab.transform.localScale = baseScale * scale;
+				GameObject rock = GameObject.Instantiate(prefab);
+				rock.transform.parent = pool;
+				rock.transform.localPosition = new Vector3(x,y,z);
+				rock.transform.localScale = baseScale * scale;
 				
-				newPrefab.AddComponent(typeof(TumbleRandomly));
-				newPrefab.AddComponent(typeof(EvasiveBackgroundoid));
+				rock.AddComponent(typeof(TumbleRandomly));
+				rock.AddComponent(typeof(EvasiveBackgroundoid));
 				
-				Renderer render = newPrefab.GetComponentInChildren<MeshRenderer>();
+				Renderer render = rock.GetComponentInChildren<MeshRenderer>();
 				render.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 				render.receiveShadows = false;
 				render.reflectionProbeUsage = UnityEngine.Rendering.ReflectionProbeUsage.Off;
 				render.useLightProbes = false;
 				
 				Texture defaultTexture = render.sharedMaterial.GetTexture("_MainTex");
-				render.sharedMaterial = Instantiate(tintMaterial) as Material;
-				render.sharedMaterial.SetFloat("_MaxRange", Mathf.Abs(obj.transform.position.y) );
+				render.sharedMaterial = Instantiate(tintMaterial);
+				render.sharedMaterial.SetFloat("_MaxRange", Mathf.Abs(planet.transform.position.y) );
 				render.sharedMaterial.SetTexture("_MainTex", defaultTexture);
 				render.sharedMaterial.SetColor("_TintColor", tintColor);
 				render.sharedMaterial.SetFloat("_MinBrightness", 0.5f);
@@ -81,29 +80,28 @@ public class AsteroidPool : MonoBehaviour
 				float r = 70f+35*Mathf.Sin(theta);
 				float x = r*Mathf.Sin(phi);
 				
-				float yRange = -50f + 25*Mathf.Sin(psi);
-				float y = yRange;
+				float y = -50f + 25*Mathf.Sin(psi);
 				
 				float z = r*Mathf.Cos(phi);
 				float scale = 0.5f + Random.value;
 				
 				GameObject prefab = Resources.Load("Asteroid Assets/Asteroids Set 1/"+i+"/"+i+"_"+(PlayerPrefs.GetInt("ReduceDetail", 0)==0 ? "4" : "3")) as GameObject;
 				
-				GameObject newPrefab = GameObject.Instantiate(prefab) as GameObject;
-				newPrefab.transform.parent = pool;
-				newPrefab.transform.localPosition = new Vector3(x,y,z);
-				newPrefab.transform.localScale = baseScale * scale;
+				GameObject rock = GameObject.Instantiate(prefab);
+				rock.transform.parent = pool;
+				rock.transform.localPosition = new Vector3(x,y,z);
+				rock.transform.localScale = baseScale * scale;
 				
-				newPrefab.AddComponent(typeof(TumbleRandomly));
+				rock.AddComponent(typeof(TumbleRandomly));
 				
-				Renderer render = newPrefab.GetComponentInChildren<MeshRenderer>();
+				Renderer render = rock.GetComponentInChildren<MeshRenderer>();
 				render.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 				render.receiveShadows = false;
 				render.reflectionProbeUsage = UnityEngine.Rendering.ReflectionProbeUsage.Off;
 				render.useLightProbes = false;
 				
 				Texture defaultTexture = render.sharedMaterial.GetTexture("_MainTex");
-				render.sharedMaterial = Instantiate(tintMaterial) as Material;
+				render.sharedMaterial = Instantiate(tintMaterial);
 				render.sharedMaterial.SetTexture("_MainTex", defaultTexture);
 				render.sharedMaterial.SetColor("_TintColor", tintColor);
 				render.sharedMaterial.SetFloat("_MinBrightness", 0.5f);
