@@ -19,9 +19,9 @@ public class MeteorFragments : MonoBehaviour {
     fragments = new MeteorFragment[capacity];
     int j = -1;
     while(++j < capacity) {
-      GameObject f = (GameObject)Instantiate(fragmentPrefab);
-      f.transform.parent = frags.transform;
-      fragments[j] = f.GetComponent<MeteorFragment>();
+      GameObject fragment = Instantiate(fragmentPrefab);
+      fragment.transform.parent = frags.transform;
+      fragments[j] = fragment.GetComponent<MeteorFragment>();
       readiness[j] = true;
     }
   }
