@@ -4,10 +4,6 @@ public class HeckaBomb : MonoBehaviour
 {
     private float speed;
 
-    public HeckaBomb()
-    {
-    }
-
     private void Start()
     {
         this.speed = 5f;
@@ -18,13 +14,13 @@ public class HeckaBomb : MonoBehaviour
         if (Phases.phase == Phases.PHASE_END_PAN)
         {
             this.speed += this.speed;
-            Vector3 vector = GameObject.Find("Main Camera").transform.position - base.transform.position;
-            base.transform.rotation = Quaternion.Slerp(base.transform.rotation, Quaternion.LookRotation(vector), 10f);
-            base.transform.eulerAngles = new Vector3(base.transform.eulerAngles.x, base.transform.eulerAngles.y, base.transform.eulerAngles.z);
+            Vector3 toCamera = GameObject.Find("Main Camera").transform.position - transform.position;
+            transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.LookRotation(toCamera), 10f);
+            transform.eulerAngles = new Vector3(transform.eulerAngles.x, transform.eulerAngles.y, transform.eulerAngles.z);
         }
         else if (Phases.phase == Phases.PHASE_END_DISTANCE)
         {
-            UnityEngine.Object.Destroy(base.gameObject);
+            Destroy(gameObject);
         }
     }
 }
