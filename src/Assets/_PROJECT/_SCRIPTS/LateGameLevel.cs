@@ -345,12 +345,12 @@ public static class LateGameLevel {
 		XmlDocument groupsFile = new XmlDocument();
 		groupsFile.Load(reader);
 		ArrayList wavesData = new ArrayList();
-		XmlNodeList asteroids = groupsFile.GetElementsByTagName("saucer");
+		XmlNodeList saucers = groupsFile.GetElementsByTagName("saucer");
 		int f = -1;
-		while( ++f < asteroids.Count ) {
+		while( ++f < saucers.Count ) {
 			WaveData data = new WaveData();
-			data.wave = asteroids[f].Attributes.GetNamedItem("wave").InnerText;
-			data.value = int.Parse(asteroids[f].Attributes.GetNamedItem("value").InnerText);
+			data.wave = saucers[f].Attributes.GetNamedItem("wave").InnerText;
+			data.value = int.Parse(saucers[f].Attributes.GetNamedItem("value").InnerText);
 			wavesData.Add(data);
 		}
 		
