@@ -85,7 +85,7 @@ public class DuelMode : MonoBehaviour {
 			Debug.Log("DUEL CONFIG ERROR: no ace");
 			return;
 		}
-		GameObject go = (GameObject)Instantiate(acePrefab);
+		GameObject go = Instantiate(acePrefab);
 		go.transform.parent = GameObject.Find("Gidrahs").transform;
 		ace = go.GetComponent<Gidrah>();
 	}
