@@ -107,7 +107,7 @@ public class SurvivalMode : MonoBehaviour {
             return;
         }
         // on the game surface, so the wave enacts at once
-        GameObject newWave = (GameObject) Instantiate (wavePrefab);
+        GameObject newWave = Instantiate (wavePrefab);
         newWave.transform.position = Vector3.zero;
         newWave.transform.parent = wavesTransform;
     }
