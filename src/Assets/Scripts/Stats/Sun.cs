@@ -11,13 +11,13 @@ public class Sun : MonoBehaviour {
         }
 	}
 
-    Vector2 o;
+    Vector2 offset;
 	// Update is called once per frame
 	void Update ()
     {
-        o = GetComponent<Renderer>().material.GetTextureOffset("_MainTex");
-        float x = o.x;
-        float y = o.y;
+        offset = GetComponent<Renderer>().material.GetTextureOffset("_MainTex");
+        float x = offset.x;
+        float y = offset.y;
 
         x += 0.0033f * Time.smoothDeltaTime;
         while (x >= 1.0f) x--;
@@ -25,13 +25,13 @@ public class Sun : MonoBehaviour {
         y += 0.0021f * Time.smoothDeltaTime;
         while (y >= 1.0f) y--;
 
-        o.Set(x, y);
-        GetComponent<Renderer>().material.SetTextureOffset("_MainTex", o);
+        offset.Set(x, y);
+        GetComponent<Renderer>().material.SetTextureOffset("_MainTex", offset);
 
-        o.Set(-x, -y);
-        GetComponent<Renderer>().material.SetTextureOffset("_InterpolatorTex", o);
+        offset.Set(-x, -y);
+        GetComponent<Renderer>().material.SetTextureOffset("_InterpolatorTex", offset);
 
-        o.Set(y, x);
-        GetComponent<Renderer>().material.SetTextureOffset("_SecondaryTex", o);
+        offset.Set(y, x);
+        GetComponent<Renderer>().material.SetTextureOffset("_SecondaryTex", offset);
     }
 }
