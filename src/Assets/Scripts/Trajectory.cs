@@ -14,7 +14,6 @@ public class Trajectory : MonoBehaviour
 	
 	void Start () 
 	{							
-		float value = Mathf.Clamp (-transform.position.y / 1000f, 0f, 0.5f);
 		alpha = full;
 	}
 	
