@@ -6,7 +6,7 @@ public class Trajectory : MonoBehaviour
 	Quaternion turn;
 	float tick;
 	bool closing;
-	Color alpha = Color.cyan;
+	Color color = Color.cyan;
 	Color full = Color.white;
 	Color filter = new Color (0.5f, 1f, 0.5f);
 	float speed = 0.01f;
@@ -14,7 +14,7 @@ public class Trajectory : MonoBehaviour
 	
 	void Start () 
 	{							
-		alpha = full;
+		color = full;
 	}
 	
 	void Update () 
@@ -24,30 +24,30 @@ public class Trajectory : MonoBehaviour
 			player = GameObject.Find ("Player").transform;
 		}		
 			
-		GetComponent<Renderer>().material.color = alpha;
+		GetComponent<Renderer>().material.color = color;
 		if (Phases.gameMode != Phases.GAMEMODE_CAMPAIGN)
 		{				
-			alpha = filter;
-			alpha.a = 1f;
+			color = filter;
+			color.a = 1f;
 			return;
 		}
 		
 		if (Phases.levelType == Phases.LEVEL_TYPE_ASTEROIDS)
 		{
-			alpha = filter;
-			alpha.a = 0.25f;
+			color = filter;
+			color.a = 0.25f;
 		}				
 		
-		float r = alpha.r * filter.r;
-		float g = alpha.g * filter.g;
-		float b = alpha.b * filter.b;
-		float a = Mathf.Max (closing ? 0f : 0.2f, alpha.a - speed);
+		float r = color.r * filter.r;
+		float g = color.g * filter.g;
+		float b = color.b * filter.b;
+		float a = Mathf.Max (closing ? 0f : 0.2f, color.a - speed);
 		
-		alpha.r = r;
-		alpha.g = g;
-		alpha.b = b;
-		alpha.a = a;
-		if (alpha.a <= 0)
+		color.r = r;
+		color.g = g;
+		color.b = b;
+		color.a = a;
+		if (color.a <= 0)
 		{	
 			Destroy(gameObject);
 		}
@@ -58,7 +58,7 @@ public class Trajectory : MonoBehaviour
 		
 		transform.localRotation *= Quaternion.Euler (0, 0, 10 * Time.deltaTime);
 		
-		if (alpha.a == 0.2f)
+		if (color.a == 0.2f)
 		{
 			tick += Time.deltaTime;
 			if (tick > delay)
@@ -73,7 +73,7 @@ public class Trajectory : MonoBehaviour
 					speed += 0.00025f;					
 					delay -= 0.00025f;
 					tick = 0f;
-					alpha = full;
+					color = full;
 				}
 			}
 		}				
@@ -82,7 +82,7 @@ public class Trajectory : MonoBehaviour
 	public void SetColor (Color c)
 	{
 		filter = c;		
-		alpha = full;		
+		color = full;		
 	}
 	
 	public void SetClosing ()
