@@ -29,16 +29,16 @@ public class TrajectoryEdges : MonoBehaviour
 					y -= step;
 				}
 				
-				Transform e = (Transform)Instantiate (edgePrefab);
-				e.parent = this.transform;
-				e.localPosition = new Vector3 (0, y, 0);			
+				Transform edge = Instantiate (edgePrefab);
+				edge.parent = this.transform;
+				edge.localPosition = new Vector3 (0, y, 0);			
 			}
 		}
 		else
 		{
-			Transform e = (Transform)Instantiate (edgePrefab);
-			e.parent = this.transform;
-			e.localPosition = new Vector3 (0, 0, 0);				
+			Transform edge = Instantiate (edgePrefab);
+			edge.parent = this.transform;
+			edge.localPosition = new Vector3 (0, 0, 0);				
 		} 				
 	}
 }
