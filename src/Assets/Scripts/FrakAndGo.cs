@@ -45,8 +45,8 @@ public class FrakAndGo : MonoBehaviour {
 			drift[i] = vec3 * (0.25f + 0.5f * Random.value) + towardCamera * vec3.magnitude * 0.25f;
 			spin[i] = Quaternion.Euler(-90 + 180 * Random.value, -90 + 180 * Random.value, -90 + 180 * Random.value);
 			
-			Transform p = (Transform)Instantiate(publicPrefabs.fracturedChunkParticles, r.transform.position, Quaternion.identity);
-			p.parent = r.transform;
+			Transform particles = (Transform)Instantiate(publicPrefabs.fracturedChunkParticles, r.transform.position, Quaternion.identity);
+			particles.parent = r.transform;
 		}
 		
 		// the sun shafts stream from the shattering planet
@@ -67,8 +67,8 @@ public class FrakAndGo : MonoBehaviour {
 			if (lateParticlesTick <= 0) {
 				for (int i = 0; i < chunks.Length; i++) {
 					if (chunks[i] != null) {
-						Transform p = (Transform)Instantiate(publicPrefabs.fracturedChunkLateParticles, chunks[i].position, Quaternion.identity);
-						p.parent = chunks[i];
+						Transform particles = (Transform)Instantiate(publicPrefabs.fracturedChunkLateParticles, chunks[i].position, Quaternion.identity);
+						particles.parent = chunks[i];
 					}
 				}
 			}
