@@ -87,15 +87,15 @@ public class Planet : MonoBehaviour {
 				// spawn the fracturing prefab
 				if (fracturingPrefab != null && PlayerPrefs.GetInt("ReduceDetail", 0) == 0) {
 					fracturingPrefab.GetComponent<FrakAndGo>().outerMaterialOverride = GetComponent<Renderer>().materials[0];
-					Transform o =  (Transform)Instantiate(fracturingPrefab);
-					o.transform.position = transform.position;
-					o.transform.localScale = Vector3.one * 25 * 0.5f;
-					o.transform.rotation = transform.rotation;
+					Transform fracture = Instantiate(fracturingPrefab);
+					fracture.transform.position = transform.position;
+					fracture.transform.localScale = Vector3.one * 25 * 0.5f;
+					fracture.transform.rotation = transform.rotation;
 				}
 
 				// create the small explosion prefab where the planet is
-				GameObject o2 = (GameObject)Instantiate(planetExplosionPrefab);
-				o2.transform.position = transform.position;
+				GameObject explosion = Instantiate(planetExplosionPrefab);
+				explosion.transform.position = transform.position;
 				
 				// turn off the planet
 				myRenderer.enabled = false;
@@ -146,7 +146,7 @@ public class Planet : MonoBehaviour {
 			Wave waveScript = waveGroups[i].GetComponent<Wave>();
 			
 			for (int j = 0; j < waveScript.spawners.Length; j++) {
-				GameObject spawned = (GameObject)Instantiate(waveScript.spawners[j]);
+				GameObject spawned = Instantiate(waveScript.spawners[j]);
 				GameObject.Destroy(spawned);
 			}
 		}
