@@ -22,9 +22,9 @@ public class Planetoid : MonoBehaviour, Hittable {
 		
 		transform.position = new Vector3(x, 0, z);
 		
-		float mass = GetComponent<Rigidbody>().mass * GetComponent<Rigidbody>().mass;
+		float sqrMass = GetComponent<Rigidbody>().mass * GetComponent<Rigidbody>().mass;
 		
-		float rotSpeed = mass * speed;
+		float rotSpeed = sqrMass * speed;
 		Vector3 randRot = new Vector3(-1 + Random.value * 2, -1 + Random.value * 2, -1 + Random.value * 2);
 		randRot.Normalize();
 		randRot *= rotSpeed;
@@ -90,7 +90,7 @@ public class Planetoid : MonoBehaviour, Hittable {
 		}
 	}
 	
-	public bool DealDamage(int d, int a) {
+	public bool DealDamage(int dmg, int pen) {
 		// asteroids survive a single hit
 		if (hits == 0) {
 			hits = 1;
