@@ -57,20 +57,20 @@ public class TrajectoryLine : MonoBehaviour
 	{
 		col = new Color (1, 0, 0, 0.25f);
 		
-		Vector3[] v1 = new Vector3[16];
+		Vector3[] points = new Vector3[16];
 		
 		float x, z;
 		float rad = 30;
-		float rot = 32f / v1.Length;
-		float scanAng = -rot * (v1.Length / 2);
+		float rot = 32f / points.Length;
+		float scanAng = -rot * (points.Length / 2);
 		int i = -1;
-		while (++i < v1.Length) {
+		while (++i < points.Length) {
 			x = rad * Mathf.Sin (Mathf.Deg2Rad * scanAng);
 			z = rad * Mathf.Cos (Mathf.Deg2Rad * scanAng);
-			v1 [i] = new Vector3 (x, 0, z);
+			points [i] = new Vector3 (x, 0, z);
 			scanAng += rot;
 		}
-		line = new VectorLine ("P", v1, col, lineMaterial, 10.0f, LineType.Continuous);
+		line = new VectorLine ("P", points, col, lineMaterial, 10.0f, LineType.Continuous);
 		line.drawTransform = transform;
 		line.Draw3DAuto ();
 	}
@@ -80,7 +80,7 @@ public class TrajectoryLine : MonoBehaviour
 		float altFrac = transform.position.y / (planet.position.y + 500);
 		col = new Color (0, 0.5f, 0, Mathf.Lerp (0.5f, 0, altFrac));
 		
-		Vector3[] v1 = new Vector3[32];
+		Vector3[] points = new Vector3[32];
 		
 		float x, z;
 		float rad1 = 30;
@@ -88,64 +88,64 @@ public class TrajectoryLine : MonoBehaviour
 		
 		x = rad1 * Mathf.Sin (0);
 		z = rad1 * Mathf.Cos (0);
-		v1 [0] = new Vector3 (x, 0, z);
+		points [0] = new Vector3 (x, 0, z);
 		x = rad1 * Mathf.Sin ((1.0f / 3.0f) * Mathf.PI);
 		z = rad1 * Mathf.Cos ((1.0f / 3.0f) * Mathf.PI);
-		v1 [1] = new Vector3 (x, 0, z);
-		v1 [2] = new Vector3 (x, 0, z);
+		points [1] = new Vector3 (x, 0, z);
+		points [2] = new Vector3 (x, 0, z);
 		x = rad1 * Mathf.Sin ((2.0f / 3.0f) * Mathf.PI);
 		z = rad1 * Mathf.Cos ((2.0f / 3.0f) * Mathf.PI);
-		v1 [3] = new Vector3 (x, 0, z);
+		points [3] = new Vector3 (x, 0, z);
 		x = rad1 * Mathf.Sin ((3.0f / 3.0f) * Mathf.PI);
 		z = rad1 * Mathf.Cos ((3.0f / 3.0f) * Mathf.PI);
-		v1 [8] = new Vector3 (x, 0, z);
+		points [8] = new Vector3 (x, 0, z);
 		x = rad1 * Mathf.Sin ((4.0f / 3.0f) * Mathf.PI);
 		z = rad1 * Mathf.Cos ((4.0f / 3.0f) * Mathf.PI);
-		v1 [9] = new Vector3 (x, 0, z);
-		v1 [10] = new Vector3 (x, 0, z);
+		points [9] = new Vector3 (x, 0, z);
+		points [10] = new Vector3 (x, 0, z);
 		x = rad1 * Mathf.Sin ((5.0f / 3.0f) * Mathf.PI);
 		z = rad1 * Mathf.Cos ((5.0f / 3.0f) * Mathf.PI);
-		v1 [11] = new Vector3 (x, 0, z);
+		points [11] = new Vector3 (x, 0, z);
 		
-		v1 [4] = v1 [3];
-		v1 [5] = Vector3.Lerp (v1 [3], v1 [8], 0.25f);
-		v1 [6] = Vector3.Lerp (v1 [3], v1 [8], 0.75f);
-		v1 [7] = v1 [8];
-		v1 [12] = v1 [11];
-		v1 [13] = Vector3.Lerp (v1 [11], v1 [0], 0.25f);
-		v1 [14] = Vector3.Lerp (v1 [11], v1 [0], 0.75f);
-		v1 [15] = v1 [0];
-		v1 [16] = v1 [0];
+		points [4] = points [3];
+		points [5] = Vector3.Lerp (points [3], points [8], 0.25f);
+		points [6] = Vector3.Lerp (points [3], points [8], 0.75f);
+		points [7] = points [8];
+		points [12] = points [11];
+		points [13] = Vector3.Lerp (points [11], points [0], 0.25f);
+		points [14] = Vector3.Lerp (points [11], points [0], 0.75f);
+		points [15] = points [0];
+		points [16] = points [0];
 		
 		x = rad2 * Mathf.Sin (0);
 		z = rad2 * Mathf.Cos (0);
-		v1 [17] = new Vector3 (x, 0, z);
-		v1 [18] = v1 [3];
+		points [17] = new Vector3 (x, 0, z);
+		points [18] = points [3];
 		x = rad2 * Mathf.Sin ((2 / 3f) * Mathf.PI);
 		z = rad2 * Mathf.Cos ((2 / 3f) * Mathf.PI);
-		v1 [19] = new Vector3 (x, 0, z);
-		v1 [20] = v1 [8];
+		points [19] = new Vector3 (x, 0, z);
+		points [20] = points [8];
 		x = rad2 * Mathf.Sin ((3 / 3f) * Mathf.PI);
 		z = rad2 * Mathf.Cos ((3 / 3f) * Mathf.PI);
-		v1 [21] = new Vector3 (x, 0, z);
-		v1 [22] = v1 [11];
+		points [21] = new Vector3 (x, 0, z);
+		points [22] = points [11];
 		x = rad2 * Mathf.Sin ((5 / 3f) * Mathf.PI);
 		z = rad2 * Mathf.Cos ((5 / 3f) * Mathf.PI);
-		v1 [23] = new Vector3 (x, 0, z);
-		v1 [24] = Vector3.Lerp (v1 [21], v1 [19], 0.25f);
-		v1 [25] = Vector3.Lerp (v1 [21], v1 [19], 0.75f);
-		v1 [26] = Vector3.Lerp (v1 [17], v1 [23], 0.25f);
-		v1 [27] = Vector3.Lerp (v1 [17], v1 [23], 0.75f);
-		v1 [28] = v1 [1];
+		points [23] = new Vector3 (x, 0, z);
+		points [24] = Vector3.Lerp (points [21], points [19], 0.25f);
+		points [25] = Vector3.Lerp (points [21], points [19], 0.75f);
+		points [26] = Vector3.Lerp (points [17], points [23], 0.25f);
+		points [27] = Vector3.Lerp (points [17], points [23], 0.75f);
+		points [28] = points [1];
 		x = rad2 * Mathf.Sin ((1 / 3f) * Mathf.PI);
 		z = rad2 * Mathf.Cos ((1 / 3f) * Mathf.PI);
-		v1 [29] = new Vector3 (x, 0, z);
-		v1 [30] = v1 [9];
+		points [29] = new Vector3 (x, 0, z);
+		points [30] = points [9];
 		x = rad2 * Mathf.Sin ((4 / 3f) * Mathf.PI);
 		z = rad2 * Mathf.Cos ((4 / 3f) * Mathf.PI);
-		v1 [31] = new Vector3 (x, 0, z);
+		points [31] = new Vector3 (x, 0, z);
 		
-		line = new VectorLine ("T", v1, col, lineMaterial, lineThickness, LineType.Discrete);
+		line = new VectorLine ("T", points, col, lineMaterial, lineThickness, LineType.Discrete);
 		line.drawTransform = transform;
 		line.Draw3DAuto ();
 	}
@@ -164,7 +164,7 @@ public class TrajectoryLine : MonoBehaviour
 		radius = 1.33f * radius - altFrac * radius;
 		radius = 4 * Mathf.Round (radius / 4f);
 		radius *= 2;
-		Vector3[] v1 = new Vector3[(int)radius];
+		Vector3[] points = new Vector3[(int)radius];
 		float vertAng = 2 * Mathf.PI / radius;
 		vertAng *= 2;
 		
@@ -180,19 +180,19 @@ public class TrajectoryLine : MonoBehaviour
 			
 			if (i > 0) {
 				v.Set (prevx, 0, prevz);
-				v1 [i++] = v;
+				points [i++] = v;
 				if (i == radius) {
 					break;
 				}
 				v.Set (x, 0, z);
-				v1 [i++] = v;
+				points [i++] = v;
 				if (i == radius) {
 					break;
 				}
 			}
 			
 			v.Set (x, 0, z);
-			v1 [i] = v;
+			points [i] = v;
 			scanAng += vertAng;
 			i++;
 			
@@ -200,7 +200,7 @@ public class TrajectoryLine : MonoBehaviour
 			z = (this.radius + crenulation) * Mathf.Cos (scanAng);
 			
 			v.Set (x, 0, z);
-			v1 [i] = v;
+			points [i] = v;
 			scanAng += vertAng;
 			i++;
 			
@@ -213,7 +213,7 @@ public class TrajectoryLine : MonoBehaviour
 			prevx = x;
 			prevz = z;
 		}
-		line = new VectorLine ("T", v1, col, lineMaterial, lineThickness, LineType.Discrete);
+		line = new VectorLine ("T", points, col, lineMaterial, lineThickness, LineType.Discrete);
 		line.drawTransform = transform;
 		line.Draw3DAuto ();
 	}
