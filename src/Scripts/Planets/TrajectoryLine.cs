@@ -152,7 +152,7 @@ public class TrajectoryLine : MonoBehaviour
 	
 	private void CreateCrenulatedHexagon ()
 	{
-		int s = 5000;
+		int safety = 5000;
 		
 		float x, z, crenulation = 0.0f, prevx = 0.0f, prevz = 0.0f;
 		float alt = transform.position.y;
@@ -160,17 +160,17 @@ public class TrajectoryLine : MonoBehaviour
 		col = new Color (0, 1, 0, Mathf.Lerp (0.5f, 0, altFrac));
 		
 		float scanAng = 0.0f;
-		float radius = numSegs;
-		radius = 1.33f * radius - altFrac * radius;
-		radius = 4 * Mathf.Round (radius / 4f);
-		radius *= 2;
-		Vector3[] points = new Vector3[(int)radius];
-		float vertAng = 2 * Mathf.PI / radius;
+		float pointCount = numSegs;
+		pointCount = 1.33f * pointCount - altFrac * pointCount;
+		pointCount = 4 * Mathf.Round (pointCount / 4f);
+		pointCount *= 2;
+		Vector3[] points = new Vector3[(int)pointCount];
+		float vertAng = 2 * Mathf.PI / pointCount;
 		vertAng *= 2;
 		
 		int i = 0;
-		while (i < radius) {
-			if (--s < 0) {
+		while (i < pointCount) {
+			if (--safety < 0) {
 				Debug.LogError ("PANIC in line drawing");
 				return;
 			}
@@ -181,12 +181,12 @@ public class TrajectoryLine : MonoBehaviour
 			if (i > 0) {
 				v.Set (prevx, 0, prevz);
 				points [i++] = v;
-				if (i == radius) {
+				if (i == pointCount) {
 					break;
 				}
 				v.Set (x, 0, z);
 				points [i++] = v;
-				if (i == radius) {
+				if (i == pointCount) {
 					break;
 				}
 			}
