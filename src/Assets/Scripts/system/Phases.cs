@@ -49,13 +49,13 @@ public class Phases : MonoBehaviour {
     public static int LEVEL_TYPE_SAUCER = 3;
     public static int LEVEL_TYPE_SURVIVAL = 4;
     public static int LEVEL_TYPE_DUEL = 5;
-    public static int levelType = 1;
+    public static int levelType = LEVEL_TYPE_ASTEROIDS;
 
     public static int GAMEMODE_CAMPAIGN = 1;
     public static int GAMEMODE_SURVIVAL = 2;
     public static int GAMEMODE_AVOIDER = 3;
     public static int GAMEMODE_DUEL = 4;
-    public static int gameMode = 1;
+    public static int gameMode = GAMEMODE_CAMPAIGN;
 
     public static int current_level = 1;
     public static bool homeStretch = false;
