@@ -83,11 +83,11 @@ public class Pattern : MonoBehaviour {
         gidrahTransform = gidrah;
         gameObject.name = GetType() + "_" + System.Guid.NewGuid().ToString();
         
-        float rot = Random.value * 2 * 3.1415927f;
-        float z = 75f * Mathf.Sin(rot);
-        float x = 75f * Mathf.Cos(rot);
+        float rot = Random.value * 2 * Mathf.PI;
+        float x = 75f * Mathf.Sin(rot);
+        float z = 75f * Mathf.Cos(rot);
         
-        gidrah.position = new Vector3(z,0,x);
+        gidrah.position = new Vector3(x,0,z);
         startMovement = gidrah.position;
         finishMovement = gidrah.position;
         startRotation = gidrah.localRotation;
@@ -213,16 +213,16 @@ public class Pattern : MonoBehaviour {
         float rot = Random.value * 360f * Mathf.Deg2Rad;
         float r = 40f * Random.value;
 
-        float z = r * Mathf.Sin(rot);
-        float x = r * Mathf.Cos(rot);
-        finishMovement = new Vector3(z,0,x);
+        float x = r * Mathf.Sin(rot);
+        float z = r * Mathf.Cos(rot);
+        finishMovement = new Vector3(x,0,z);
 
         float dirx = finishMovement.x-startMovement.x;
         float dirz = finishMovement.z-startMovement.z;
-        float facter = Mathf.Rad2Deg*Mathf.Atan2(dirx, dirz);
+        float heading = Mathf.Rad2Deg*Mathf.Atan2(dirx, dirz);
 
         startRotation = gidrah.localRotation;
-        finishRotation = Quaternion.Euler(0, facter, 0);
+        finishRotation = Quaternion.Euler(0, heading, 0);
 
         movementStep = 0;
         movementStepRate = maxSpeed / Vector3.Distance(startMovement, finishMovement);
@@ -317,7 +317,7 @@ public class Pattern : MonoBehaviour {
         } else {
             vec3 = finishMovement - gidrah.position;
             vec3.Set(vec3.x, 0, vec3.z);
-            vec3 = base.transform.InverseTransformDirection(vec3);
+            vec3 = transform.InverseTransformDirection(vec3);
             float r = vec3.x / Time.deltaTime;
             r *= 0.5f;
             r = Mathf.Sign(r) * Mathf.Max(0, Mathf.Abs(r) - 2f);
