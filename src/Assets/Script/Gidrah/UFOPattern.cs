@@ -311,7 +311,7 @@ public class UFOPattern : Pattern
 
 		if (fireDelay <= 0 && !(x == 0 && y == 0))
 		{
-			GameObject ammo = (GameObject) Instantiate (bulletPrefab);
+			GameObject ammo = Instantiate (bulletPrefab);
 			ammo.transform.parent = (GameObject.Find ("Bullets")).transform;
 			ammo.transform.position = firingpoint;
 			Bullet bulletLogic = (Bullet) ammo.GetComponent ("Bullet");
@@ -376,7 +376,6 @@ public class UFOPattern : Pattern
 		lineRend.SetPosition (0, gidrah.position);
 		lineRend.SetPosition (1, player.position);
 
-		float q = beamIntensity;
 		Vector2 offset = lineRend.material.GetTextureOffset ("_MainTex");
 		float x = offset.x;
 		x += 1 * Time.smoothDeltaTime;
@@ -393,7 +392,7 @@ public class UFOPattern : Pattern
 		offset.Set (x * 3, 0);
 		lineRend.material.SetTextureOffset ("_SecondaryTex", offset);
 
-		lineRend.material.SetFloat ("_Alpha", Mathf.Min (1f, q));
+		lineRend.material.SetFloat ("_Alpha", Mathf.Min (1f, beamIntensity));
 
 		beamFluctuate += 0.7f;
 	}
