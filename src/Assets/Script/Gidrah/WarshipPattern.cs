@@ -27,9 +27,9 @@ public class WarshipPattern : Pattern
 	{
 		//	Randomize movement and position
 		float angle = Random.value * Mathf.PI * 2;
-		float z = Mathf.Sin (angle);
-		float x = Mathf.Cos (angle);
-		angle = Mathf.Atan2 (z, x) * Mathf.Rad2Deg;
+		float x = Mathf.Sin (angle);
+		float z = Mathf.Cos (angle);
+		angle = Mathf.Atan2 (x, z) * Mathf.Rad2Deg;
 		
 		spawnDuration = spawninterval;
 		
@@ -45,7 +45,7 @@ public class WarshipPattern : Pattern
 		}
 		
 		//	Entering the battle
-		transform.position = new Vector3 (15 * z, y, 15 * x);
+		transform.position = new Vector3 (15 * x, y, 15 * z);
 		
 		//	And final position for entering
 		startMovement = new Vector3 (transform.position.x * 25, transform.position.y, transform.position.z * 25);
@@ -55,13 +55,13 @@ public class WarshipPattern : Pattern
 		finishRotation = startRotation;
 		
 		orbitAngle = Mathf.Atan2 (startMovement.x, startMovement.z) + (directionSign * Mathf.PI/2);
-		angle = orbitRadius * (Mathf.Sin (orbitAngle));
+		x = orbitRadius * (Mathf.Sin (orbitAngle));
 		z = orbitRadius * (Mathf.Cos (orbitAngle));
-		finishMovement = new Vector3 (angle, 0, z);
+		finishMovement = new Vector3 (x, 0, z);
 		movementStepRate = (maxSpeed * 5) / (Vector3.Distance (startMovement, finishMovement));
-		y = Mathf.Atan2 (angle, z) * Mathf.Rad2Deg;
-		y += directionSign * 90;
-		finishRotation = Quaternion.Euler (0, y, 0);
+		angle = Mathf.Atan2 (x, z) * Mathf.Rad2Deg;
+		angle += directionSign * 90;
+		finishRotation = Quaternion.Euler (0, angle, 0);
 		
 		mountPoint1 = gidrah.Find ("MountPoint1");
 		mountPoint2 = gidrah.Find ("MountPoint2");
@@ -225,7 +225,7 @@ public class WarshipPattern : Pattern
         GameObject spawn;
         if (GameObject.FindGameObjectsWithTag("gidrah").Length <= 40)
         {
-            spawn = (GameObject)Instantiate(prefab);
+            spawn = Instantiate(prefab);
 			spawn.transform.position = gidrah.transform.position;
 			Gidrah gidrahLogic = (Gidrah) spawn.GetComponent ("Gidrah");
             gidrahLogic.OverridePatternStartup (gidrah);
@@ -286,7 +286,7 @@ public class WarshipPattern : Pattern
 		
 		if (!(x == 0 && y == 0))
 		{
-			GameObject ammo = (GameObject) Instantiate (bulletPrefab);
+			GameObject ammo = Instantiate (bulletPrefab);
 			ammo.transform.parent = (GameObject.Find ("Bullets")).transform;
 			ammo.transform.position = mountPoint1.position;
 			Bullet bulletLogic = (Bullet) ammo.GetComponent ("Bullet");
@@ -313,7 +313,7 @@ public class WarshipPattern : Pattern
 		x = vec3.x;
 		y = vec3.z;
 
-		GameObject ammo = (GameObject) Instantiate (missilePrefab);
+		GameObject ammo = Instantiate (missilePrefab);
 		ammo.transform.parent = (GameObject.Find ("Bullets")).transform;
 		ammo.transform.position = Vector3.Lerp (mountPoint1.position, mountPoint2.position, missilePortStep);
 		Bullet bulletLogic = (Bullet) ammo.GetComponent ("Bullet");
