@@ -47,18 +47,18 @@ public class CentipedePattern : Pattern {
 		otherCount = others.Length;
 		fireDelay = fireInterval / otherCount * iam;
 		
-		float tempSign = orbitAngle;
+		float previousAngle = orbitAngle;
 		orbitDirectionSign = directionSign;
 		
 		orbitAngle = orbitDirectionSign * Mathf.Deg2Rad * (iam * 5);
-		orbitAngle += tempSign;
+		orbitAngle += previousAngle;
 		float ia =	orbitAngle + 0.5f * 2 * Mathf.PI / 72f * iam;
 		float beta = Mathf.Sin (ia*0.5f);	
 		float gamma = Mathf.Cos (ia*0.13f);	
 		
-		float c = orbitRadius * beta * Mathf.Sin (ia);
-		float d = orbitRadius * gamma * Mathf.Cos (ia);
-		finishMovement = new Vector3(c,0,d);
+		float x = orbitRadius * beta * Mathf.Sin (ia);
+		float z = orbitRadius * gamma * Mathf.Cos (ia);
+		finishMovement = new Vector3(x,0,z);
 		startMovement = finishMovement*1.01f;
 		
 		gidrah.transform.position = startMovement;
@@ -75,7 +75,7 @@ public class CentipedePattern : Pattern {
 	
 	public override void DoUpdatePattern(Transform gidrah)
 	{
-		orbitAngle += Time.smoothDeltaTime*0.017453292f*30;
+		orbitAngle += Time.smoothDeltaTime*Mathf.Deg2Rad*30;
 		
 		if (player == null) {
 			player = GameObject.Find ("Player").transform;
@@ -96,9 +96,9 @@ public class CentipedePattern : Pattern {
 		
 		fireDelay -= Time.deltaTime;
 		if(fireDelay<=0) {
-			float p1 = fireDelay;
+			float backupFireDelay = fireDelay;
 			if(FireWeapon(gidrah)){
-				fireDelay += p1;
+				fireDelay += backupFireDelay;
 			}else{
 				fireDelay += Time.deltaTime;
 			}
@@ -127,10 +127,10 @@ public class CentipedePattern : Pattern {
 		}
 
 		
-		float p = iam;
-		GameObject[] others2 = GameObject.FindGameObjectsWithTag("centipedepattern");
-		if(otherCount != others2.Length) {
-			others = others2;
+		float place = iam;
+		GameObject[] tagged = GameObject.FindGameObjectsWithTag("centipedepattern");
+		if(otherCount != tagged.Length) {
+			others = tagged;
 			oldIam = iam;
 			int i = -1;
 			while (++i < others.Length) {
@@ -151,26 +151,26 @@ public class CentipedePattern : Pattern {
 				parts.Stop ();
 			}
 		} else if(iamStep<1) {
-			float tempSign = orbitAngle;
+			float previousAngle = orbitAngle;
 			orbitDirectionSign = directionSign;
 			
 			orbitAngle = orbitDirectionSign * Mathf.Deg2Rad * ((Mathf.SmoothStep(oldIam,newIam,iamStep + Time.smoothDeltaTime) - Mathf.SmoothStep(oldIam,newIam,iamStep)) * 5);
-			orbitAngle += tempSign;
+			orbitAngle += previousAngle;
 
 			iamStep += Time.smoothDeltaTime;
-			p = Mathf.SmoothStep(oldIam,newIam,iamStep);
+			place = Mathf.SmoothStep(oldIam,newIam,iamStep);
 		}
 		
 		startMovement = gidrah.transform.position;
-		float ia =	orbitAngle + 0.5f * 2 * Mathf.PI / 72f * p;
-		float b = Mathf.Sin (ia*0.5f);	
+		float ia =	orbitAngle + 0.5f * 2 * Mathf.PI / 72f * place;
+		float beta = Mathf.Sin (ia*0.5f);	
 		float gamma = Mathf.Cos (ia*0.13f);	
-		float c = orbitRadius * b * Mathf.Sin (ia);
-		float d = orbitRadius * gamma * Mathf.Cos (ia);
+		float x = orbitRadius * beta * Mathf.Sin (ia);
+		float z = orbitRadius * gamma * Mathf.Cos (ia);
 
 		orbitRadius = Mathf.Max (35, orbitRadius - 5*Time.smoothDeltaTime);
 
-		finishMovement = new Vector3(c,0,d);
+		finishMovement = new Vector3(x,0,z);
 		orbitSpeed = Vector3.Distance(startMovement, finishMovement) * 3;
 		
 		vec3 = (finishMovement - startMovement).normalized;
