@@ -79,7 +79,7 @@ public class ChaserPattern : Pattern {
             }
             otherCount = others.Length;
             
-            orbitAngle = (masterAngle*Mathf.Rad2Deg + (360f/otherCount)*(float)iam);
+            orbitAngle = (masterAngle*Mathf.Rad2Deg + (360f/otherCount)*iam);
             
             //Calculate new spawn ring
             float angle = (orbitAngle + orbitRotation1)*Mathf.Deg2Rad;
@@ -184,7 +184,7 @@ public class ChaserPattern : Pattern {
                 bulletTransform = GameObject.Find("Bullets").transform;
             }
             
-			GameObject bullet = GameObject.Instantiate(bulletPrefab) as GameObject;
+			GameObject bullet = GameObject.Instantiate(bulletPrefab);
 			bullet.transform.parent = bulletTransform;
 			bullet.transform.position = vec3;
 
