@@ -19,7 +19,7 @@ public class OrbitPattern : Pattern {
   public override void InitialPosition(Transform gidrah) {
     gidrahTransform = gidrah;
     name = this.GetType().ToString() + "_" + Guid.NewGuid();
-    float launchAngle = UnityEngine.Random.value*2*(float)Math.PI;
+    float launchAngle = UnityEngine.Random.value*2*Mathf.PI;
     float sinAngle = Mathf.Sin(launchAngle);
     float cosAngle = Mathf.Cos(launchAngle);
     orbitSpeed = Phases.difficulty*maxSpeed-1f + 2f*UnityEngine.Random.value;
@@ -105,12 +105,12 @@ public class OrbitPattern : Pattern {
     inserted = true;
     startMovement = gidrah.position;
     orbitAngle += orbitDirectionSign*Time.deltaTime*orbitSpeed;
-    float sinAngle = orbitRadius * Mathf.Sin(orbitAngle);
-    float cosAngle = orbitRadius * Mathf.Cos(orbitAngle);
-    finishMovement = new Vector3(sinAngle,
+    float x = orbitRadius * Mathf.Sin(orbitAngle);
+    float z = orbitRadius * Mathf.Cos(orbitAngle);
+    finishMovement = new Vector3(x,
                                  0,
-                                 cosAngle);
-    float targetAngle = Mathf.Atan2(sinAngle,cosAngle)*Mathf.Rad2Deg;
+                                 z);
+    float targetAngle = Mathf.Atan2(x,z)*Mathf.Rad2Deg;
     startRotation = gidrah.localRotation;
     finishRotation = Quaternion.Euler(0,targetAngle,0);
   }
@@ -134,7 +134,7 @@ public class OrbitPattern : Pattern {
       vec3 = new Vector3(mountTransform.position.x,
                                    mountTransform.position.y,
                                    mountTransform.position.z);
-      GameObject newBullet = (GameObject) Instantiate(bulletPrefab);
+      GameObject newBullet = Instantiate(bulletPrefab);
       newBullet.transform.parent = GameObject.Find("Bullets").transform;
       newBullet.transform.position = vec3;
       newBullet.GetComponent<Bullet>().Fire(bulletSpeedX,bulletSpeedZ);
