@@ -213,7 +213,7 @@ public class BaronPattern : Pattern {
 					smartArmed = false;
 					smartSpinup = 0;
 				}
-				GameObject bombGO = (GameObject)Instantiate(smartPrefab);
+				GameObject bombGO = Instantiate(smartPrefab);
 				bombGO.transform.position = gidrah.transform.position;
 			}
 		}
@@ -226,7 +226,7 @@ public class BaronPattern : Pattern {
 			while (++i < gos.Length)
 				if (Vector3.Distance(gos[i].transform.position, gidrah.position) < 5) {
 					GetComponent<AudioSource>().PlayOneShot(chaffSound);
-					GameObject chaff = (GameObject)Instantiate(chaffPrefab);
+					GameObject chaff = Instantiate(chaffPrefab);
 					chaff.transform.position = gos[i].transform.position;
 					Destroy(chaff, 20);
 					chaffCooldown = 7.5F;
@@ -515,7 +515,7 @@ public class BaronPattern : Pattern {
 			if (distance >= 1.0F)
 				return false;
 			
-			GameObject bombGO = (GameObject)Instantiate(bulletPrefab);
+			GameObject bombGO = Instantiate(bulletPrefab);
 			bombGO.transform.parent = GameObject.Find("Bullets").transform;
 			bombGO.transform.position = gidrah.position;
 			bombGO.GetComponent<Bullet>().Fire(0.0F, 0.0F);
@@ -528,7 +528,7 @@ public class BaronPattern : Pattern {
 		deltaX = vec3.x; deltaZ = vec3.z;
 		Vector3 firingPoint = gidrah.position;
 		if (fireDelay <= 0 && !(deltaX == 0 && deltaZ == 0)) {
-			GameObject bulletGO = (GameObject)Instantiate(bulletPrefab);
+			GameObject bulletGO = Instantiate(bulletPrefab);
 			bulletGO.transform.parent = GameObject.Find("Bullets").transform;
 			bulletGO.transform.position = firingPoint;
 			bulletGO.GetComponent<Bullet>().Fire(deltaX, deltaZ);
@@ -546,7 +546,7 @@ public class BaronPattern : Pattern {
 		deltaX = vec3.x; deltaZ = vec3.z;
 		Vector3 firingPoint = gidrah.position;
 		if (!(deltaX == 0 && deltaZ == 0)) {
-			GameObject bulletGO = (GameObject)Instantiate(bossWeaponPrefab);
+			GameObject bulletGO = Instantiate(bossWeaponPrefab);
 			bulletGO.transform.parent = GameObject.Find("Bullets").transform;
 			bulletGO.transform.localRotation = transform.localRotation;
 			bulletGO.transform.position = firingPoint;
@@ -560,7 +560,7 @@ public class BaronPattern : Pattern {
 	void SpawnDrones(Transform gidrah) {
 		int i = 0;
 		while (++i <= droneCount) {
-			GameObject droneGO = (GameObject)Instantiate(dronePrefab);
+			GameObject droneGO = Instantiate(dronePrefab);
 			droneGO.transform.position = gidrah.transform.position;
 			droneGO.GetComponent<Gidrah>().OverridePatternStartup(gidrah);
 		}
