@@ -80,8 +80,8 @@ public class Health
 
     public bool DealDamage(int d, int p)
     {
-        int num = Mathf.Max(0, this.armorValue - p);
-        d = Mathf.Max(1, d - num);
+        int effectiveArmor = Mathf.Max(0, this.armorValue - p);
+        d = Mathf.Max(1, d - effectiveArmor);
         this.currentHP = this.currentHP - d;
         if (this.currentHP <= 0)
         {
