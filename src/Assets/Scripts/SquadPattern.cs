@@ -81,8 +81,8 @@ public class SquadPattern : Pattern {
         {
             player = GameObject.Find("Player").transform;
             playerTracker = player.position;
-            float fuckfask = ((2f * Mathf.PI) * UnityEngine.Random.value);
-            standoffOffset = new Vector3(standoffOffsetRadius * Mathf.Sin(fuckfask), 0f, standoffOffsetRadius * Mathf.Cos(fuckfask));
+            float standoffAngle = ((2f * Mathf.PI) * UnityEngine.Random.value);
+            standoffOffset = new Vector3(standoffOffsetRadius * Mathf.Sin(standoffAngle), 0f, standoffOffsetRadius * Mathf.Cos(standoffAngle));
             standoffTracker = player.position + standoffOffset;
             evadeTracker = player.position.normalized * -55f;
         }
@@ -103,11 +103,11 @@ public class SquadPattern : Pattern {
 
         surgeSpeed = maxSpeed;
 
-        float ogre = 2f * Mathf.PI * UnityEngine.Random.value;
-        float ox = (35f + (10f * UnityEngine.Random.value)) * Mathf.Sin(ogre);
-        float oz = (35f + (10f * UnityEngine.Random.value)) * Mathf.Cos(ogre);
+        float angle = 2f * Mathf.PI * UnityEngine.Random.value;
+        float x = (35f + (10f * UnityEngine.Random.value)) * Mathf.Sin(angle);
+        float z = (35f + (10f * UnityEngine.Random.value)) * Mathf.Cos(angle);
 
-        gidrah.position = new Vector3(ox, 0f, oz);
+        gidrah.position = new Vector3(x, 0f, z);
 
         fluctuationSeed = UnityEngine.Random.value * 2f * Mathf.PI;
 
@@ -162,14 +162,14 @@ public class SquadPattern : Pattern {
             (Mathf.Abs(Mathf.Sin(fluctuationSeed) * Mathf.Sin(fluctuationSeed) * 50f));
 
         CalcRoll(gidrah);
-        float tempMaxRoll = roll;
+        float oldRoll = roll;
         roll *= surgeSpeed / maxSpeed;
         
         gidrah.position = Vector3.MoveTowards(gidrah.position, finishMovement, surgeSpeed * Time.deltaTime);
         gidrah.localRotation = Quaternion.RotateTowards(gidrah.localRotation, rotateObjective, 
             turnFactor * Time.deltaTime);
         ApplyRoll(gidrah);
-        roll = tempMaxRoll;
+        roll = oldRoll;
 
         SetDestination(gidrah);
 
@@ -186,16 +186,16 @@ public class SquadPattern : Pattern {
         if(mode == ENGAGE)
         {
             fireDelay = Mathf.Max(0f, (fireDelay - Time.deltaTime));
-            float dee = Vector3.Distance(gidrah.position, player.position);
+            float range = Vector3.Distance(gidrah.position, player.position);
             
-            if(dee < ((fluctuatingStandoffRange * 2f) + 1f))
+            if(range < ((fluctuatingStandoffRange * 2f) + 1f))
             {
                 if(fireDelay <= 0f)
                 {
-                    float hs = fireDelay;
+                    float savedFireDelay = fireDelay;
                     if(FireWeapon(gidrah))
                     {
-                        fireDelay += hs;
+                        fireDelay += savedFireDelay;
                     } else
                     {
                         fireDelay += Time.deltaTime;
@@ -263,10 +263,10 @@ public class SquadPattern : Pattern {
 
         standoffTracker = playerTracker + standoffOffset;
 
-        float offsetFuckFaceYou = fluctuatingStandoffRange * Mathf.Sin(orbitOffset);
-        float fuckYou = fluctuatingStandoffRange * Mathf.Cos(orbitOffset);
+        float fX = fluctuatingStandoffRange * Mathf.Sin(orbitOffset);
+        float fZ = fluctuatingStandoffRange * Mathf.Cos(orbitOffset);
 
-        ptVec = playerTracker + (offsetFuckFaceYou * Vector3.right) + (fuckYou * Vector3.forward);
+        ptVec = playerTracker + (fX * Vector3.right) + (fZ * Vector3.forward);
         soVec = standoffTracker;
         evVec = evadeTracker;
         if(Phases.homeStretch)
@@ -338,9 +338,9 @@ public class SquadPattern : Pattern {
                         changingMode = true;
                     } else
                     {
-                        float ihoit = (2f * Mathf.PI) * UnityEngine.Random.value;
+                        float standoffAngle = (2f * Mathf.PI) * UnityEngine.Random.value;
                         
-                        standoffOffset = new Vector3(standoffOffsetRadius * Mathf.Sin(ihoit), 0f, standoffOffsetRadius * Mathf.Cos(ihoit));
+                        standoffOffset = new Vector3(standoffOffsetRadius * Mathf.Sin(standoffAngle), 0f, standoffOffsetRadius * Mathf.Cos(standoffAngle));
                         standoffTracker = player.position + standoffOffset;
 
                         newMode = STANDOFF;
@@ -427,7 +427,7 @@ public class SquadPattern : Pattern {
 
 
 
-        orbitOffset += (((float)orbitDirection) * Time.deltaTime);
+        orbitOffset += (orbitDirection * Time.deltaTime);
 
         float x = (finishMovement.x - startMovement.x);
         float y = (finishMovement.z - startMovement.z);
@@ -450,7 +450,7 @@ public class SquadPattern : Pattern {
             {
                 /// Fire Bomb
 
-                GameObject newBomb = (GameObject)GameObject.Instantiate(bulletPrefab);
+                GameObject newBomb = GameObject.Instantiate(bulletPrefab);
                 newBomb.transform.parent = GameObject.Find("Bullets").transform;
                 newBomb.transform.position = gidrah.position;
                 newBomb.GetComponent<Bullet>().Fire(0f, 0f);
@@ -475,7 +475,7 @@ public class SquadPattern : Pattern {
                 if((x != 0f) | (y != 0f))
                 {
                     // FIRE!!
-                    GameObject newBullet = (GameObject)GameObject.Instantiate(bulletPrefab);
+                    GameObject newBullet = GameObject.Instantiate(bulletPrefab);
                     newBullet.transform.parent = GameObject.Find("Bullets").transform;
                     newBullet.transform.position = origin;
 
@@ -501,7 +501,7 @@ public class SquadPattern : Pattern {
         if((x != 0f) | (y != 0f))
         {
             // FIRE!!
-            GameObject newBullet = (GameObject)GameObject.Instantiate(bossWeaponPrefab);
+            GameObject newBullet = GameObject.Instantiate(bossWeaponPrefab);
             newBullet.transform.parent = GameObject.Find("Bullets").transform;
             newBullet.transform.localRotation = transform.localRotation;
             newBullet.transform.position = origin;
@@ -526,7 +526,7 @@ public class SquadPattern : Pattern {
             x = Mathf.Sin(i);
             y = Mathf.Cos(i);
 
-            GameObject newBullet = (GameObject)GameObject.Instantiate(panicWeaponPrefab);
+            GameObject newBullet = GameObject.Instantiate(panicWeaponPrefab);
             newBullet.transform.parent = GameObject.Find("Bullets").transform;
             newBullet.transform.localRotation = transform.localRotation;
             newBullet.transform.position = origin;
