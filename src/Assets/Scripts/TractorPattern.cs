@@ -25,23 +25,23 @@ public class TractorPattern : Pattern
 	
 	float tractorBeamRange = 15f;
 	
-	Vector2 o = Vector2.zero;
+	Vector2 offset = Vector2.zero;
 	
 	public override void InitialPosition (Transform gidrah)
 	{
 		float angle = Random.value * 2 * Mathf.PI;
-		float port = 75 * Mathf.Sin(angle);
-		float starboard = 75 * Mathf.Cos(angle);
+		float startX = 75 * Mathf.Sin(angle);
+		float startZ = 75 * Mathf.Cos(angle);
 		
 		angle += 2.6415927f + Random.value;
-		float port2 = 75 * Mathf.Sin(angle);
-		float starboard2 = 75 * Mathf.Cos(angle);
+		float finishX = 75 * Mathf.Sin(angle);
+		float finishZ = 75 * Mathf.Cos(angle);
 		
-		pathStart = new Vector3 (port, 0, starboard);
-		pathFinish = new Vector3 (port2, 0, starboard2);
+		pathStart = new Vector3 (startX, 0, startZ);
+		pathFinish = new Vector3 (finishX, 0, finishZ);
 		
-		float dx = port2 - port;
-		float dz = starboard2 - starboard;		
+		float dx = finishX - startX;
+		float dz = finishZ - startZ;		
 		angle = Mathf.Atan2(dx, dz) * 180 / Mathf.PI;
 		
 		gidrah.localRotation = Quaternion.Euler (0, angle, 0);
@@ -71,16 +71,16 @@ public class TractorPattern : Pattern
 		if (varyPassthru)
 		{
 			float angle = Random.value * 2 * Mathf.PI;
-			float port = 75 * Mathf.Sin(angle);
-			float starboard = 75 * Mathf.Cos(angle);
+			float startX = 75 * Mathf.Sin(angle);
+			float startZ = 75 * Mathf.Cos(angle);
 			
 			angle += 2.6415927f + Random.value;
-			float port2 = 75 * Mathf.Sin(angle);
-			float starboard2 = 75 * Mathf.Cos(angle);
+			float finishX = 75 * Mathf.Sin(angle);
+			float finishZ = 75 * Mathf.Cos(angle);
 			
 				
-			pathStart = new Vector3 (port, 0, starboard);
-			pathFinish = new Vector3 (port2, 0, starboard2);			
+			pathStart = new Vector3 (startX, 0, startZ);
+			pathFinish = new Vector3 (finishX, 0, finishZ);			
 			
 			gidrah.position = pathStart;	
 			startMovement = pathStart;
@@ -131,16 +131,16 @@ public class TractorPattern : Pattern
 		
 		if (hasTractorBeam)
 		{
-			o = line.material.GetTextureOffset ("_MainTex");
-			float d = o.x;
-			d -= 1f * Time.smoothDeltaTime;						
-			while (d <= 1f){d+=1f;}
-			o.Set (d, 0f);		
-			line.material.SetTextureOffset ("_MainTex", o);
-			o.Set (d * 2f, 0f);		
-			line.material.SetTextureOffset ("_InterpolatorTex", o);
-			o.Set (d * 4f, 0f);		
-			line.material.SetTextureOffset ("_SecondaryTex", o);
+			offset = line.material.GetTextureOffset ("_MainTex");
+			float x = offset.x;
+			x -= 1f * Time.smoothDeltaTime;						
+			while (x <= 1f){x+=1f;}
+			offset.Set (x, 0f);		
+			line.material.SetTextureOffset ("_MainTex", offset);
+			offset.Set (x * 2f, 0f);		
+			line.material.SetTextureOffset ("_InterpolatorTex", offset);
+			offset.Set (x * 4f, 0f);		
+			line.material.SetTextureOffset ("_SecondaryTex", offset);
 			line.material.SetFloat ("_Alpha", Mathf.Max (0f, Mathf.Min (1f, beamIntensity)));		
 			
 			if (beamIntensity <= 0f && particles.GetComponent<ParticleSystem>().isPlaying)
@@ -154,7 +154,6 @@ public class TractorPattern : Pattern
 			fireDelay -= Time.smoothDeltaTime;		
 			if (fireDelay <= 0)
 			{		
-				var temp = fireDelay;			
 				if (FireWeapon (gidrah))
 				{
 					fireDelay = fireInterval;
@@ -170,7 +169,6 @@ public class TractorPattern : Pattern
 			fireDelay -= Time.smoothDeltaTime;		
 			if (fireDelay <= 0)
 			{		
-				var temp = fireDelay;			
 				
 				if (CreateSpawn (gidrah))
 				{
@@ -287,11 +285,11 @@ public class TractorPattern : Pattern
 		
 		if (vx != 0 |vz != 0)
 		{			
-			GameObject b = (GameObject)Instantiate (bulletPrefab);
-			b.transform.parent = GameObject.Find ("Bullets").transform;
-			b.transform.position = spawnPos; 
+			GameObject bullet = Instantiate (bulletPrefab);
+			bullet.transform.parent = GameObject.Find ("Bullets").transform;
+			bullet.transform.position = spawnPos; 
 		
-			b.GetComponent<Bullet>().Fire (vx, vz);	
+			bullet.GetComponent<Bullet>().Fire (vx, vz);	
 			
 			FiredWeapon ();
 			return true;			
@@ -307,8 +305,8 @@ public class TractorPattern : Pattern
 			return false;
 		}
 	
-		GameObject s = (GameObject)Instantiate (spawnPrefab);
-		s.transform.position = gidrah.position;	
+		GameObject spawn = Instantiate (spawnPrefab);
+		spawn.transform.position = gidrah.position;	
 		return true;
 	}
 }
