@@ -72,12 +72,12 @@ public class DefenceDronePattern : Pattern {
 	public override void SetDestination(Transform gidrah){
 		startMovement = gidrah.position;
 		float radian = 2*Mathf.PI/droneAmount ;
-		float dir = radian * (float)iam;
+		float dir = radian * iam;
 
 		float x = 5f * Mathf.Sin (dir );
-		float y = 5f * Mathf.Cos (dir);
+		float z = 5f * Mathf.Cos (dir);
 
-		vec3.Set (baron.transform.position.x + x, 0, baron.transform.position.z + y);
+		vec3.Set (baron.transform.position.x + x, 0, baron.transform.position.z + z);
 		finishMovement = vec3;
 	}
 
