@@ -77,7 +77,7 @@ public class SpiroPattern : Pattern {
 			angle+=(-angularDeviation+2*Random.value*angularDeviation);
 		}
 		angle*=Mathf.Deg2Rad;
-		GameObject bullet = (GameObject)Object.Instantiate(bulletPrefab);
+		GameObject bullet = Object.Instantiate(bulletPrefab);
 		bullet.transform.parent = GameObject.Find("Bullets").transform;
 		bullet.transform.position = gidrah.position;
 		bullet.GetComponent<Bullet>().Fire(Mathf.Sin(angle), Mathf.Cos(angle));
@@ -93,11 +93,11 @@ public class SpiroPattern : Pattern {
 	}
 
 	private void FaceDestination(Transform gidrah){
-		float s = finishMovement.x-gidrah.position.x;
-		float e = finishMovement.z-gidrah.position.z;
+		float x = finishMovement.x-gidrah.position.x;
+		float z = finishMovement.z-gidrah.position.z;
 		startRotation = gidrah.localRotation;
-		if((s!=0)||(e!=0)){
-			finishRotation = Quaternion.Euler(0f, Mathf.Atan2(s,e)*Mathf.Rad2Deg, 0f);
+		if((x!=0)||(z!=0)){
+			finishRotation = Quaternion.Euler(0f, Mathf.Atan2(x,z)*Mathf.Rad2Deg, 0f);
 		}
 	}
 }
