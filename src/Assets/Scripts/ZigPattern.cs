@@ -7,17 +7,17 @@ public class ZigPattern : Pattern {
 
 	public override void InitialPosition(Transform gidrah){
 		float radians = Random.value*360*Mathf.Deg2Rad;
-		float s=Mathf.Sin(radians)*50;
-		float e=Mathf.Cos(radians)*50;
-		startMovement = new Vector3(s, 0, e);
-		s=Mathf.Sin(radians)*(5f+Random.value*20f);
-		e=Mathf.Cos(radians)*(5f+Random.value*20f);
-		finishMovement = new Vector3(s, 0, e);
+		float x=Mathf.Sin(radians)*50;
+		float z=Mathf.Cos(radians)*50;
+		startMovement = new Vector3(x, 0, z);
+		x=Mathf.Sin(radians)*(5f+Random.value*20f);
+		z=Mathf.Cos(radians)*(5f+Random.value*20f);
+		finishMovement = new Vector3(x, 0, z);
 		gidrah.position = startMovement;
-		s = finishMovement.x-startMovement.x;
-		e = finishMovement.z-startMovement.z;
-		radians = Mathf.Atan2(s,e)*Mathf.Rad2Deg;
-		finishRotation = Quaternion.Euler(0f, radians, 0f);
+		x = finishMovement.x-startMovement.x;
+		z = finishMovement.z-startMovement.z;
+		float heading = Mathf.Atan2(x,z)*Mathf.Rad2Deg;
+		finishRotation = Quaternion.Euler(0f, heading, 0f);
 		fireDelay = 0.1f*fireInterval+0.9f*fireInterval*Random.value;
 		movementStep = 0;
 		movementStepRate = Phases.difficulty*maxSpeed/(Vector3.Distance(startMovement, finishMovement));
@@ -68,11 +68,11 @@ public class ZigPattern : Pattern {
 			xDelta = aim.x;
 			zDelta = aim.z;
 		}
-		Transform target2 = gidrah;
+		Transform muzzle = gidrah;
 		if(gidrah.Find("DrakePrefab")!=null){
-			target2 = gidrah.Find("DrakePrefab").Find("drake").Find("!mount_gun");
+			muzzle = gidrah.Find("DrakePrefab").Find("drake").Find("!mount_gun");
 		}
-		Vector3 origin = new Vector3(target2.position.x, target2.position.y, target2.position.z);
+		Vector3 origin = new Vector3(muzzle.position.x, muzzle.position.y, muzzle.position.z);
 		if(translationalDeviation>0){
 			origin+=Vector3.left*translationalDeviation*0.5f;
 			origin+=Vector3.down*translationalDeviation*0.5f;
@@ -82,7 +82,7 @@ public class ZigPattern : Pattern {
 			origin+=Vector3.up*translationalDeviation*Random.value;
 		}
 		if((xDelta!=0)||(zDelta!=0)){
-			GameObject bullet = (GameObject)Object.Instantiate(bulletPrefab);
+			GameObject bullet = Object.Instantiate(bulletPrefab);
 			bullet.transform.parent = GameObject.Find("Bullets").transform;
 			bullet.transform.position = origin;
 			bullet.GetComponent<Bullet>().Fire(xDelta, zDelta);
