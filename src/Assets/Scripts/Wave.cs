@@ -95,14 +95,14 @@ public class Wave : MonoBehaviour {
 			int i=-1;
 			while(++i<spawns.Count){
 				g = (GameObject)spawns[i];
-				float s = g.transform.position.x;
-				float e = g.transform.position.z;
-				float a = Mathf.Atan2(s,e);
-				type = g.transform.position.magnitude;
+				float x = g.transform.position.x;
+				float z = g.transform.position.z;
+				float a = Mathf.Atan2(x,z);
+				float radius = g.transform.position.magnitude;
 				a+=angularOffset;
-				s=Mathf.Sin(a)*type;
-				e=Mathf.Cos(a)*type;
-				g.transform.position = new Vector3(s, 0, e);
+				x=Mathf.Sin(a)*radius;
+				z=Mathf.Cos(a)*radius;
+				g.transform.position = new Vector3(x, 0, z);
 			}
 		}
 	}
@@ -211,7 +211,7 @@ public class Wave : MonoBehaviour {
 		float midZ = 25*Mathf.Cos(orientation);
 		float spawnCount = spawns.Count;
 		float step = (Mathf.PI*2)/spawnCount;
-		float half = (float)spawnCount/2;
+		float half = spawnCount/2;
 		orientation=0;
 		GameObject g;
 		int i=0;
@@ -311,31 +311,31 @@ public class Wave : MonoBehaviour {
 		}
 	}
 	private void SM_Sixes(ArrayList spawns){
-		int sixth = spawns.Count/4;
-		if(sixth*4!=spawns.Count){
+		int quarter = spawns.Count/4;
+		if(quarter*4!=spawns.Count){
 			SM_Outer(spawns);
 			return;
 		}
 		GameObject g;
 		int i = 0;
-		float edgeStep = 60f/sixth;
+		float edgeStep = 60f/quarter;
 		float x = -30;
 		float z = -30f;
-		while(i < sixth){
+		while(i < quarter){
 			g = (GameObject)spawns[i++];
 			g.transform.position = new Vector3(x, 0, z);
 			z+=edgeStep;
 		}
 		x = -15;
 		z = -30f;
-		while(i < (sixth+sixth)){
+		while(i < (quarter+quarter)){
 			g = (GameObject)spawns[i++];
 			g.transform.position = new Vector3(x, 0, z);
 			z+=edgeStep;
 		}
 		x = 15;
 		z = -30f;
-		while(i < (sixth+sixth+sixth)){
+		while(i < (quarter+quarter+quarter)){
 			g = (GameObject)spawns[i++];
 			g.transform.position = new Vector3(x, 0, z);
 			z+=edgeStep;
