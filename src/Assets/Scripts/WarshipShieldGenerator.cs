@@ -6,7 +6,7 @@ public class WarshipShieldGenerator : MonoBehaviour {
 	public bool left;
 	private Gidrah gidrahLogic;
 	private Transform explosionNode;
-	private Vector3 offset,v=Vector3.zero;
+	private Vector3 offset,euler=Vector3.zero;
 	private int initHP, hp;
 	private float damageLevel;
 	private Collider myCollider;
@@ -40,9 +40,9 @@ public class WarshipShieldGenerator : MonoBehaviour {
 	void Update () {
 		if((gidrahLogic!=null)&&(gidrahLogic.gameObject!=null)){
 			transform.position = gidrahLogic.transform.position + gidrahLogic.transform.right*offset.x + gidrahLogic.transform.up*offset.y + gidrahLogic.transform.forward*offset.z;
-			v = gidrahLogic.transform.localRotation.eulerAngles;
-			v.Set(v.x, v.y, 90f);
-			transform.localRotation = Quaternion.Euler(v);
+			euler = gidrahLogic.transform.localRotation.eulerAngles;
+			euler.Set(euler.x, euler.y, 90f);
+			transform.localRotation = Quaternion.Euler(euler);
 			if(GetComponent<Renderer>().enabled){
 				GetComponent<Renderer>().materials[1].SetFloat ("_Alpha", damageLevel);
 			}
@@ -62,7 +62,7 @@ public class WarshipShieldGenerator : MonoBehaviour {
 	private void Die(){
 		GetComponent<Collider>().enabled = false;
 		gidrahLogic.GetPattern().ShutdownFeature();
-		GameObject blast = (GameObject)Instantiate(explodePrefab);
+		GameObject blast = Instantiate(explodePrefab);
 		blast.transform.position= transform.position;
 		blast.transform.parent = explosionNode;
 		Destroy(blast, 10f);
@@ -82,7 +82,7 @@ public class WarshipShieldGenerator : MonoBehaviour {
 			Bullet bulletLogic = c.gameObject.GetComponent<Bullet>();
 			DealDamage(bulletLogic.GetDamage());
 			Destroy(bulletLogic.gameObject);
-			GameObject hit = (GameObject)Instantiate(hitPrefab);
+			GameObject hit = Instantiate(hitPrefab);
 			hit.transform.position = myCollider.ClosestPointOnBounds(c.transform.position);
 			hit.transform.parent = explosionNode;
 			Destroy(hit, 5f);
