@@ -175,7 +175,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 	}
 
 	void StartPattern() {
-		GameObject go = (GameObject)GameObject.Instantiate(patternPrefab);
+		GameObject go = GameObject.Instantiate(patternPrefab);
 		go.transform.parent = GameObject.Find("Patterns").transform;
 		pattern = go.GetComponent<Pattern>();
 		if(myLeader != null) {
@@ -231,7 +231,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 
 				Vector3 pos = transform.position;
 				Vector3 rot = transform.rotation.eulerAngles;
-				GameObject go = (GameObject)GameObject.Instantiate(patternPrefab);
+				GameObject go = GameObject.Instantiate(patternPrefab);
 				go.transform.parent = GameObject.Find("Patterns").transform;
 				pattern = go.GetComponent<Pattern>();
 				pattern.OverrideStartup(transform);
@@ -363,7 +363,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 		if (!spawned) {
 			frozenTime = 3;
 			if(allowSpawnEffect) {
-				GameObject go = (GameObject)GameObject.Instantiate(publicPrefabs.spawnInEffect);
+				GameObject go = GameObject.Instantiate(publicPrefabs.spawnInEffect);
 				go.transform.position = transform.position;
 				GameObject.Destroy(go.gameObject, 3f);
 			}
@@ -482,11 +482,11 @@ public class Gidrah : MonoBehaviour, Hittable {
 		if (spinOut) {
 			if(!droppedPickup && uniqueDropPrefab != null) {
 				droppedPickup = true;
-				GameObject go = (GameObject)GameObject.Instantiate(uniqueDropPrefab);
+				GameObject go = GameObject.Instantiate(uniqueDropPrefab);
 				go.transform.position = transform.position;
 			}
 			if (blastPrefab != null) {
-				GameObject go2 = (GameObject)GameObject.Instantiate(blastPrefab);
+				GameObject go2 = GameObject.Instantiate(blastPrefab);
 				go2.transform.position = transform.position;
 				GameObject.Destroy(go2, 10f);
 			}
@@ -543,7 +543,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 	public void Explode() {
 		if(uniqueDropPrefab != null) {
 			if (!spinOut &&((Phases.gameMode == Phases.GAMEMODE_CAMPAIGN) | !campaignDropOnly)) {
-				GameObject go = (GameObject)GameObject.Instantiate(uniqueDropPrefab);
+				GameObject go = GameObject.Instantiate(uniqueDropPrefab);
 				go.transform.position = transform.position;
 			}
 		} else if (!spinOut) {
@@ -561,7 +561,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 			GameObject.Destroy(engines.gameObject, engines.GetComponent<ParticleSystem>().duration);
 		}
 
-		GameObject er = (GameObject)GameObject.Instantiate(explodePrefab);
+		GameObject er = GameObject.Instantiate(explodePrefab);
 		er.transform.position = transform.position;
 		if(rareSpinOut |
 			blastPrefab == null) {
@@ -712,7 +712,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 
 		int which = (int)(UnityEngine.Random.value * (filter.mesh.vertexCount-1));
 		vec3 = flareNode.TransformPoint(filter.mesh.vertices[which]);		
-		GameObject go = (GameObject)GameObject.Instantiate(flarePrefab);
+		GameObject go = GameObject.Instantiate(flarePrefab);
 		go.transform.position = vec3;
 		go.transform.parent = flareNode.transform;
 	}
@@ -720,7 +720,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 	void MaybeSquirtSalvage() {
 		if(Phases.gameMode.Equals(Phases.GAMEMODE_CAMPAIGN)) {
 			if(squirtTick < 0) {
-				GameObject go = (GameObject)GameObject.Instantiate(squirtDropPrefab);
+				GameObject go = GameObject.Instantiate(squirtDropPrefab);
 				go.transform.position = transform.position;
 				go.transform.rotation = Quaternion.Euler(90, 0, 0);
 				vec3 = go.transform.position;
@@ -753,7 +753,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 
 		int which = (int)(UnityEngine.Random.value * (filter.mesh.vertexCount-1));
 		vec3 = flareNode.TransformPoint(filter.mesh.vertices[which]);		
-		GameObject go = (GameObject)GameObject.Instantiate(blastPrefab);
+		GameObject go = GameObject.Instantiate(blastPrefab);
 		go.transform.position = vec3;
 		go.transform.parent = explosionNode;
 	}
@@ -764,7 +764,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 		
 		int which = (int)(UnityEngine.Random.value * (filter.mesh.vertexCount-1));
 		vec3 = flareNode.TransformPoint(filter.mesh.vertices[which]);		
-		GameObject go = (GameObject)GameObject.Instantiate(flamingPrefab);
+		GameObject go = GameObject.Instantiate(flamingPrefab);
 		go.transform.position = vec3;
 		go.transform.parent = flareNode.transform;
 	}
