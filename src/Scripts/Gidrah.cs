@@ -245,7 +245,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 				}
 				// Die with style
 				switch(deathmode) {
-				case 1:
+				case DEATHMODE_SPIRAL:
 					// naive death spiral
 					transform.
 						position = Vector3.MoveTowards(transform.position, 
@@ -270,7 +270,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 						Explode();
 					}
 					break;
-				case 3:
+				case DEATHMODE_SPIN:
 					// Natural death spiral
 					transform.position = Vector3.MoveTowards(transform.position,
 					                                         transform.position + transform.forward,
@@ -293,7 +293,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 						Explode();
 					}
 					break;
-				case 4:
+				case DEATHMODE_SPARKS:
 					// Burn up in the atmosphere
 					transform.position = Vector3.MoveTowards(transform.position, 
 					                                         transform.position + spinOutVector,
@@ -312,7 +312,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 						Explode();
 					}
 					break;
-				case 5:
+				case DEATHMODE_RISER:
 					// Rocket up into the heavens
 					transform.position = Vector3.MoveTowards(transform.position,
 					                                             transform.position + transform.forward,
@@ -497,21 +497,21 @@ public class Gidrah : MonoBehaviour, Hittable {
 			spinOutRange = 1f;
 
 			switch(deathmode) {
-			case 1:
+			case DEATHMODE_SPIRAL:
 				myAudio.PlayOneShot(publicPrefabs.deathSpiralSound);
 				break;
-			case 3:
+			case DEATHMODE_SPIN:
 				myAudio.PlayOneShot(publicPrefabs.spinOutSound);
 				spinOutRange = .1f;
 				spinOutSpeed = pattern.CurrentSpeed();
 				break;
-			case 2:
+			case DEATHMODE_DEBRIS:
 				GameObject debrisShower = (GameObject)GameObject.Instantiate(
 					debrisPrefab, transform.position, Quaternion.identity);
 				GameObject.Destroy(debrisShower, 10f);
 				Explode();
 				break;
-			case 4:
+			case DEATHMODE_SPARKS:
 				myAudio.PlayOneShot(publicPrefabs.burnOutSound);
 				spinOutVector = transform.forward;
 				spinOutSpeed = pattern.CurrentSpeed() * 2f;
@@ -521,7 +521,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 				}
 				SpawnFlaming();
 				break;
-			case 5:
+			case DEATHMODE_RISER:
 				// Choose either spin out or burnout!
 				if(UnityEngine.Random.value >= .5f) {
 					myAudio.PlayOneShot(publicPrefabs.burnOutSound);
