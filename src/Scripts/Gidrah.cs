@@ -486,9 +486,9 @@ public class Gidrah : MonoBehaviour, Hittable {
 				go.transform.position = transform.position;
 			}
 			if (blastPrefab != null) {
-				GameObject go2 = GameObject.Instantiate(blastPrefab);
-				go2.transform.position = transform.position;
-				GameObject.Destroy(go2, 10f);
+				GameObject blast = GameObject.Instantiate(blastPrefab);
+				blast.transform.position = transform.position;
+				GameObject.Destroy(blast, 10f);
 			}
 			dead = true;
 			gameObject.GetComponent<Collider>().enabled = false;
@@ -561,13 +561,13 @@ public class Gidrah : MonoBehaviour, Hittable {
 			GameObject.Destroy(engines.gameObject, engines.GetComponent<ParticleSystem>().duration);
 		}
 
-		GameObject er = GameObject.Instantiate(explodePrefab);
-		er.transform.position = transform.position;
+		GameObject explosion = GameObject.Instantiate(explodePrefab);
+		explosion.transform.position = transform.position;
 		if(rareSpinOut |
 			blastPrefab == null) {
-			GameObject.Destroy(er, 10f);
+			GameObject.Destroy(explosion, 10f);
 		} else {
-			GameObject.Destroy(er, 30f);
+			GameObject.Destroy(explosion, 30f);
 		}
 		transform.parent = null;
 
@@ -672,22 +672,22 @@ public class Gidrah : MonoBehaviour, Hittable {
 	}
 
 	GameObject FindChildGameObject(Transform node, string find) {
-		GameObject r = null;
+		GameObject result = null;
 
-		int l = -1;
-		while (++l < node.childCount) {
-			if(node.GetChild(l).gameObject.name == find) {
-				return node.GetChild(l).gameObject;
+		int i = -1;
+		while (++i < node.childCount) {
+			if(node.GetChild(i).gameObject.name == find) {
+				return node.GetChild(i).gameObject;
 			}
-			if(node.GetChild(l).childCount > 0) {
-				r = FindChildGameObject(node.GetChild(l), find);
-				if(r != null) {
-					return r;
+			if(node.GetChild(i).childCount > 0) {
+				result = FindChildGameObject(node.GetChild(i), find);
+				if(result != null) {
+					return result;
 				}
 			}
 		}
 
-		return r;
+		return result;
 	}
 
 	void MaybeSpawnFlare() {
