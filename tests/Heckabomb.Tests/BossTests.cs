@@ -64,7 +64,7 @@ public static class Arena
 	public static float Distance(Component a, Component b) { return Vector3.Distance(a.transform.position, b.transform.position); }
 }
 
-// J14 saucer boss, J15 warship boss, J16 enemy ace.
+// The saucer boss, the warship boss and the enemy ace.
 public class BossTests
 {
 	public BossTests() { UnityHost.Reset(); }
@@ -160,7 +160,7 @@ public class BossTests
 			Transform gen = GameObject.Find(n).transform;
 			Assert.Null(gen.parent);
 			Assert.Equal(3.82f, Vector3.Distance(gen.position, ship.transform.position), 1);
-			((GameObject)UnityEngine.Object.Instantiate(shell)).transform.position = gen.position;
+			UnityEngine.Object.Instantiate(shell).transform.position = gen.position;
 		}
 		Arena.Run(0.2f);
 		Assert.False(GameObject.Find("ShieldGenerator0").GetComponent<Collider>().enabled);
@@ -189,7 +189,7 @@ public class BossTests
 		Arena.Until(() => Arena.Clones("Bullets", "BaronShot") > 0, 3f);
 
 		// a player missile within 5: chaff, which defuses it
-		GameObject missile = (GameObject)UnityEngine.Object.Instantiate(PlayScene.Prefabs["Missile"]);
+		GameObject missile = UnityEngine.Object.Instantiate(PlayScene.Prefabs["Missile"]);
 		missile.transform.position = baron.transform.position * 1.08f;
 		Arena.Until(() => missile.GetComponent<Bullet>().IsDefused(), 1f);
 		Assert.NotNull(GameObject.Find("BaronChaff(Clone)"));

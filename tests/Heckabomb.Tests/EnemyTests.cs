@@ -4,14 +4,14 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J12 pickups and perks, J13 enemies: on the play scene of Fight (CombatTests.cs).
+// Pickups and perks, and enemies: on the play scene of Fight (CombatTests.cs).
 public class EnemyTests
 {
 	public EnemyTests() { UnityHost.Reset(); }
 
 	static GameObject Spawn(GameObject prefab, Vector3 at)
 	{
-		GameObject g = (GameObject)UnityEngine.Object.Instantiate(prefab);
+		GameObject g = UnityEngine.Object.Instantiate(prefab);
 		g.transform.position = at;
 		return g;
 	}
@@ -26,7 +26,7 @@ public class EnemyTests
 		return g;
 	}
 
-	// ---- J12 ----
+	// ---- pickups and perks ----
 
 	[Fact]
 	public void AKillDropsSalvageThatSlurpsToTheShip()
@@ -134,7 +134,7 @@ public class EnemyTests
 		Assert.Equal(1, PlayerPrefs.GetInt("buff_chaff"));
 	}
 
-	// ---- J13 ----
+	// ---- enemies ----
 
 	[Fact]
 	public void AFighterFliesInFiresThenDiesDropsAndScores()
