@@ -25,12 +25,12 @@ public class UFO : MonoBehaviour
 			lampB2 = transform.Find ("LampB2");
 			topLamp = transform.Find ("TopLamp").gameObject;
 		}
-		float var = Mathf.Sin (varyAngle);
+		float vary = Mathf.Sin (varyAngle);
 		varyAngle += Time.deltaTime * 8;
-		lampA1angle += var * 360 * Time.deltaTime;
-		lampA2angle += var * 360 * Time.deltaTime;
-		lampB1angle += var * -360 * Time.deltaTime;
-		lampB2angle += var * -360 * Time.deltaTime;
+		lampA1angle += vary * 360 * Time.deltaTime;
+		lampA2angle += vary * 360 * Time.deltaTime;
+		lampB1angle += vary * -360 * Time.deltaTime;
+		lampB2angle += vary * -360 * Time.deltaTime;
 		coreAngle -= 1540 * x * Time.deltaTime;
 		core.localRotation = Quaternion.Euler (0, coreAngle, 0);
 		lampA1.localRotation = Quaternion.Euler (90, spinAngle + lampA1angle, 0);
