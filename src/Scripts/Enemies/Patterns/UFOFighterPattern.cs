@@ -126,11 +126,11 @@ public class UFOFighterPattern : Pattern
 			}
 			pos = gidrah.position;
 			
-			GameObject t = (GameObject)Instantiate (bulletPrefab);
-			t.transform.parent = GameObject.Find ("Bullets").transform;
-			t.transform.position = pos;
+			GameObject bullet = Instantiate (bulletPrefab);
+			bullet.transform.parent = GameObject.Find ("Bullets").transform;
+			bullet.transform.position = pos;
 			
-			t.GetComponent<Bullet> ().Fire (x, z);
+			bullet.GetComponent<Bullet> ().Fire (x, z);
 			
 			if (++mountFire > 2) {
 				mountFire = 1;
