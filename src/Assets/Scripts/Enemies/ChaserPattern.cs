@@ -106,9 +106,9 @@ public class ChaserPattern : Pattern {
 		
 		fireDelay -= Time.smoothDeltaTime;
 		if (fireDelay <= 0) {
-			float firDelay = fireDelay;
+			float backupFireDelay = fireDelay;
 			if (FireWeapon (gidrah)) {
-				fireDelay += firDelay;
+				fireDelay += backupFireDelay;
 			} else {
 				fireDelay += Time.smoothDeltaTime;
 			}
