@@ -283,11 +283,11 @@ public class UFOPattern : Pattern
 		Transform player = GameObject.Find ("Player").transform;
 		x = player.position.x - gidrah.position.x;
 		y = player.position.z - gidrah.position.z;
-		Vector3 vec3a = new Vector3 (x, 0, y);
-		vec3a.Normalize ();
+		Vector3 toPlayer = new Vector3 (x, 0, y);
+		toPlayer.Normalize ();
 
-		x = playerDir_x + vec3a.x;
-		y = playerDir_y + vec3a.z;
+		x = playerDir_x + toPlayer.x;
+		y = playerDir_y + toPlayer.z;
 
 		if (salvoSize > 1)
 		if (salvoCount == salvoSize)
