@@ -213,7 +213,7 @@ public class Gidrah : MonoBehaviour, Hittable {
 
 		if (warshipLaunch) {
 			if(Phases.phase != Phases.PHASE_PLAY) {
-				UnityEngine.Object.Destroy(gameObject);
+				Destroy(gameObject);
 				return;
 			}
 			float lerp = Mathf.SmoothStep(0f, 1f, launchLerp);

@@ -13,7 +13,7 @@ public class StagedAsteroidRing : MonoBehaviour {
         {
             float warpScale = 0.67f + (0.33f * Random.value);
             int prefabIndex = Mathf.Min(Mathf.FloorToInt(Random.value * prefabs.Length), prefabs.Length - 1);
-            GameObject newAsteroid = (GameObject)GameObject.Instantiate(prefabs[prefabIndex]);
+            GameObject newAsteroid = GameObject.Instantiate(prefabs[prefabIndex]);
             newAsteroid.transform.parent = gameObject.transform;
             float ampX = (warpScale * Mathf.Sin((angle - (0.5f*Mathf.PI))));
             float ampY = -1f + (Random.value * 2f);

@@ -447,7 +447,7 @@ public class PlayerCamera : MonoBehaviour
 					Cheevo.Notify(Cheevo.PLANETLEVEL);
 				}
 				Phases.SetPhase(Phases.PHASE_END_PAN,3);
-				GameObject newBomb = (GameObject)Instantiate(playerLogic.bombPrefab);
+				GameObject newBomb = Instantiate(playerLogic.bombPrefab);
 				newBomb.transform.position = GameObject.Find("Player").transform.position + Vector3.down;
 			}
 		} else if (Phases.phase == Phases.PHASE_END_SWEEP) { // special sweep for asteroid & saucer levels only
@@ -560,12 +560,12 @@ public class PlayerCamera : MonoBehaviour
 				int orbitpatterns = GameObject.FindGameObjectsWithTag("orbitpattern").Length;
 				
 				if (gidrahsTransform.childCount - smartmines - orbitpatterns < reinforcerThreshold) {
-					GameObject newWave = (GameObject) Instantiate(reinforcerWave);
+					GameObject newWave = Instantiate(reinforcerWave);
 					newWave.transform.position = player.transform.position;
 					newWave.transform.parent = wavesTransform;
 					reinforcerTick = 2;
 				} else if ((Phases.levelType == Phases.LEVEL_TYPE_PLANET) && GameObject.FindGameObjectsWithTag("meleepattern").Length == 0) {
-					GameObject newFiller = (GameObject) Instantiate(fillerGidrahPrefab);
+					GameObject newFiller = Instantiate(fillerGidrahPrefab);
 					newFiller.transform.position = new Vector3(-60f,0f,0f);
 					reinforcerTick = 1;
 				} else {
@@ -1862,7 +1862,7 @@ public class PlayerCamera : MonoBehaviour
 						Debug.Log("LEVEL CONFIG ERROR: level="+levelNode+" wave="+waveNode.OuterXml);
 						continue;
 					}
-					GameObject newWave = (GameObject) Instantiate(newWave_prefab);
+					GameObject newWave = Instantiate(newWave_prefab);
 					newWave.transform.position = new Vector3(0,-trackerOffset,0);
 					newWave.transform.parent = wavesNode;
 				}

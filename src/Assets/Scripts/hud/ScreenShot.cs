@@ -33,6 +33,6 @@ public class ScreenShot : MonoBehaviour {
         // save the file to the device
         File.WriteAllBytes(Application.dataPath + "/../Level_" + PlayerPrefs.GetInt("current_level", 0) + ".png", bytes);
 		count += 1;
-        UnityEngine.Object.DestroyObject(texture);
+        DestroyObject(texture);
 	}
 }
